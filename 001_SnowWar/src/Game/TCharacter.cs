@@ -12,11 +12,6 @@ using Burst.Scene;
 using Burst.Avatar;
 using Burst.GUI;
 
-using FarseerPhysics.Dynamics;
-using FarseerPhysics.Dynamics.Contacts;
-using FarseerPhysics.Collision;
-using FarseerPhysics.Common;
-using FarseerPhysics.Factories;
 
 using Burst.System;
 

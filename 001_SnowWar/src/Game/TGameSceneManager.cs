@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Burst;
-using Burst.Util;
 
 namespace SnowWar.Game
 {

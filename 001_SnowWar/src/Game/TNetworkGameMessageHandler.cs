@@ -10,10 +10,8 @@ using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 using Burst.Network;
 using Burst.Game;
-using Burst.Math;
 using Burst.System;
 using Burst.Scene;
-using Burst.Entity;
 using Burst.Avatar;
 using SnowWar.GameState;
 

@@ -2,7 +2,6 @@ using System.Text;
 using Burst.GUI;
 using Burst.System;
 using Burst.Avatar;
-using Burst.Extension;
 using Burst.Game;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

@@ -9,8 +9,6 @@ using Burst.Avatar;
 using Burst.Game;
 using Burst.GUI;
 using Burst.Scene;
-using Burst.Entity;
-using Burst.Material;
 using Burst.Graphics;
 using Burst.System;
 using SnowWar.Game;

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.GamerServices;
 using Burst.Game;
-using Burst.Physics;
 using Burst.Scene;
 using Burst.Graphics;
 using Burst.GUI;

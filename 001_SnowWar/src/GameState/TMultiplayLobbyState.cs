@@ -8,16 +8,12 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.GamerServices;
 
-using FarseerPhysics.Factories;
-using FarseerPhysics.Dynamics;
 
 using Burst.System;
 using Burst.Avatar;
 using Burst.Game;
-using Burst.Effect;
 using Burst.Network;
 using Burst.GUI;
-using Burst.Primitive;
 using Burst.Scene;
 
 using SnowWar.Game;

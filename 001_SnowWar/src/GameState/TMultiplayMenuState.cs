@@ -14,12 +14,9 @@ using Microsoft.Xna.Framework.GamerServices;
 using Burst.Game;
 using Burst.GUI;
 using Burst.System;
-using Burst.Media;
 using Burst.Network;
-using Burst.Debug;
 using SnowWar.Game;
 using SnowWar.GameState;
-using FarseerXNAHelper;
 #endregion
 
 namespace SnowWar.GameState {

@@ -9,10 +9,8 @@ using Burst.Audio;
 using Burst.Game;
 using Burst.Graphics;
 using Burst.Scene;
-using Burst.Physics;
 using Burst.GUI;
 using Burst.Avatar;
-using Burst.Util;
 using SnowWar.Game;
 #endregion
 

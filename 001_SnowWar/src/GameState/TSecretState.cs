@@ -13,11 +13,9 @@ using Microsoft.Xna.Framework.Media;
 using Burst;
 using Burst.System;
 using Burst.Avatar;
-using Burst.Physics;
 using Burst.Scene;
 using Burst.Game;
 using Burst.GUI;
-using Burst.GUI.Controls;
 
 using SnowWar.Game;
 

@@ -1,7 +1,6 @@
 using System;
 using Burst.Scene;
 using Burst.Graphics;
-using Burst.Collision;
 using Burst.Game;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

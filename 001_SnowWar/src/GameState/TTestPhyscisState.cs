@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Input;
 using Burst;
 using Burst.Game;
 using Burst.Graphics;
-using Burst.Geometry;
 using Burst.Scene;
 
 using SnowWar.Game;

@@ -14,14 +14,9 @@ using Burst;
 using Burst.Audio;
 using Burst.Game;
 using Burst.GUI;
-using Burst.Graphics3D.Model;
 using Burst.Scene;
-using Burst.Scene.Skybox;
 using Burst.System;
 using SnowWar.Game;
-using FarseerPhysics.Factories;
-using Burst.Physics;
-using FarseerPhysics.Dynamics;
 
 namespace SnowWar.GameState
 {

@@ -14,13 +14,9 @@ using Burst.Game;
 using Burst.Scene;
 using Burst.GUI;
 using Burst.Graphics;
-using Burst.Animation;
 using Burst.System;
-using Burst.Collision;
 
-using SnowWar.Network;
 using SnowWar.Game;
-using SnowWar.NetworkState;
 
 namespace SnowWar.GameState
 {

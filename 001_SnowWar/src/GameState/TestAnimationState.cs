@@ -8,9 +8,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Burst.Game;
 using Burst.Graphics;
 using Burst.Scene;
-using Burst.Physics;
 using Burst.Avatar;
-using Burst.Util;
 using SnowWar.Game;
 #endregion
 
