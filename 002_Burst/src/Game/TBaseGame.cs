@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Media;
+using Burst.Audio;
 using Burst.Graphics;
 using Burst.Network;
 using Burst.Scene;
@@ -89,6 +90,7 @@ namespace Burst.Game
             mLineManager = new TLineManager(GraphicsDevice);
             mSceneManager = new TSceneManager(this);
             mRenderManager = new TRenderManager(this);
+            TAudioManager.Initialize(Content);
         }
 
         protected override void Update(GameTime gameTime)
@@ -118,6 +120,7 @@ namespace Burst.Game
             {
                 mActiveCamera.Update(dt);
             }
+            TAudioManager.Update(mActiveCamera);
 
             base.Update(gameTime);
         }
