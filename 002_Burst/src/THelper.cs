@@ -277,6 +277,33 @@ namespace Burst
                 return fRand;
             }
             
+            public static int HalfInt(int value)
+            {
+                return value / 2;
+            }
+
+            public static int HalfInt(float value)
+            {
+                return (int)(value / 2);
+            }
+
+            /// <summary>
+            /// Screens are laid out in 1280x720 (HD) pixels, which is the back buffer's size, so
+            /// an HD value is already a screen pixel.
+            /// </summary>
+            public static int ToScreenPixelHD(int value)
+            {
+                return value;
+            }
+
+            /// <summary>
+            /// An HD y measured from the top of the screen, as a screen y.
+            /// </summary>
+            public static int ToScreenPixelHDTopBaseY(int value)
+            {
+                return ToScreenPixelHD(value);
+            }
+
             public static int GetDigitCount(int valueInt)
             { 
                 // A double is used so that negating int.MinValue does not overflow. The sign is

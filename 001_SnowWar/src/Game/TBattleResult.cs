@@ -19,7 +19,7 @@ namespace SnowWar.Game
 
         public TBattleRecord()
         {
-            mResults = new float[(int)TBattleResultType.Count];
+            mResults = new float[(int)TBattleResultType.TypeCount];
         }
 
         public void SetRecord(TBattleResultType resultType, float value)
@@ -65,7 +65,7 @@ namespace SnowWar.Game
 
         public TBattleResult()
         {
-            mBestResults = new int[(int)TBattleResultType.Count];
+            mBestResults = new int[(int)TBattleResultType.TypeCount];
         }
          
         public void AddBattleRecord(TBattleRecord record)

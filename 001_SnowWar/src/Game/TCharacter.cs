@@ -582,7 +582,7 @@ namespace SnowWar.Game
                 {
                     if (!mIsNetworkControlled)
                     {
-                        mGameWorld.NetworkGameMessageHandler.BoardCommonAction((int)TNetworkGameMessage.Idle);
+                        mGameWorld.NetworkGameMessageHandler.BoardCommonAction((int)TCharacterState.Idle);
                     }
                 }
             }
@@ -683,7 +683,7 @@ namespace SnowWar.Game
                 {
                     if (!mIsNetworkControlled)
                     {
-                        mGameWorld.NetworkGameMessageHandler.BoardCommonAction((int)TNetworkGameMessage.MakeSnowBall);
+                        mGameWorld.NetworkGameMessageHandler.BoardCommonAction((int)TCharacterState.MakeSnowBall);
                     }
                 }
             }
@@ -713,10 +713,10 @@ namespace SnowWar.Game
                 // 눈 파티클 이펙트 출력.
                 mGameWorld.ParticleEffectManager.AddMakeSnowEffect(ref mRightHandPosition);
 
-                int index = (int)TAudioHelper.TCue3DType.SnowballDing + mSnowBallCount - 1;
-                if (index > (int)TAudioHelper.TCue3DType.SnowballDing3)
+                int index = (int)TAudioHelper.TCue3DType.FinishSnowball1 + mSnowBallCount - 1;
+                if (index > (int)TAudioHelper.TCue3DType.FinishSnowball3)
                 {
-                    index = (int)TAudioHelper.TCue3DType.SnowballDing3;
+                    index = (int)TAudioHelper.TCue3DType.FinishSnowball3;
                 }
                 TAudioHelper.PlayCue3D((TAudioHelper.TCue3DType)index, ref mRightHandPosition);
             }
@@ -773,7 +773,7 @@ namespace SnowWar.Game
                 {
                     if (!mIsNetworkControlled)
                     {
-                        mGameWorld.NetworkGameMessageHandler.BoardCommonAction((int)TNetworkGameMessage.ThrowPrepare);
+                        mGameWorld.NetworkGameMessageHandler.BoardCommonAction((int)TCharacterState.ThrowPrepare);
                     }
                 }
             }
@@ -835,7 +835,7 @@ namespace SnowWar.Game
                     {
                         if (!mIsNetworkControlled)
                         {
-                            mGameWorld.NetworkGameMessageHandler.BoardCommonAction((int)TNetworkGameMessage.Idle);
+                            mGameWorld.NetworkGameMessageHandler.BoardCommonAction((int)TCharacterState.Idle);
                         }
                     }
                 }
@@ -888,7 +888,7 @@ namespace SnowWar.Game
                 {
                     if (!mIsNetworkControlled)
                     {
-                        mGameWorld.NetworkGameMessageHandler.BoardCommonAction((int)TNetworkGameMessage.Throw);
+                        mGameWorld.NetworkGameMessageHandler.BoardCommonAction((int)TCharacterState.Throw);
                     }
                 }
             }

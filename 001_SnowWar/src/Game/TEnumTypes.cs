@@ -201,6 +201,10 @@ namespace SnowWar.Game
     Playing,
     JustEnded,
     Ended,
+    /// <summary>
+    /// The number of statuses above, which the match states keep a function table for.
+    /// </summary>
+    Length,
     ShowResult,
   }
 
@@ -294,6 +298,23 @@ namespace SnowWar.Game
   {
     MusicVolume = 0,
     SEVolume,
+  }
+
+  /// <summary>
+  /// Index into a network session's properties.
+  /// </summary>
+  public enum TSessionProperties
+  {
+    Region = 0,
+  }
+
+  /// <summary>
+  /// Team ids in messages: blue is team 0 on the +Z side, red team 1 on the -Z side.
+  /// </summary>
+  public static class TMessageFormatConst
+  {
+    public const int TeamBlue = 0;
+    public const int TeamRed = 1;
   }
 
   public enum TParticipationType

@@ -129,7 +129,7 @@ namespace SnowWar.Game
         /// </summary>
         public void DrawAddictiveInterface(SpriteBatch sb)
         {
-            sb.Begin(SpriteBlendMode.Additive);
+            sb.Begin(SpriteSortMode.Deferred, BlendState.Additive);
             mMessenger.DrawAddictive();
             sb.End();
         }

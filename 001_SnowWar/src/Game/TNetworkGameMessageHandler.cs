@@ -157,7 +157,7 @@ namespace SnowWar.Game
         {
             TPacketType type = (TPacketType)packetType;
 
-            if (type >= TPacketType.Movement && type < TPacketType.Count)
+            if (type >= TPacketType.Movement && type < TPacketType.TypeCount)
             {
                 mReceivePacketFunctions[(int)type - (int)TPacketType.Movement](sender, packetReader);
             }

@@ -341,24 +341,24 @@ namespace SnowWar.Game
 
         public void AddBallTrailEffect(ref Vector3 position, int playerIndex)
         {
-            // Trail emitters occupy consecutive slots starting at PlayerBallTrail1, so player 2
-            // uses PlayerBallTrail1 + 2.
-            mEmitters[(int)TEmitterType.PlayerBallTrail1 + playerIndex].AddEmitPoint(ref position);
+            // Trail emitters occupy consecutive slots starting at BlueBall, so player 2
+            // uses BlueBall + 2.
+            mEmitters[(int)TEmitterType.BlueBall + playerIndex].AddEmitPoint(ref position);
         }
 
         public void AddMakeSnowEffect(ref Vector3 position)
         {
-            mEmitters[(int)TEmitterType.MakeSnow].AddEmitPoint(ref position);
+            mEmitters[(int)TEmitterType.SnowDust].AddEmitPoint(ref position);
         }
 
         public void AddThrowSnowballEffect(ref Vector3 position)
         {
-            mEmitters[(int)TEmitterType.ThrowSnowball].AddEmitPoint(ref position);
+            mEmitters[(int)TEmitterType.ThrowSnowBall].AddEmitPoint(ref position);
         }
 
         public void AddSnowballExplodeEffect(ref Vector3 position)
         {
-            mEmitters[(int)TEmitterType.SnowballExplode].AddEmitPoint(ref position);           
+            mEmitters[(int)TEmitterType.SnowBallExplode].AddEmitPoint(ref position);           
         }
 
         /// <summary>
@@ -367,29 +367,29 @@ namespace SnowWar.Game
         /// </summary>
         public void AddSnowballSmallExplodeEffect(ref Vector3 position)
         {
-            mEmitters[(int)TEmitterType.ThrowSnowball].AddEmitPoint(ref position);
-            mEmitters[(int)TEmitterType.SnowballExplode].AddEmitPoint(ref position);
+            mEmitters[(int)TEmitterType.ThrowSnowBall].AddEmitPoint(ref position);
+            mEmitters[(int)TEmitterType.SnowBallExplode].AddEmitPoint(ref position);
 
-            mEmitters[(int)TEmitterType.StarSmall].AddEmitPoint(ref position);
+            mEmitters[(int)TEmitterType.GreenPointStar].AddEmitPoint(ref position);
         }
 
         public void AddSnowballMediumExplodeEffect(ref Vector3 position)
         {
-            mEmitters[(int)TEmitterType.ThrowSnowball].AddEmitPoint(ref position);
-            mEmitters[(int)TEmitterType.SnowballExplode].AddEmitPoint(ref position);
+            mEmitters[(int)TEmitterType.ThrowSnowBall].AddEmitPoint(ref position);
+            mEmitters[(int)TEmitterType.SnowBallExplode].AddEmitPoint(ref position);
 
-            mEmitters[(int)TEmitterType.StarSmall].AddEmitPoint(ref position);
-            mEmitters[(int)TEmitterType.StarMedium].AddEmitPoint(ref position);
+            mEmitters[(int)TEmitterType.GreenPointStar].AddEmitPoint(ref position);
+            mEmitters[(int)TEmitterType.Star].AddEmitPoint(ref position);
         }
 
         public void AddSnowballLargeExplodeEffect(ref Vector3 position)
         {
-            mEmitters[(int)TEmitterType.ThrowSnowball].AddEmitPoint(ref position);
-            mEmitters[(int)TEmitterType.SnowballExplode].AddEmitPoint(ref position);
+            mEmitters[(int)TEmitterType.ThrowSnowBall].AddEmitPoint(ref position);
+            mEmitters[(int)TEmitterType.SnowBallExplode].AddEmitPoint(ref position);
 
-            mEmitters[(int)TEmitterType.StarSmall].AddEmitPoint(ref position);
-            mEmitters[(int)TEmitterType.StarLarge].AddEmitPoint(ref position);
-            mEmitters[(int)TEmitterType.StarMedium].AddEmitPoint(ref position);
+            mEmitters[(int)TEmitterType.GreenPointStar].AddEmitPoint(ref position);
+            mEmitters[(int)TEmitterType.Triangle].AddEmitPoint(ref position);
+            mEmitters[(int)TEmitterType.Star].AddEmitPoint(ref position);
         }
     }
 }

@@ -66,6 +66,34 @@ namespace SnowWar.Game
             SnowballLight,
             FightLogo,
             AvatarWave,
+            Avatar_man,
+            BEnum,
+            Black,
+            ButtonDarkColor,
+            Circle,
+            Coin,
+            CongraturationText,
+            Crown,
+            Flag,
+            InstructionBar,
+            MenuHeader,
+            MenuPanelBlack,
+            MultiplayTitle,
+            Next,
+            RectBlack,
+            ResultP0,
+            ResultTitle,
+            Score,
+            SemiBlack,
+            TextBackground,
+            TimerBg,
+            TransDark,
+            TryAgainText,
+            WhiteSnow,
+            border,
+            green,
+            home,
+            sessionItem,
             /// <summary>
             /// Equals the number of members above it, so it can size or bound arrays indexed by
             /// this enum. Keep it last.
@@ -82,6 +110,16 @@ namespace SnowWar.Game
         }
         
         /// <summary>
+        /// Order must match sRects[...][i]: the left (top), middle and right (bottom) pieces of a bar.
+        /// </summary>
+        public enum TSubRectType
+        {
+            LeftRect,
+            MiddleRect,
+            RightRect
+        }
+
+        /// <summary>
         /// Order must match the outer array of sRects.
         /// </summary>
         public enum TRectsType
@@ -89,12 +127,14 @@ namespace SnowWar.Game
             SmallFrame,
             MiddleFrame,
             LargeFrame,
-            BlackFrame
+            BlackFrame,
+            PopupDialog,
+            ItemUnlock
         }
         
         /// <summary>
-        /// Indexed by TRectType, so entry order must match the enum exactly; the 60 entries line up
-        /// one-for-one with the 60 members before TypeCount. Inserting or removing an enum member
+        /// Indexed by TRectType, so entry order must match the enum exactly; the entries line up
+        /// one-for-one with the members before TypeCount. Inserting or removing an enum member
         /// without adding or removing a rectangle at the same position shifts every later piece.
         /// </summary>
         public static Rectangle[] sRect=new Rectangle[]{
@@ -157,7 +197,35 @@ namespace SnowWar.Game
             new Rectangle(0, 0, 445, 257), 
             new Rectangle(0, 257, 445, 232), 
             new Rectangle(0, 490, 212, 110), 
-            new Rectangle(225, 510, 121, 73)
+            new Rectangle(225, 510, 121, 73),
+            new Rectangle(700, 600, 64, 64),
+            new Rectangle(0, 620, 1024, 40),
+            new Rectangle(700, 680, 20, 20),
+            new Rectangle(730, 680, 20, 20),
+            new Rectangle(770, 600, 66, 66),
+            new Rectangle(840, 600, 40, 40),
+            new Rectangle(0, 820, 640, 100),
+            new Rectangle(890, 600, 48, 40),
+            new Rectangle(940, 600, 50, 38),
+            new Rectangle(0, 660, 1024, 40),
+            new Rectangle(0, 930, 420, 45),
+            new Rectangle(760, 680, 20, 20),
+            new Rectangle(0, 980, 420, 68),
+            new Rectangle(430, 930, 200, 60),
+            new Rectangle(790, 680, 20, 20),
+            new Rectangle(640, 820, 340, 90),
+            new Rectangle(430, 980, 340, 68),
+            new Rectangle(700, 710, 100, 36),
+            new Rectangle(820, 680, 20, 20),
+            new Rectangle(850, 680, 20, 20),
+            new Rectangle(810, 710, 150, 60),
+            new Rectangle(880, 680, 20, 20),
+            new Rectangle(640, 920, 380, 100),
+            new Rectangle(960, 680, 64, 64),
+            new Rectangle(910, 680, 20, 20),
+            new Rectangle(940, 680, 20, 20),
+            new Rectangle(0, 700, 1024, 40),
+            new Rectangle(970, 750, 20, 20)
         };
         
         /// <summary>
@@ -167,7 +235,9 @@ namespace SnowWar.Game
             new Rectangle[]{new Rectangle(431, 2, 218, 45), new Rectangle(431, 42, 218, 20), new Rectangle(431, 84, 218, 20)}, 
             new Rectangle[]{new Rectangle(3, 106, 302, 45), new Rectangle(3, 146, 302, 20), new Rectangle(3, 188, 302, 20)}, 
             new Rectangle[]{new Rectangle(3, 2, 422, 45), new Rectangle(3, 42, 422, 20), new Rectangle(3, 84, 422, 20)}, 
-            new Rectangle[]{new Rectangle(306, 328, 20, 34), new Rectangle(326, 328, 20, 34), new Rectangle(350, 328, 20, 34)}
+            new Rectangle[]{new Rectangle(306, 328, 20, 34), new Rectangle(326, 328, 20, 34), new Rectangle(350, 328, 20, 34)},
+            new Rectangle[]{new Rectangle(3, 2, 422, 45), new Rectangle(3, 42, 422, 20), new Rectangle(3, 84, 422, 20)},
+            new Rectangle[]{new Rectangle(600, 0, 180, 260), new Rectangle(600, 260, 180, 20), new Rectangle(600, 280, 180, 20)}
         };
         
         public static Rectangle[] sEventMessageRects=new Rectangle[]{new Rectangle(448, 196, 62, 38),

@@ -220,7 +220,7 @@ namespace SnowWar.Game
                     160,
                     702,
                     490),
-                TRects.sRect[(int)TRects.TRectsType.border],
+                TRects.sRect[(int)TRects.TRectType.border],
                 Color.Black);
 
 			// Row y for row i is top + interval * i. DrawFocus repeats the same 180 and 45, so the
@@ -239,7 +239,7 @@ namespace SnowWar.Game
                     THelper.ToScreenPixelHDTopBaseY(120),
                     THelper.ToScreenPixelHD(1280),
                     THelper.ToScreenPixelHD(30)),
-                TRects.sRect[(int)TRects.TRectsType.sessionItem],
+                TRects.sRect[(int)TRects.TRectType.sessionItem],
                 Color.Black);
 
             Color z = Color.Goldenrod;
@@ -286,7 +286,7 @@ namespace SnowWar.Game
                     sbText.Append(itemIndex + 1);
                     pos.X = left;
                     pos.Y = top_temp;
-                    TGUIHelper.DrawTextCentered(sb, mFont, sbText.ToString(), ref pos);
+                    TGUIHelper.DrawTextCentered(sb, mFont, sbText.ToString(), ref pos, ref headerTextColor);
 
                     left = sLeft[headIndex++];
 
@@ -341,7 +341,7 @@ namespace SnowWar.Game
                     sbText.Append("%");
                     pos.X = left;
                     pos.Y = top_temp;
-                    TGUIHelper.DrawTextCentered(sb, mFont, sbText.ToString(), ref pos);
+                    TGUIHelper.DrawTextCentered(sb, mFont, sbText.ToString(), ref pos, ref headerTextColor);
 
 
 				}

@@ -94,7 +94,7 @@ namespace SnowWar.Game
             mParticleSystem.IsDepthBufferEnabled = true;
 
             // Sized by Max and indexed by type; any slot not assigned below stays null.
-            mEmitters = new TParticleEmitter[(int)TSnowEffectorType.Max];
+            mEmitters = new TParticleEmitter[(int)TSnowEffectorType.TypeCount];
 
             TParticleEmitter emitter;
             // This first emitter holds the shared settings; each later one is copied from the one
@@ -102,7 +102,7 @@ namespace SnowWar.Game
             emitter = new TParticleEmitter(new Vector3(0, 50, -10));
             mParticleSystem.AddEmitter(emitter);
 
-            mEmitters[(int)TSnowEffectorType.Ball] = emitter;
+            mEmitters[(int)TSnowEffectorType.PointStar] = emitter;
 
             emitter.EmitMode = TEmitMode.InSphere;
             emitter.IsFadeOut = true;
@@ -159,14 +159,14 @@ namespace SnowWar.Game
 
             emitter = new TParticleEmitter(emitter);
             mParticleSystem.AddEmitter(emitter);
-            mEmitters[(int)TSnowEffectorType.Snow2] = emitter;
+            mEmitters[(int)TSnowEffectorType.SnowFlakeA] = emitter;
             emitter.IsEnabled = false;
             emitter.Color1 = Color.Blue;
             emitter.Color2 = Color.DarkSlateBlue;
 
             emitter = new TParticleEmitter(emitter);
             mParticleSystem.AddEmitter(emitter);
-            mEmitters[(int)TSnowEffectorType.Heart2] = emitter;
+            mEmitters[(int)TSnowEffectorType.SnowFlakeB] = emitter;
             emitter.IsEnabled = false;
             emitter.Color1 = Color.Tomato;
             emitter.Color2 = Color.DeepPink;
@@ -176,7 +176,7 @@ namespace SnowWar.Game
         {
             // Next's upper bound is exclusive, so this picks from 1 up to Max - 1 and never
             // returns Max.
-            SetSnowType((TSnowEffectorType)THelper.sRandom.Next(1, (int)TSnowEffectorType.Max));
+            SetSnowType((TSnowEffectorType)THelper.sRandom.Next(1, (int)TSnowEffectorType.TypeCount));
         }
 
         public void SetSnowType(TSnowEffectorType snowType)

@@ -340,7 +340,7 @@ namespace SnowWar.GameState
                 pos.Y = sPathOffset.Y + sPathPoints[i].Y - sLevelMarkOffset;
                 sb.Draw(mSkin, 
                     pos, 
-                    TRects.sRect[(int)TRects.TRectType.HighlightCircle], 
+                    TRects.sRect[(int)TRects.TRectType.LevelMarkOverlay], 
                     sClearedColor);
 
                 // Draws the map button 3 pixels up and left of the highlight circle so it sits
@@ -349,7 +349,7 @@ namespace SnowWar.GameState
                 pos.Y -= 3;
                 sb.Draw(mSkin,
                     pos,
-                    TRects.sRect[(int)TRects.TRectType.MapButton],
+                    TRects.sRect[(int)TRects.TRectType.LevelMark],
                     Color.White);
 
 
@@ -386,14 +386,14 @@ namespace SnowWar.GameState
                 pos.Y = sPathOffset.Y + sPathPoints[i].Y - sLevelMarkOffset;
                 sb.Draw(mSkin, 
                     pos, 
-                    TRects.sRect[(int)TRects.TRectType.HighlightCircle], 
+                    TRects.sRect[(int)TRects.TRectType.LevelMarkOverlay], 
                     sNotClearedColor);
 
                 pos.X -= 3;
                 pos.Y -= 3;
                 sb.Draw(mSkin,
                     pos,
-                    TRects.sRect[(int)TRects.TRectType.MapButton],
+                    TRects.sRect[(int)TRects.TRectType.LevelMark],
                     Color.White);
 
 

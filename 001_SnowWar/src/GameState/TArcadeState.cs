@@ -39,7 +39,7 @@ namespace SnowWar.GameState
         TAITeamController mAITeamController;
         TGUIManager mGUIManager;
         TPauseMenu mPauseMenu;
-        TGameStatus mGameStatus = TGameStatus.Preparing;
+        TGameStatus mGameStatus = TGameStatus.None;
         float mStateDuration;
         bool mStateFlag;
         TFunction[] mStateTransitionFunctions;
@@ -65,7 +65,7 @@ namespace SnowWar.GameState
             mGameWorld = gameWorld;
             mLevel = level;
             // Both tables are indexed by (int)TGameStatus, so the entry order must follow the enum
-            // order Preparing, GetReady, Playing, JustEnded, Ended. Preparing has no handler,
+            // order None, GetReady, Playing, JustEnded, Ended. None (preparing) has no handler,
             // which is why index 0 is null.
             mStateTransitionFunctions =
                 new TFunction[5]
@@ -211,7 +211,7 @@ namespace SnowWar.GameState
                     // The Ended text fades in over the second second of the state, reaching full
                     // opacity at 2 s.
                     float alpha = Math.Min(mStateDuration - 1, 1);
-                    TGUIHelper.DrawImageCentered(spriteBatch, mInGameSkin, TRects.TInGameRectType.CongraturationText, ref TRects.sRect[(int)TRects.TRectType.CongraturationText], new Color(Color.White, alpha));
+                    TGUIHelper.DrawImageCentered(spriteBatch, mInGameSkin, 120, ref TRects.sRect[(int)TRects.TRectType.CongraturationText], new Color(Color.White, alpha));
                     if (mIsBlendStarted)
                     {
                         DrawScoreBoard(spriteBatch);
@@ -220,7 +220,7 @@ namespace SnowWar.GameState
                 else
                 {
                     float alpha = Math.Min(mStateDuration - 1, 1);
-                    TGUIHelper.DrawImageCentered(spriteBatch, mInGameSkin, TRects.TInGameRectType.TryAgainText, ref TRects.sRect[(int)TRects.TRectType.TryAgainText], new Color(Color.White, alpha));
+                    TGUIHelper.DrawImageCentered(spriteBatch, mInGameSkin, 120, ref TRects.sRect[(int)TRects.TRectType.TryAgainText], new Color(Color.White, alpha));
                 }
             }
 
@@ -423,7 +423,7 @@ namespace SnowWar.GameState
                 // board that needs Ended's set-up is never reached this way.
                 if (gameStatus > (int)TGameStatus.JustEnded)
                 {
-                    gameStatus = (int)TGameStatus.Preparing;
+                    gameStatus = (int)TGameStatus.None;
                 }
                 SetGameStatus((TGameStatus)gameStatus);
             }
@@ -607,9 +607,9 @@ namespace SnowWar.GameState
                 mStateUpdateFunctions[(int)mGameStatus](dt);
             }
 
-            // Preparing lasts until the state's entering transition finishes, and only then does
+            // None (preparing) lasts until the state's entering transition finishes, and only then does
             // the countdown to "Fight" begin.
-            if (mGameStatus == TGameStatus.Preparing && !IsGameEntering)
+            if (mGameStatus == TGameStatus.None && !IsGameEntering)
             {
                 SetGameStatus(TGameStatus.GetReady);
             }
@@ -928,7 +928,7 @@ namespace SnowWar.GameState
                 mIsBlendEnded &= TBlendButtonGroup.BlendFloat(ref mBlendValues[0], mBlendValues[0], mTimer, speed);
                 if (mBattleRecord != null)
                 {
-                    for (int i = 0; i < (int)TBattleResultType.Count; ++i)
+                    for (int i = 0; i < (int)TBattleResultType.TypeCount; ++i)
                     {
                         // Slot i + 1 holds battle record i, matching EndBlendValue and the drawing
                         // order.

@@ -217,7 +217,7 @@ namespace SnowWar.GameState
 			sb.Draw(
 				skin,
 				new Vector2(centerX  + numDigit * 17, top),
-				TRects.sRect[(int)TRects.TRectsType.pts],
+				TRects.sRect[(int)TRects.TRectType.Pts],
 				headerTextColor);
 
 			offsetPos = new Vector2(1, 127);
@@ -228,7 +228,7 @@ namespace SnowWar.GameState
 				(int)(scale * 50));
 			sb.Draw(skin,
 				dest,
-				TRects.sRect[(int)TRects.TRectsType.green],
+				TRects.sRect[(int)TRects.TRectType.green],
 				new Color((byte)91, (byte)177, (byte)40));
 
 			// Item name
@@ -247,11 +247,11 @@ namespace SnowWar.GameState
             {
                 name = TStatics.sSkillNames[subType];
             }
-			else if (subType == (int)TItemSubType.Snow)
+			else if (subType == (int)TMiscItemType.Snow)
 			{
 				name = TStatics.sSnowNames[(int)miscType];
 			}
-			else if (subType == (int)TItemSubType.Music)
+			else if (subType == (int)TMiscItemType.Music)
 			{
 				name = TStatics.sMusicNames[(int)miscType];
 			}
@@ -434,7 +434,7 @@ namespace SnowWar.GameState
             sb.Draw(
                 mSkin,
                 pos,
-                TRects.sRect[(int)TRects.TRectsType.pts],
+                TRects.sRect[(int)TRects.TRectType.Pts],
                 Color.White);
 
             TGUIHelper.DrawNumber(
@@ -458,7 +458,7 @@ namespace SnowWar.GameState
 			sb.Draw(
 				mSkin, 
 				pos,
-				TRects.sRect[(int)TRects.TRectsType.home],
+				TRects.sRect[(int)TRects.TRectType.home],
 				Color.White);
 
 			sb.End();
@@ -470,7 +470,7 @@ namespace SnowWar.GameState
 				sb,
 				mTitleSkin,
 				72,
-				ref TRects.sRect[(int)TRects.TRectsType.ItemUnlock],
+				ref TRects.sRect[(int)TRects.TRectType.ItemUnlocked],
 				Color.White);
 
 

@@ -584,13 +584,13 @@ namespace SnowWar.GameState
         }
 
         /// <summary>
-        /// TeamA + mWinTeam picks the banner of the winning team, so the TeamB rect must come right
-        /// after TeamA.
+        /// BlueTeam + mWinTeam picks the banner of the winning team, so the RedTeam rect must come right
+        /// after BlueTeam.
         /// </summary>
         void JustEnded()
         {
             float delay = 2.0f;
-            mGameWorld.Messenger.AddMessage(TRects.TRectType.TeamA + mWinTeam, delay, new Vector2(TStatics.sCenter.X - 800, TStatics.sCenter.Y), new Vector2(TStatics.sVCenter.X, TStatics.sVCenter.Y + 70), 0.5f, 1.0f, 0.0f, 1.0f);
+            mGameWorld.Messenger.AddMessage(TRects.TRectType.BlueTeam + mWinTeam, delay, new Vector2(TStatics.sCenter.X - 800, TStatics.sCenter.Y), new Vector2(TStatics.sVCenter.X, TStatics.sVCenter.Y + 70), 0.5f, 1.0f, 0.0f, 1.0f);
             mGameWorld.Messenger.AddMessage(TRects.TRectType.Winner, delay, new Vector2(TStatics.sCenter.X + 1000, TStatics.sCenter.Y), new Vector2(TStatics.sVCenter.X, TStatics.sVCenter.Y - 70), 0.5f, 1.0f, 0.0f, 1.0f);
             TAudioHelper.PlayCue2D(TAudioHelper.TCue2DType.Win);
             TAudioHelper.PlayCue2D(TAudioHelper.TCue2DType.Clap);

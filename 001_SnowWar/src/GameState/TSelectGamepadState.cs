@@ -243,7 +243,7 @@ namespace SnowWar.GameState
 
             if (mIsCounting)
             {
-                lSpriteBatch.Begin(SpriteBlendMode.Additive);
+                lSpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Additive);
                 DrawCountDownAddictive(lSpriteBatch);
                 lSpriteBatch.End();
 
@@ -390,9 +390,9 @@ namespace SnowWar.GameState
             }
             else
             {
-                // Join choices are shown only while the pad is still in the Submitted state. After
+                // Join choices are shown only while the pad is still in the None state. After
                 // joining, the panel shows just the name.
-                if (TStatics.sParticipationTypes[(int)playerIndex] == TParticipationType.Submitted)
+                if (TStatics.sParticipationTypes[(int)playerIndex] == TParticipationType.None)
                 {
                     lText = "Join with Profile " + '\n' + '\n' +
                             "Join with Random Male Avatar " + '\n' + '\n' +

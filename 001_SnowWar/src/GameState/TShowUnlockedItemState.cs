@@ -160,7 +160,7 @@ namespace SnowWar.GameState
             position.Y = 80f;
             sb.Draw(this.mSkin,
                 new Rectangle(0, (int)position.Y - 4, 1280, 45),
-                TRects.sRect[(int)TRects.TRectName.Avatar_item_bar],
+                TRects.sRect[(int)TRects.TRectType.TextBackground],
                 Color.Black);
 
             TGUIHelper.DrawTextCentered(sb, this.mFont, "Congratulations!", (int)position.Y);
@@ -170,7 +170,7 @@ namespace SnowWar.GameState
                 this.mLastUnlockIndex + 1 < TStatics.sItemUnlocked.Length)
             {
             TGUIHelper.DrawImageCentered(sb, this.mTitleSkin, 220,
-                ref TRects.sRect[(int)TRects.TRectName.Items_unlocked_T],
+                ref TRects.sRect[(int)TRects.TRectType.ItemUnlocked],
                     Color.White);
             }
 
@@ -179,7 +179,7 @@ namespace SnowWar.GameState
             if (this.mUnlockCount == 1)
             {
                 position.Y = 300f;
-                position.X = 640f - TRects.sRects[(int)TRects.TRectName.Avatar_item0][0].Width / 2;
+                position.X = 640f - TRects.sRects[(int)TRects.TRectsType.ItemUnlock][0].Width / 2;
                 // Drawn from mLastUnlockIndex + 1, one past the first index unlocked in the
                 // constructor.
                 int index = this.mLastUnlockIndex+1;
@@ -190,7 +190,7 @@ namespace SnowWar.GameState
             else
             {
                 position.Y = 300f;
-                position.X = 640f - gap - TRects.sRects[(int)TRects.TRectName.Avatar_item0][0].Width;
+                position.X = 640f - gap - TRects.sRects[(int)TRects.TRectsType.ItemUnlock][0].Width;
                 int index = this.mLastUnlockIndex+1;
 
                 if (index < TStatics.sItemUnlocked.Length)

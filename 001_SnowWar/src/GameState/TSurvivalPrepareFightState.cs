@@ -94,7 +94,7 @@ namespace SnowWar.GameState
             
             spriteBatch.Draw(this.mSkin,
                             new Vector2(128f, 590f),
-                            TRects.sRect[(int)TRects.TRectName.Inst_BackImg],
+                            TRects.sRect[(int)TRects.TRectType.InstructionBar],
                             Color.White);
 
             spriteBatch.End();

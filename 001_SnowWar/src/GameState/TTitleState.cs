@@ -481,14 +481,14 @@ namespace SnowWar.GameState
             this.UpdateTitle(dt);
 
             int index = 0;
-            sb.Draw(mLogoSkin, mTitlePositions[index], TRects.sRect[(int)TRects.TRectType.Snow3D],
+            sb.Draw(mLogoSkin, mTitlePositions[index], TRects.sRect[(int)TRects.TRectType.SnowballLogo],
                 Color.White, 0.0f, sTitleCenters[index], 1.0f, SpriteEffects.None, 0.0f);
             ++index;
         }
         private void DrawTitleTopping(SpriteBatch sb,float dt)
         {
             int index = 1;
-            sb.Draw(mLogoSkin, mTitlePositions[index], TRects.sRect[(int)TRects.TRectType.Snow4D],
+            sb.Draw(mLogoSkin, mTitlePositions[index], TRects.sRect[(int)TRects.TRectType.FightLogo],
                 Color.White, 0.0f, sTitleCenters[index], 1.0f, SpriteEffects.None, 0.0f);
             ++index;
             if (mIsTitleBlendingEnded)
@@ -497,12 +497,12 @@ namespace SnowWar.GameState
                 // Pulses the scale between 0.90 and 1.00, with a period of 2π/5, about 1.26
                 // seconds.
                 float scale = 0.95f + (float)Math.Sin((double)mTitleBlendingTimer * 5) * 0.05f;
-                sb.Draw(mLogoSkin, mTitlePositions[index], TRects.sRect[(int)TRects.TRectType.Snow5D],
+                sb.Draw(mLogoSkin, mTitlePositions[index], TRects.sRect[(int)TRects.TRectType.AvatarWave],
                     Color.White, 0.0f, sTitleCenters[index], scale, SpriteEffects.None, 0.0f);
             }
             else
             {
-                sb.Draw(mLogoSkin, mTitlePositions[index], TRects.sRect[(int)TRects.TRectType.Snow5D],
+                sb.Draw(mLogoSkin, mTitlePositions[index], TRects.sRect[(int)TRects.TRectType.AvatarWave],
                     Color.White, 0.0f, sTitleCenters[index], 1.0f, SpriteEffects.None, 0.0f);
             }
         }
@@ -514,7 +514,7 @@ namespace SnowWar.GameState
                 // seconds, about 1.57 seconds. It uses the timer advanced in DrawTitleTopping.
                 float alpha = Math.Abs((float)Math.Sin((double)mTitleBlendingTimer * 2));
                 int index = 0;
-                sb.Draw(mLogoSkin, mTitlePositions[index], TRects.sRect[(int)TRects.TRectType.Logo_Addictive],
+                sb.Draw(mLogoSkin, mTitlePositions[index], TRects.sRect[(int)TRects.TRectType.SnowballLight],
                     new Color(Color.White, alpha), 0.0f, sTitleCenters[index], 1.0f, SpriteEffects.None, 0.0f);
             }
         }
@@ -563,9 +563,9 @@ ref origin, Color.White, fontSize, interval);
 
             for (int i = 0; i < TTitleState.sGameNames.Length; i++)
             {
-                // The box art rectangles must sit consecutively from BOX_BAMBI, one for each entry
+                // The box art rectangles must sit consecutively from AltarOfGems, one for each entry
                 // in sGameNames.
-                Rectangle r = TRects.sRect[(int)TRects.TRectType.BOX_BAMBI + i];
+                Rectangle r = TRects.sRect[(int)TRects.TRectType.AltarOfGems + i];
                 int x = 700 + i * 130;
                 int y = (int)leftTop.Y + 80;
 
@@ -739,7 +739,7 @@ ref origin, Color.White, fontSize, interval);
             sb.End();
             // The glow pass is drawn in its own additive batch, between the base logo and the
             // topping, so it brightens only the logo underneath.
-            sb.Begin(SpriteBlendMode.Additive);
+            sb.Begin(SpriteSortMode.Deferred, BlendState.Additive);
             this.DrawTitleAddictive(sb, dt);
             sb.End();
             sb.Begin();

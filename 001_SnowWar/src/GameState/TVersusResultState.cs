@@ -91,7 +91,7 @@ namespace SnowWar.GameState {
 
             Rectangle[] rects = TRects.sRect;
 
-            TGUIHelper.DrawImageCentered(spriteBatch, mTitleSkin, TTextures.TitleResult, ref rects[((int)TRects.TRectType.ResultTitle)], Color.White);
+            TGUIHelper.DrawImageCentered(spriteBatch, mTitleSkin, 72, ref rects[((int)TRects.TRectType.ResultTitle)], Color.White);
 
             spriteBatch.End();
             spriteBatch.Begin();

@@ -357,7 +357,7 @@ namespace SnowWar.GameState
                 1f, 0.7f);
 
             string playerText = "---";
-            if (Game.TStatics.sParticipationTypes[playerIndex] != Game.TParticipationType.Disable)
+            if (Game.TStatics.sParticipationTypes[playerIndex] != Game.TParticipationType.None)
             {
                 playerText = "Player " + (playerIndex + 1).ToString(System.Globalization.CultureInfo.InvariantCulture.NumberFormat);
             }
@@ -366,7 +366,7 @@ namespace SnowWar.GameState
             Game.TGUIHelper.DrawTextCentered(spriteBatch, mFont, playerText, ref basePosition2,
                 ref Game.TStatics.sPlayerColors[playerIndex]);
 
-            if (Game.TStatics.sParticipationTypes[playerIndex] != Game.TParticipationType.Disable)
+            if (Game.TStatics.sParticipationTypes[playerIndex] != Game.TParticipationType.None)
             {
                 int teamNameSpace = 40;
                 Rectangle teamRect = new Rectangle((int)position.X,
@@ -546,7 +546,7 @@ namespace SnowWar.GameState
             int teamIndex = -1;
             for (int index = 0; index < Game.TStatics.sParticipationTypes.Length; index++)
             {
-                if (Game.TStatics.sParticipationTypes[index] != Game.TParticipationType.Disable)
+                if (Game.TStatics.sParticipationTypes[index] != Game.TParticipationType.None)
                 {
                     teamIndex = index; break;
                 }
@@ -556,7 +556,7 @@ namespace SnowWar.GameState
             {
                 for (int index = 0; index < Game.TStatics.sTeams.Length; index++)
                 {
-                    if (Game.TStatics.sParticipationTypes[index] != Game.TParticipationType.Disable
+                    if (Game.TStatics.sParticipationTypes[index] != Game.TParticipationType.None
                         && Game.TStatics.sTeams[index] != Game.TStatics.sTeams[teamIndex])
                     {
                         return false;
@@ -572,7 +572,7 @@ namespace SnowWar.GameState
         }
         private void ToggleTeam()
         {
-            if (Game.TStatics.sParticipationTypes[mCurrentFocusIndex] != Game.TParticipationType.Disable)
+            if (Game.TStatics.sParticipationTypes[mCurrentFocusIndex] != Game.TParticipationType.None)
             {
                 Game.TStatics.sTeams[mCurrentFocusIndex] =
                     Game.TStatics.sTeams[mCurrentFocusIndex] == 0 ? 1 : 0;

@@ -66,7 +66,7 @@ namespace SnowWar.GameState
             mGameWorld = gameWorld;
 
             // Both tables are indexed by (int)TGameStatus. Entry order must follow the enum, with
-            // null at the Idle slot. An enum value outside the table throws in SetGameStatus and
+            // null at the None slot. An enum value outside the table throws in SetGameStatus and
             // UpdateGame.
             mStateTransitionFunctions = new TFunction[]
             {
@@ -513,7 +513,7 @@ namespace SnowWar.GameState
 
             // This check runs after the Idle update slot, which is empty. The countdown starts on
             // the first frame after the state stops entering.
-            if (mGameStatus == TGameStatus.Idle && IsGameEntering == false)
+            if (mGameStatus == TGameStatus.None && IsGameEntering == false)
             {
                 SetGameStatus(TGameStatus.GetReady);
             }
@@ -584,9 +584,9 @@ namespace SnowWar.GameState
         {
             float duration = 2f;
 
-            // The win banner is chosen by offset from P0Win, which assumes P1Win directly follows
-            // P0Win in the enum.
-            mGameWorld.Messenger.AddMessage((TRects.TRectType)((int)TRects.TRectType.P0Win + mWinTeam), duration,
+            // The win banner is chosen by offset from BlueTeam, which assumes RedTeam directly follows
+            // BlueTeam in the enum.
+            mGameWorld.Messenger.AddMessage((TRects.TRectType)((int)TRects.TRectType.BlueTeam + mWinTeam), duration,
                 new Vector2(TStatics.sCenter.X - 800, TStatics.sCenter.Y), new Vector2(TStatics.sVCenter.X, TStatics.sVCenter.Y + 70f), 0.5f, 1.0f, 0f, 1f);
             mGameWorld.Messenger.AddMessage(TRects.TRectType.Winner, duration,
                 new Vector2(TStatics.sCenter.X + 1000, TStatics.sCenter.Y), new Vector2(TStatics.sVCenter.X, TStatics.sVCenter.Y - 70f), 0.5f, 1.0f, 0f, 1f);

@@ -307,15 +307,15 @@ namespace SnowWar.GameState
             }
             if (snowType != mSnowType)
             {
-                // Stepping down past Empty jumps to Prime, and stepping up to Max wraps to Empty.
-                // Max itself is never applied.
-                if (mSnowType < (int)TSnowEffectorType.Empty)
+                // Stepping down past None jumps to the last type, and stepping up to TypeCount wraps to None.
+                // TypeCount itself is never applied.
+                if (mSnowType < (int)TSnowEffectorType.None)
                 {
-                    mSnowType = (int)TSnowEffectorType.Prime;
+                    mSnowType = (int)TSnowEffectorType.TypeCount - 1;
                 }
-                else if (mSnowType >= (int)TSnowEffectorType.Max)
+                else if (mSnowType >= (int)TSnowEffectorType.TypeCount)
                 {
-                    mSnowType = (int)TSnowEffectorType.Empty;
+                    mSnowType = (int)TSnowEffectorType.None;
                 }
 
                 mGameWorld.SnowEffector.SetSnowType((TSnowEffectorType)mSnowType);
