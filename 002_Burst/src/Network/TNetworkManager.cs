@@ -130,49 +130,52 @@ namespace Burst.Network
 
         private void EndOperations()
         {
-            IAsyncResult result = mHostResult;
-            if (result != null && result.IsCompleted)
+            IAsyncResult result;
+            if (TakeCompleted(ref mHostResult, out result))
             {
-                mHostResult = null;
-                try
-                {
-                    mSession = NetworkSession.EndCreate(result);
-                }
-                catch (InvalidOperationException)
-                {
-                    mSession = null;
-                }
+                mSession = EndOperation(NetworkSession.EndCreate, result);
                 HostGameEndEvent?.Invoke(result);
             }
 
-            result = mFindResult;
-            if (result != null && result.IsCompleted)
+            if (TakeCompleted(ref mFindResult, out result))
             {
-                mFindResult = null;
-                try
-                {
-                    mAvailableSessions = NetworkSession.EndFind(result);
-                }
-                catch (InvalidOperationException)
-                {
-                    mAvailableSessions = null;
-                }
+                mAvailableSessions = EndOperation(NetworkSession.EndFind, result);
                 FindGameEndEvent?.Invoke(result);
             }
 
-            result = mJoinResult;
-            if (result != null && result.IsCompleted)
+            if (TakeCompleted(ref mJoinResult, out result))
             {
-                mJoinResult = null;
-                try
-                {
-                    mSession = NetworkSession.EndJoin(result);
-                }
-                catch (InvalidOperationException)
-                {
-                    mSession = null;
-                }
+                mSession = EndOperation(NetworkSession.EndJoin, result);
                 JoinGameEndEvent?.Invoke(result);
+            }
+        }
+
+        /// <summary>
+        /// Takes a completed operation out of its pending field.
+        /// </summary>
+        private static bool TakeCompleted(ref IAsyncResult pending, out IAsyncResult result)
+        {
+            result = pending;
+            if (result == null || !result.IsCompleted)
+            {
+                return false;
+            }
+            pending = null;
+            return true;
+        }
+
+        /// <summary>
+        /// The operation's result, or null when it failed.
+        /// </summary>
+        private static T EndOperation<T>(Func<IAsyncResult, T> end, IAsyncResult result) where T : class
+        {
+            try
+            {
+                return end(result);
+            }
+            catch (InvalidOperationException)
+            {
+                return null;
             }
         }
 
