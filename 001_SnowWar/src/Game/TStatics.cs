@@ -15,6 +15,14 @@ namespace SnowWar.Game
     /// </summary>
     internal class TStatics
     {
+        /// <summary>
+        /// Tracks with a fixed use, as indices into sMusicPath.
+        /// </summary>
+        public enum TMusicType
+        {
+            Title = 0,
+        }
+
         public static float sGravity = -9.8f;
         public static float sMaxScore = 999999999f;
         public static float sCharacterRadius = 0.45f;
