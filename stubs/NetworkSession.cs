@@ -158,14 +158,6 @@ namespace Microsoft.Xna.Framework.Net
         /// Packets reach every gamer of this process at once.
         /// </summary>
         public TimeSpan RoundtripTime { get { return TimeSpan.Zero; } }
-
-        /// <summary>
-        /// Every gamer is signed in on this process, so its own profile is at hand.
-        /// </summary>
-        public override GamerProfile GetProfile()
-        {
-            return mMember.mSignedInGamer.GetProfile();
-        }
     }
 
     public class LocalNetworkGamer : NetworkGamer

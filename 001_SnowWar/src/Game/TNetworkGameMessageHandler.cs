@@ -539,7 +539,7 @@ namespace SnowWar.Game
                 {
                     // In lobby, randome change some avatar animaton.
                     TStatics.SetAvatarAnimation(TStatics.sAvatarEntities[gamerIndex],
-                        THelper.sRandom.Next((int)TAnimation.ToL_HB01, (int)TAnimation.ToL_TD01 + 1));
+                        THelper.sRandom.Next((int)TAnimationState.Win_B, (int)TAnimationState.ArcadeWin_D + 1));
                 }
             }
         }
@@ -768,7 +768,7 @@ namespace SnowWar.Game
                 int animationIndex = packetReader.ReadInt32();
 
                 if (index >= 0 && index < TStatics.sTeams.Length
-                    && animationIndex >= 0 && animationIndex < (int)TAnimation.Count)
+                    && animationIndex >= 0 && animationIndex < (int)TAnimationState.TypeCount)
                 {
                     TStatics.SetAvatarAnimation(TStatics.sAvatarEntities[index], animationIndex);
                 }

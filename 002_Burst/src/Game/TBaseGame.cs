@@ -78,6 +78,8 @@ namespace Burst.Game
         {
             mInputManager = new TInputManager(this);
             mStorageDeviceManager = new TStorageDeviceManager();
+            // Tracks repeat unless a state turns it off (the screensaver plays a list).
+            MediaPlayer.IsRepeating = true;
 
             base.Initialize();
         }
