@@ -73,7 +73,7 @@ namespace SnowWar.Game
             {
                 mBillboardSystem.BillboardTexture = baseGame.Content.Load<Texture2D>("Texture/Particle/Footprint_R");
             }
-            mBillboardSystem.AlignMode = TAlignMode.XZFace;
+            mBillboardSystem.AlignMode = TAlignMode.NormalAlign;
             // Standard alpha blending is used so the fading alpha set in Update shows.
             mBillboardSystem.SrcBlend = Blend.SourceAlpha;
             mBillboardSystem.DestBlend = Blend.InverseSourceAlpha;

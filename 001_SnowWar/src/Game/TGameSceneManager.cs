@@ -250,7 +250,7 @@ namespace SnowWar.Game
             // A template emitter that is never added itself; the 50 copies below share its
             // settings.
             TParticleEmitter emitter = new TParticleEmitter(new Vector3(0.0f, 50.0f, 0.0f));
-            emitter.EmitMode = TEmitMode.Point;
+            emitter.EmitMode = TEmitMode.PointMode;
             emitter.IsEnabled = true;
             emitter.EmitCount = 1;
             emitter.Size1 = 10.0f;

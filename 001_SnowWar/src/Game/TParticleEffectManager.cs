@@ -75,7 +75,7 @@ namespace SnowWar.Game
             TBillboardSystem bs = new TBillboardSystem(mGraphicsDevice, mContentManager, 20);
             mBillboardSystems[0] = bs;
             bs.BillboardTexture = mContentManager.Load<Texture2D>("Texture/ASW_icons_export");
-            bs.AlignMode = TAlignMode.Screen;
+            bs.AlignMode = TAlignMode.ViewAilgn;
             bs.SrcBlend = Blend.SourceAlpha;
             bs.DestBlend = Blend.InverseSourceAlpha;
             bs.TextureCount = new Point(4, 7);
@@ -84,7 +84,7 @@ namespace SnowWar.Game
             bs = new TBillboardSystem(mGraphicsDevice, mContentManager, 80);
             mBillboardSystems[1] = bs;
             bs.BillboardTexture = mContentManager.Load<Texture2D>("Texture/Shadow");
-            bs.AlignMode = TAlignMode.Axis;
+            bs.AlignMode = TAlignMode.NormalAlign;
             bs.SrcBlend = Blend.SourceAlpha;
             bs.DestBlend = Blend.InverseSourceAlpha;
 
@@ -264,7 +264,7 @@ namespace SnowWar.Game
             emitter = new TParticleEmitter(new Vector3(0.0f, 2.0f, 0.0f));
             ps.AddEmitter(emitter);
             mEmitters[7] = emitter;
-            emitter.EmitMode = TEmitMode.Planner;
+            emitter.EmitMode = TEmitMode.DiskMode;
             emitter.IsFadeOut = true;
             emitter.FadeOutExpandFactor = 0.2f;
 

@@ -104,7 +104,7 @@ namespace SnowWar.Game
 
             mEmitters[(int)TSnowEffectorType.Ball] = emitter;
 
-            emitter.EmitMode = TEmitMode.InSphere;
+            emitter.EmitMode = TEmitMode.SphereMode;
             emitter.IsFadeOut = true;
             emitter.FadeOutExpandFactor = -0.1f;
             emitter.FadeOutFactor = 0.01f;

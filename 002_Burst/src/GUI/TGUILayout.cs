@@ -21,7 +21,9 @@ namespace Burst.GUI
         public enum TTextEffect
         {
             None,
-            BlackOutline
+            BlackOutline,
+            Shadowed,
+            ThinOutline
         }
 
         public delegate void TLayoutEvent( TDirection direction );
@@ -163,6 +165,16 @@ namespace Burst.GUI
                 if (mTextEffects[i] == TTextEffect.BlackOutline)
                 {
                     TGUIManager.DrawStringWithOutline(spriteBatch, spriteFont, mTexts[i], ref position, mTextColors[i], mOutlineOffset);
+                }
+                else if (mTextEffects[i] == TTextEffect.ThinOutline)
+                {
+                    TGUIManager.DrawStringWithOutline(spriteBatch, spriteFont, mTexts[i], ref position, mTextColors[i], 1.0f);
+                }
+                else if (mTextEffects[i] == TTextEffect.Shadowed)
+                {
+                    // A black copy 2 pixels down and right, with the caption's alpha.
+                    spriteBatch.DrawString(spriteFont, mTexts[i], position + new Vector2(2.0f, 2.0f), new Color((byte)0, (byte)0, (byte)0, mTextColors[i].A));
+                    spriteBatch.DrawString(spriteFont, mTexts[i], position, mTextColors[i]);
                 }
                 else
                 {

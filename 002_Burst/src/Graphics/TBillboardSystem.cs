@@ -36,8 +36,8 @@ namespace Burst.Graphics
             // Capacity must be set before anything is drawn, since it sizes the vertex array.
             SetCapacity(50);
 
-            mVertexDeclration = new VertexDeclaration(mGraphicsDevice, TBillboardParticleBase.VertexElements);
-            mEffect = mContentManager.Load<Effect>("Effect//Billboard").Clone(mGraphicsDevice);
+            mVertexDeclration = new VertexDeclaration(TBillboardParticleBase.VertexElements);
+            mEffect = mContentManager.Load<Effect>("Effect//Billboard").Clone();
             // Goes through the property so the effect parameter matches the field.
             IsTrailMode = false;
         }
@@ -47,8 +47,8 @@ namespace Burst.Graphics
         {
             SetCapacity(capacity);
 
-            mVertexDeclration = new VertexDeclaration(mGraphicsDevice, TBillboardParticleBase.VertexElements);
-            mEffect = mContentManager.Load<Effect>("Effect//Billboard").Clone(mGraphicsDevice);
+            mVertexDeclration = new VertexDeclaration(TBillboardParticleBase.VertexElements);
+            mEffect = mContentManager.Load<Effect>("Effect//Billboard").Clone();
             IsTrailMode = false;
         }
         #endregion Constructors 
@@ -88,41 +88,32 @@ namespace Burst.Graphics
             if (mActiveBillboardCount < 1)
                 return;
 
-            mGraphicsDevice.VertexDeclaration = mVertexDeclration;
-
             mEffect.Parameters["View"].SetValue(view);
             mEffect.Parameters["Projection"].SetValue(projection);
             mEffect.Parameters["LightDirection"].SetValue(TRenderManager.sSunDirection);
             mEffect.Parameters["LightColor"].SetValue(TRenderManager.sSunColor.ToVector3());
 
-            mGraphicsDevice.RenderState.AlphaBlendEnable = true;
-            mGraphicsDevice.RenderState.SourceBlend = mSourceBlend;
-            mGraphicsDevice.RenderState.DestinationBlend = mDestinationBlend;
-            mGraphicsDevice.RenderState.AlphaTestEnable = false;
-            mGraphicsDevice.RenderState.DepthBufferEnable = true;
+            // Blending from mSourceBlend and mDestinationBlend.
+            mGraphicsDevice.BlendState = GetBlendState();
             // Depth is tested but not written, so overlapping translucent sprites do not hide each
             // other.
-            mGraphicsDevice.RenderState.DepthBufferWriteEnable = false;
-            mGraphicsDevice.RenderState.CullMode = CullMode.None;
+            mGraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
+            mGraphicsDevice.RasterizerState = RasterizerState.CullNone;
 
-            mEffect.Begin();
             for (int i = 0; i < mEffect.CurrentTechnique.Passes.Count; ++i)
             {
                 EffectPass pass = mEffect.CurrentTechnique.Passes[i];
-                pass.Begin();
+                pass.Apply();
                 // Two triangles per billboard: for example 10 active billboards give 20 primitives
                 // from 60 vertices.
-                mGraphicsDevice.DrawUserPrimitives(PrimitiveType.TriangleList, mBaseBillboards, 0, mActiveBillboardCount * 2);
-                pass.End();
+                mGraphicsDevice.DrawUserPrimitives(PrimitiveType.TriangleList, mBaseBillboards, 0, mActiveBillboardCount * 2, mVertexDeclration);
             }
 
-            mEffect.End();
-
-            // Afterwards the device is put back to blending off and counter-clockwise culling, not
-            // to whatever state it had before.
-            mGraphicsDevice.RenderState.AlphaBlendEnable = false;
-            mGraphicsDevice.RenderState.AlphaTestEnable = false;
-            mGraphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
+            // Afterwards the device is put back to blending off, depth writes on and
+            // counter-clockwise culling, not to whatever state it had before.
+            mGraphicsDevice.BlendState = BlendState.Opaque;
+            mGraphicsDevice.DepthStencilState = DepthStencilState.Default;
+            mGraphicsDevice.RasterizerState = RasterizerState.CullCounterClockwise;
         }
 
         public TBillboard AddBillboard(ref Vector3 position, ref Vector2 size)
@@ -232,6 +223,11 @@ namespace Burst.Graphics
 
         public static readonly string[] sTechniqueNames = { "Billboard", "NormalAlignedBillboard" };
 
+        /// <summary>
+        /// Corner of each of a billboard's six vertices (two triangles), 0 or 1 on each axis.
+        /// </summary>
+        public static readonly Vector2[] sBillboardTexcoords = { new Vector2(0, 0), new Vector2(1, 0), new Vector2(1, 1), new Vector2(0, 0), new Vector2(1, 1), new Vector2(0, 1) };
+
 
         /// <summary>
         /// Index is the position in the live list, which shifts after removals, not the billboard's
@@ -306,8 +302,8 @@ namespace Burst.Graphics
                         mBaseBillboards[elementIndex].mNormalAndRotation = mBillboards[i].mNormalAndRotation;
                         mBaseBillboards[elementIndex].mTexCoordAndSize.Z = mBillboards[i].mSize.X;
                         mBaseBillboards[elementIndex].mTexCoordAndSize.W = mBillboards[i].mSize.Y;
-                        mBaseBillboards[elementIndex].mTexCoordAndSize.X = TBillboardParticleSystem.sBillboardTexcoords[j].X;
-                        mBaseBillboards[elementIndex].mTexCoordAndSize.Y = TBillboardParticleSystem.sBillboardTexcoords[j].Y;
+                        mBaseBillboards[elementIndex].mTexCoordAndSize.X = sBillboardTexcoords[j].X;
+                        mBaseBillboards[elementIndex].mTexCoordAndSize.Y = sBillboardTexcoords[j].Y;
                         mBaseBillboards[elementIndex].mTextureIndex = mBillboards[i].mTextureIndex;
                     }
 

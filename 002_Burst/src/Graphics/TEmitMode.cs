@@ -15,7 +15,9 @@ namespace Burst.Graphics
         SphereMode,
         DiskMode,
         RingMode,
-        RingSpreadMode
+        RingSpreadMode,
+        // A burst from the point, each particle flying outward as far as its radius.
+        Explode
 
     }
 }
