@@ -84,7 +84,7 @@ namespace Burst.GUI
         public TGUIManager(TBaseGame baseGame)
         {
             mBaseGame = baseGame;
-            mSpriteBatch = new SpriteBatch(baseGame.GraphicsDevice);
+            mSpriteBatch = baseGame.SpriteBatch;
         }
         #endregion
 
@@ -423,9 +423,12 @@ namespace Burst.GUI
         #endregion
 
         #region IDisposable
+        /// <summary>
+        /// The sprite batch is the game's; only the layouts are let go.
+        /// </summary>
         public void Dispose()
         {
-            mSpriteBatch.Dispose();
+            ClearLayout();
         }
         #endregion
     }
