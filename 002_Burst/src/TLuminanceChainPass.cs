@@ -84,7 +84,7 @@ namespace Burst
                 {
                     // SurfaceFormat.Single keeps the luminance as one float per pixel, so bright
                     // values are not clamped.
-                    mLuminanceChain[i] = new RenderTarget2D(mRenderManager.GraphicsDevice, idim, idim, 1, SurfaceFormat.Single);
+                    mLuminanceChain[i] = new RenderTarget2D(mRenderManager.GraphicsDevice, idim, idim, false, SurfaceFormat.Single, DepthFormat.None);
 
                     // Integer division by three walks the sides back down from the power of three
                     // found above.
@@ -113,7 +113,7 @@ namespace Burst
 
                 // Shader index 0 converts colour to luminance while writing the first and largest
                 // level.
-                mGraphicsDevice.SetRenderTarget(0, mLuminanceChain[0]);
+                mGraphicsDevice.SetRenderTarget(mLuminanceChain[0]);
 
                 GetTargetDimensions(mLuminanceChain[0], out mTargetDimensions);
 
@@ -125,7 +125,7 @@ namespace Burst
                 // before GetTexture is called.
                 Render();
 
-                mGraphicsDevice.SetRenderTarget(0, null);
+                mGraphicsDevice.SetRenderTarget(null);
 
                 // continue sampling down
                 SetShaderIndex(1);
@@ -138,38 +138,38 @@ namespace Burst
 
                     mEffectParameters[(int)TParam.TargetDimension].SetValue(mTargetDimensions);
 
-                    mGraphicsDevice.SetRenderTarget(0, mLuminanceChain[i]);
+                    mGraphicsDevice.SetRenderTarget(mLuminanceChain[i]);
 
-                    SetSourceTexture(mLuminanceChain[i - 1].GetTexture());
+                    SetSourceTexture(mLuminanceChain[i - 1]);
 
                     mGraphicsDevice.Clear(Color.Black);
 
                     Render();
 
-                    mGraphicsDevice.SetRenderTarget(0, null);
+                    mGraphicsDevice.SetRenderTarget(null);
                 }
 
                 // adapt to luminance texture stored in renderTarget
                 if (mLastLuminance == null)
                 {
-                    mGraphicsDevice.SetRenderTarget(0, renderTarget);
+                    mGraphicsDevice.SetRenderTarget(renderTarget);
 
                     GetTargetDimensions(renderTarget, out mTargetDimensions);
 
                     mEffectParameters[(int)TParam.TargetDimension].SetValue(mTargetDimensions);
 
-                    SetSourceTexture(mLuminanceChain[mLuminanceChain.Length - 1].GetTexture());
+                    SetSourceTexture(mLuminanceChain[mLuminanceChain.Length - 1]);
 
                     mGraphicsDevice.Clear(Color.Black);
 
                     Render();
 
-                    mGraphicsDevice.SetRenderTarget(0, null);
+                    mGraphicsDevice.SetRenderTarget(null);
 
                 }
                 else
                 {
-                    mGraphicsDevice.SetRenderTarget(0, renderTarget);
+                    mGraphicsDevice.SetRenderTarget(renderTarget);
 
                     GetTargetDimensions(renderTarget, out mTargetDimensions);
 
@@ -180,7 +180,7 @@ namespace Burst
 
                     mEffectParameters[(int)TParam.TargetDimension].SetValue(mTargetDimensions);
 
-                    SetSourceTexture(mLuminanceChain[mLuminanceChain.Length - 1].GetTexture());
+                    SetSourceTexture(mLuminanceChain[mLuminanceChain.Length - 1]);
 
                     mEffectParameters[(int)TParam.LastLuminanceTexture].SetValue(mLastLuminance);
 
@@ -188,13 +188,13 @@ namespace Burst
 
                     Render();
 
-                    mGraphicsDevice.SetRenderTarget(0, null);
+                    mGraphicsDevice.SetRenderTarget(null);
                     
                 }
 
 
                 // The next frame adapts from this frame's result.
-                mLastLuminance = renderTarget.GetTexture();
+                mLastLuminance = renderTarget;
             }
 
             /// <summary>

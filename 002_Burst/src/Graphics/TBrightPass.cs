@@ -53,7 +53,7 @@ namespace Burst.Graphics
             set { mEffectParameters[(int)TParam.Exposure].SetValue(value); }
         }
 
-        public float Threshold
+        public float BrightnessThreshold
         {
             get { return mEffectParameters[(int)TParam.Threshold].GetValueSingle(); }
             set { mEffectParameters[(int)TParam.Threshold].SetValue(value); }
@@ -113,12 +113,12 @@ namespace Burst.Graphics
 
             // The target is cleared to black before drawing and unbound afterwards, so later
             // passes draw to the back buffer.
-            mGraphicsDevice.SetRenderTarget(0, renderTarget);
+            mGraphicsDevice.SetRenderTarget(renderTarget);
             mGraphicsDevice.Clear(Color.Black);
 
             Render();
 
-            mGraphicsDevice.SetRenderTarget(0, null);
+            mGraphicsDevice.SetRenderTarget(null);
         }
 
 

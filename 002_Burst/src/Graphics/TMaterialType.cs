@@ -12,6 +12,9 @@ namespace Burst.Graphics
         Opaque,
         Alpha,
         Emissive,
+        Normal,
+        Specular,
+        Tinted,
         TypeCount
     }
 }

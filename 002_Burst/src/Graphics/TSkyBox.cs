@@ -122,6 +122,11 @@ namespace Burst.Graphics
 
             mEffect.Parameters["EyePosition"].SetValue(cameraPosition);
 
+            // The camera is inside the box, and the box must not hide what is drawn after it.
+            GraphicsDevice device = mEffect.GraphicsDevice;
+            device.RasterizerState = RasterizerState.CullNone;
+            device.DepthStencilState = DepthStencilState.DepthRead;
+
             // Every mesh is drawn once per pass of the current technique, so a two-pass technique
             // draws the whole box twice.
             for (int i = 0; i < mEffect.CurrentTechnique.Passes.Count; i++)
