@@ -177,6 +177,7 @@ namespace Burst.Game
         {
             mSceneManager.Clear();
             mLineManager.Clear();
+            mMaterialManager.Clear();
             mWorldManager = null;
         }
 
