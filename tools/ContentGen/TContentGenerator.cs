@@ -93,7 +93,7 @@ namespace ContentGen
             for (int i = 1; i <= 8; i++)
                 WriteTexture("Texture/HowToPlay/ASW_HowToPlay_" + i, 800, 450, 0x2E4A70);
             foreach (string p in sParticles)
-                WriteTexture("Texture/Particle/" + p, 64, 64, p.StartsWith("Footprint") ? 0x8090A0u : 0xF0F4FFu);
+                WriteTexture("Texture/Particle/" + p, 64, 64, p.StartsWith("Footprint") ? 0x8090A0u : 0x505868u);
             WriteTextureCube("SkyBox/night1", 16, 0x0A1030);
 
             byte[] ttf = File.ReadAllBytes(sFontFile);
