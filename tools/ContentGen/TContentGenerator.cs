@@ -35,7 +35,7 @@ namespace ContentGen
             ("Texture/AvatarSnowWar_GUI_export", 1024, 1024, 0xC9D6E8),
             ("Texture/AvatarSnowWar_inGame_export", 1024, 1024, 0xDDE3C8),
             ("Texture/AvatarSnowWar_logo", 1024, 1024, 0xF4F8FF),
-            ("Texture/jalrevel_logo", 270, 90, 0xFFFFFF),
+            ("Texture/jalrevel_logo", 270, 90, 0x3060A0),
             ("Texture/ring", 128, 128, 0xFFFFFF),
             ("Texture/Ring", 128, 128, 0xFFFFFF),
             ("Texture/Shadow", 64, 64, 0x404050),
