@@ -12,14 +12,18 @@ using Xunit;
 
 namespace SnowWar.Tests
 {
+    [Collection("Game")]
     public class SaveAndSignInTests : IDisposable
     {
+        private readonly TGameFixture mFixture;
+
         private readonly string mPreviousRoot = StorageDevice.RootDirectory;
 
         private readonly string mRoot = Path.Combine(Path.GetTempPath(), "SnowWarTests-" + Guid.NewGuid().ToString("N"));
 
-        public SaveAndSignInTests()
+        public SaveAndSignInTests(TGameFixture fixture)
         {
+            mFixture = fixture;
             StorageDevice.RootDirectory = mRoot;
         }
 
@@ -116,97 +120,49 @@ namespace SnowWar.Tests
             Assert.True(Burst.System.THelper.IsControllerSignedIn(PlayerIndex.One));
         }
 
+        /// <summary>
+        /// Key events are pushed into SDL's queue, where the window's own keys would arrive; the
+        /// game (idle, reading no keys) sees them through its own input manager.
+        /// </summary>
         [Fact]
         public void KeysReachPadOneOnTheKeyboardsFrame()
         {
-            using (TPadGame lGame = new TPadGame())
-            {
-                lGame.Run();
+            // The pad is attached as the program builds its game, so it is there from the start.
+            Assert.True(mFixture.IsPadOneConnectedAtFirstFrame);
 
-                Assert.True(lGame.IsConnectedAtFirstFrame);
-                Assert.True(lGame.IsAPressedWithSpace);
-                Assert.True(lGame.IsUpHeldWithI);
-            }
+            bool lIsAPressedWithSpace = false;
+            PushKey(true, 44, ' ');
+            Assert.True(mFixture.WaitUntil(game =>
+            {
+                lIsAPressedWithSpace = game.InputManager.HasButtonPressed(PlayerIndex.One, Buttons.A);
+                return game.InputManager.HasKeyPressed(Keys.Space);
+            }, 60));
+            Assert.True(lIsAPressedWithSpace);
+
+            PushKey(false, 44, ' ');
+            PushKey(true, 12, 'i');
+            Assert.True(mFixture.WaitUntil(game => game.InputManager.HasKeyPressed(Keys.I), 60));
+            mFixture.WaitFrames(5);
+            Assert.True(mFixture.Invoke(game =>
+            {
+                GamePadState lState = game.InputManager.GetGamePadState(0);
+                return lState.ThumbSticks.Left.Y > 0.9f && lState.DPad.Up == ButtonState.Pressed
+                    && game.InputManager.IsButtonDown(PlayerIndex.One, Buttons.DPadUp);
+            }));
+            PushKey(false, 12, 'i');
         }
 
-        /// <summary>
-        /// Built as the program builds its game, so the virtual pad is attached in the constructor.
-        /// Key events are pushed into SDL's queue, where the window's own keys would arrive.
-        /// </summary>
-        private sealed class TPadGame : Microsoft.Xna.Framework.Game
+        [DllImport("libSDL2-2.0.so.0")]
+        private static extern int SDL_PushEvent(byte[] sdlEvent);
+
+        private static void PushKey(bool isDown, int scancode, int keyCode)
         {
-            public bool IsConnectedAtFirstFrame { get; private set; }
-
-            public bool IsAPressedWithSpace { get; private set; }
-
-            public bool IsUpHeldWithI { get; private set; }
-
-            private TInputManager mInputManager;
-            private int mStep;
-            private int mFrame;
-
-            public TPadGame()
-            {
-                new GraphicsDeviceManager(this);
-                Components.Add(new GamerServicesComponent(this));
-            }
-
-            [DllImport("libSDL2-2.0.so.0")]
-            private static extern int SDL_PushEvent(byte[] sdlEvent);
-
-            private static void PushKey(bool isDown, int scancode, int keyCode)
-            {
-                byte[] lEvent = new byte[56];
-                BitConverter.GetBytes(isDown ? 0x300 : 0x301).CopyTo(lEvent, 0);
-                lEvent[12] = (byte)(isDown ? 1 : 0);
-                BitConverter.GetBytes(scancode).CopyTo(lEvent, 16);
-                BitConverter.GetBytes(keyCode).CopyTo(lEvent, 20);
-                SDL_PushEvent(lEvent);
-            }
-
-            protected override void Initialize()
-            {
-                mInputManager = new TInputManager();
-                base.Initialize();
-            }
-
-            protected override void Update(GameTime gameTime)
-            {
-                mInputManager.Update();
-                ++mFrame;
-                if (mStep == 0)
-                {
-                    IsConnectedAtFirstFrame = mInputManager.IsGamePadConnected(PlayerIndex.One);
-                    PushKey(true, 44, ' ');
-                    mStep = 1;
-                }
-                else if (mStep == 1 && mInputManager.HasKeyPressed(Keys.Space))
-                {
-                    IsAPressedWithSpace = mInputManager.HasButtonPressed(PlayerIndex.One, Buttons.A);
-                    PushKey(false, 44, ' ');
-                    PushKey(true, 12, 'i');
-                    mStep = 2;
-                }
-                else if (mStep == 2 && mInputManager.HasKeyPressed(Keys.I))
-                {
-                    mStep = 3;
-                    mFrame = 0;
-                }
-                else if (mStep == 3 && mFrame == 5)
-                {
-                    GamePadState lState = mInputManager.GetGamePadState(0);
-                    IsUpHeldWithI = lState.ThumbSticks.Left.Y > 0.9f && lState.DPad.Up == ButtonState.Pressed
-                        && mInputManager.IsButtonDown(PlayerIndex.One, Buttons.DPadUp);
-                    PushKey(false, 12, 'i');
-                    Exit();
-                }
-
-                if (mFrame > 600)
-                {
-                    Exit();
-                }
-                base.Update(gameTime);
-            }
+            byte[] lEvent = new byte[56];
+            BitConverter.GetBytes(isDown ? 0x300 : 0x301).CopyTo(lEvent, 0);
+            lEvent[12] = (byte)(isDown ? 1 : 0);
+            BitConverter.GetBytes(scancode).CopyTo(lEvent, 16);
+            BitConverter.GetBytes(keyCode).CopyTo(lEvent, 20);
+            SDL_PushEvent(lEvent);
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Burst.Game;
 using Burst.Graphics;
 using Burst.Scene;
 using Xunit;
@@ -10,30 +9,16 @@ using Xunit;
 namespace SnowWar.Tests
 {
     /// <summary>
-    /// One game with a graphics device for the scene and render tests (run under Xvfb).
+    /// Uses the shared game's graphics device and managers on its thread (run under Xvfb).
     /// </summary>
-    public class TSceneAndRenderFixture : IDisposable
+    [Collection("Game")]
+    public class SceneAndRenderTests
     {
-        public TBaseGame Game = new TBaseGame();
+        private readonly TGameFixture mFixture;
 
-        public TSceneAndRenderFixture()
+        public SceneAndRenderTests(TGameFixture fixture)
         {
-            Game.RunOneFrame();
-        }
-
-        public void Dispose()
-        {
-            Game.Dispose();
-        }
-    }
-
-    public class SceneAndRenderTests : IClassFixture<TSceneAndRenderFixture>
-    {
-        private TBaseGame mGame;
-
-        public SceneAndRenderTests(TSceneAndRenderFixture fixture)
-        {
-            mGame = fixture.Game;
+            mFixture = fixture;
         }
 
         private class TRecordingEntity : TEntity
@@ -59,9 +44,8 @@ namespace SnowWar.Tests
         /// <summary>
         /// A box from (-1, 0, -2) to (1, 3, 2) in its mesh, lifted 1 by its bone, with a BasicEffect.
         /// </summary>
-        private Model CreateBoxModel(Vector3 emissiveColor)
+        private static Model CreateBoxModel(GraphicsDevice device, Vector3 emissiveColor)
         {
-            GraphicsDevice device = mGame.GraphicsDevice;
             VertexPositionNormalTexture[] vertices = new VertexPositionNormalTexture[8];
             for (int i = 0; i < 8; i++)
             {
@@ -100,92 +84,108 @@ namespace SnowWar.Tests
         [Fact]
         public void SceneDrawsVisibleNodesWithScaleRotationTranslation()
         {
-            TSceneManager sceneManager = mGame.SceneManager;
-            TSceneNode node = sceneManager.CreateSceneNode("node");
-            TRecordingEntity entity = new TRecordingEntity();
-            node.AddEntity(entity);
-            node.Position = new Vector3(1, 2, 3);
-            node.Rotation = Matrix.CreateRotationY(0.5f);
-            node.SetScale(2.0f);
+            mFixture.Invoke(game =>
+            {
+                TSceneManager sceneManager = game.SceneManager;
+                TSceneNode node = sceneManager.CreateSceneNode("node");
+                TRecordingEntity entity = new TRecordingEntity();
+                node.AddEntity(entity);
+                node.Position = new Vector3(1, 2, 3);
+                node.Rotation = Matrix.CreateRotationY(0.5f);
+                node.SetScale(2.0f);
 
-            TSceneNode removed = sceneManager.CreateSceneNode("removed");
-            TRecordingEntity removedEntity = new TRecordingEntity();
-            removed.AddEntity(removedEntity);
-            sceneManager.RemoveSceneNode(removed);
+                TSceneNode removed = sceneManager.CreateSceneNode("removed");
+                TRecordingEntity removedEntity = new TRecordingEntity();
+                removed.AddEntity(removedEntity);
+                sceneManager.RemoveSceneNode(removed);
 
-            TCamera camera = new TCamera();
-            sceneManager.Draw(camera);
-            node.Visible = false;
-            sceneManager.Draw(camera);
-            sceneManager.Clear();
+                TCamera camera = new TCamera();
+                sceneManager.Draw(camera);
+                node.Visible = false;
+                sceneManager.Draw(camera);
+                sceneManager.Clear();
 
-            Assert.Single(entity.Worlds);
-            AssertClose(Matrix.CreateScale(2.0f) * Matrix.CreateRotationY(0.5f) * Matrix.CreateTranslation(1, 2, 3), entity.Worlds[0]);
-            Assert.Empty(removedEntity.Worlds);
+                Assert.Single(entity.Worlds);
+                AssertClose(Matrix.CreateScale(2.0f) * Matrix.CreateRotationY(0.5f) * Matrix.CreateTranslation(1, 2, 3), entity.Worlds[0]);
+                Assert.Empty(removedEntity.Worlds);
+            });
         }
 
         [Fact]
         public void MeshAABBIsModelSpaceBoundsOfVertices()
         {
-            TMeshEntity entity = new TMeshEntity(CreateBoxModel(Vector3.Zero));
+            mFixture.Invoke(game =>
+            {
+                TMeshEntity entity = new TMeshEntity(CreateBoxModel(game.GraphicsDevice, Vector3.Zero));
 
-            Assert.Equal(new BoundingBox(new Vector3(-1, 1, -2), new Vector3(1, 4, 2)), entity.AABB);
+                Assert.Equal(new BoundingBox(new Vector3(-1, 1, -2), new Vector3(1, 4, 2)), entity.AABB);
+            });
         }
 
         [Fact]
         public void MaterialVariantIsTheEntitysOwnCopy()
         {
-            Model model = CreateBoxModel(Vector3.Zero);
-            TMeshEntity tinted = new TMeshEntity(model);
-            TMeshEntity other = new TMeshEntity(model);
-            tinted.SetMaterial(mGame.MaterialManager, "Test/VariantBox", "Effect/SnowBall");
-            other.SetMaterial(mGame.MaterialManager, "Test/VariantBox", "Effect/SnowBall");
-            TMaterial shared = other.GetMaterial(0);
+            mFixture.Invoke(game =>
+            {
+                Model model = CreateBoxModel(game.GraphicsDevice, Vector3.Zero);
+                TMeshEntity tinted = new TMeshEntity(model);
+                TMeshEntity other = new TMeshEntity(model);
+                tinted.SetMaterial(game.MaterialManager, "Test/VariantBox", "Effect/SnowBall");
+                other.SetMaterial(game.MaterialManager, "Test/VariantBox", "Effect/SnowBall");
+                TMaterial shared = other.GetMaterial(0);
 
-            tinted.SetMaterialToVariant(0);
-            tinted.GetMaterial(0).DiffuseColor = Color.Red;
+                tinted.SetMaterialToVariant(0);
+                tinted.GetMaterial(0).DiffuseColor = Color.Red;
 
-            Assert.NotSame(shared, tinted.GetMaterial(0));
-            Assert.Equal(Color.Red, tinted.GetMaterial(0).DiffuseColor);
-            Assert.Equal(Color.White, shared.DiffuseColor);
+                Assert.NotSame(shared, tinted.GetMaterial(0));
+                Assert.Equal(Color.Red, tinted.GetMaterial(0).DiffuseColor);
+                Assert.Equal(Color.White, shared.DiffuseColor);
+            });
         }
 
         [Fact]
         public void MaterialTypeComesFromTheBasicEffect()
         {
-            TMeshEntity glowing = new TMeshEntity(CreateBoxModel(new Vector3(1, 0, 0)));
-            glowing.SetMaterial(mGame.MaterialManager, "Test/GlowingBox", "Effect/SnowWarScene");
-            TMeshEntity plain = new TMeshEntity(CreateBoxModel(Vector3.Zero));
-            plain.SetMaterial(mGame.MaterialManager, "Test/PlainBox", "Effect/SnowWarScene");
+            mFixture.Invoke(game =>
+            {
+                TMeshEntity glowing = new TMeshEntity(CreateBoxModel(game.GraphicsDevice, new Vector3(1, 0, 0)));
+                glowing.SetMaterial(game.MaterialManager, "Test/GlowingBox", "Effect/SnowWarScene");
+                TMeshEntity plain = new TMeshEntity(CreateBoxModel(game.GraphicsDevice, Vector3.Zero));
+                plain.SetMaterial(game.MaterialManager, "Test/PlainBox", "Effect/SnowWarScene");
 
-            Assert.Equal(TMaterialType.Emissive, glowing.GetMaterial(0).MaterialType);
-            Assert.Equal(TMaterialType.Opaque, plain.GetMaterial(0).MaterialType);
+                Assert.Equal(TMaterialType.Emissive, glowing.GetMaterial(0).MaterialType);
+                Assert.Equal(TMaterialType.Opaque, plain.GetMaterial(0).MaterialType);
+            });
         }
 
         [Fact]
         public void SceneReachesTheBackBufferWithAndWithoutHDR()
         {
-            TRenderManager renderManager = mGame.RenderManager;
-            Color clearColor = TRenderManager.sClearColor;
-            TRenderManager.sClearColor = new Color(100, 100, 100);
-            PresentationParameters parameters = mGame.GraphicsDevice.PresentationParameters;
-            Color[] pixels = new Color[parameters.BackBufferWidth * parameters.BackBufferHeight];
-
-            foreach (bool isHDREnabled in new bool[] { false, true, true })
+            mFixture.Invoke(game =>
             {
-                renderManager.IsHDREnabled = isHDREnabled;
-                renderManager.BeginScene();
-                renderManager.EndScene();
-                mGame.GraphicsDevice.GetBackBufferData(pixels);
+                TRenderManager renderManager = game.RenderManager;
+                Color clearColor = TRenderManager.sClearColor;
+                bool wasHDREnabled = renderManager.IsHDREnabled;
+                TRenderManager.sClearColor = new Color(100, 100, 100);
+                PresentationParameters parameters = game.GraphicsDevice.PresentationParameters;
+                Color[] pixels = new Color[parameters.BackBufferWidth * parameters.BackBufferHeight];
 
-                Color pixel = pixels[pixels.Length / 2];
-                // Bloom only adds light.
-                Assert.InRange(pixel.R, 99, isHDREnabled ? 255 : 101);
-                Assert.Equal(pixel.R, pixel.B);
-            }
+                foreach (bool isHDREnabled in new bool[] { false, true, true })
+                {
+                    renderManager.IsHDREnabled = isHDREnabled;
+                    renderManager.BeginScene();
+                    renderManager.EndScene();
+                    game.GraphicsDevice.GetBackBufferData(pixels);
 
-            renderManager.IsHDREnabled = false;
-            TRenderManager.sClearColor = clearColor;
+                    Color pixel = pixels[pixels.Length / 2];
+                    // Bloom only adds light.
+                    Assert.InRange(pixel.R, 99, isHDREnabled ? 255 : 101);
+                    Assert.Equal(pixel.R, pixel.B);
+                }
+
+                renderManager.IsHDREnabled = wasHDREnabled;
+                TRenderManager.sClearColor = clearColor;
+            });
         }
     }
 }
