@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Reflection;
 using System.Text;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -31,6 +33,9 @@ namespace Burst
         public DebugGame(Exception exception)
         {
             mException = exception;
+            // MonoGame deletes the crashed game's GL contexts when the next device is created,
+            // which crashes the process; they go with the process anyway, so they are let be.
+            ((IList)typeof(GraphicsDevice).GetField("_disposeContexts", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
             mGraphics = new GraphicsDeviceManager(this);
             mGraphics.PreferredBackBufferWidth = 1280;
             mGraphics.PreferredBackBufferHeight = 720;
