@@ -23,7 +23,7 @@ namespace SnowWar.Game
         TAIControllerState mState = TAIControllerState.Idle;
         float mStateTimer;
         float mThinkTimer;
-        float mThrowHoldTime;
+        float mThrowPower;
         Vector2 mMoveTarget;
         TItem mTargetItem;
 
@@ -41,9 +41,10 @@ namespace SnowWar.Game
         static float[] sDodgeChances = { 0.15f, 0.5f, 0.85f };
         static float[] sItemChances = { 0.2f, 0.5f, 0.9f };
         /// <summary>
-        /// How long the throw button is held; power rises with the hold once the aim motion ends.
+        /// The power the throw button is held for; power rises only once the aim motion ends, and
+        /// a release before that cancels the throw.
         /// </summary>
-        static float[] sThrowHoldTimes = { 0.3f, 0.6f, 1.0f };
+        static float[] sThrowPowers = { 0.35f, 0.65f, 0.95f };
         /// <summary>
         /// Share of the character's snowball capacity made before it stops making more.
         /// </summary>
@@ -242,7 +243,7 @@ namespace SnowWar.Game
                 }
             }
 
-            mThrowHoldTime = sThrowHoldTimes[GetAttribute(TAIAttribute.Power)] * GetRandom(0.8f, 1.2f);
+            mThrowPower = Math.Min(1.0f, sThrowPowers[GetAttribute(TAIAttribute.Power)] * GetRandom(0.8f, 1.2f));
             SetState(TAIControllerState.Throw);
         }
 
@@ -251,7 +252,7 @@ namespace SnowWar.Game
             TCharacterState state = mCharacter.State;
             if (state == TCharacterState.ThrowPrepare)
             {
-                if (mStateTimer >= mThrowHoldTime)
+                if (mCharacter.Power >= mThrowPower)
                 {
                     mCharacter.ReleaseThrowButton();
                 }

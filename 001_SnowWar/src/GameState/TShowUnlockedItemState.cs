@@ -45,7 +45,7 @@ namespace SnowWar.GameState
 
             for (int i = 0; i < this.mUnlockCount; i++)
             {
-                int index = this.mLastUnlockIndex + i;
+                int index = this.mLastUnlockIndex + 1 + i;
                 if (index >= 0 && index < TStatics.sItemUnlocked.Length)
                     TItemUnlocked.Unlock(TStatics.sItemUnlocked[index]);
             }
@@ -180,8 +180,7 @@ namespace SnowWar.GameState
             {
                 position.Y = 300f;
                 position.X = 640f - TRects.sRects[(int)TRects.TRectsType.ItemUnlock][0].Width / 2;
-                // Drawn from mLastUnlockIndex + 1, one past the first index unlocked in the
-                // constructor.
+                // The first item unlocked in the constructor, one past the last unlocked before.
                 int index = this.mLastUnlockIndex+1;
                 if (index < TStatics.sItemUnlocked.Length)
                     TItemUnlockedState.DrawUnlockedItem(sb, this.mSkin, this.mIconSkin, this.mFont,

@@ -478,9 +478,9 @@ namespace SnowWar.GameState
 
 						    if (scoreIndex >= 0)
 							{
-						           // AddScore's index is zero-based; the high-score screen gets a
-						           // one-based rank.
-						           SetActiveGameState(new THighestScoreState(scoreIndex + 1, false));
+						           // AddScore's index and the high-score screen's highlight are both
+						           // zero-based.
+						           SetActiveGameState(new THighestScoreState(scoreIndex, false));
 						    }
 							else 
 							{
