@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using Burst.Game;
@@ -64,6 +63,7 @@ namespace SnowWar.Tests
             Assert.Equal(0, TSaveData.OptionData.UnlockIndex);
             Assert.Equal(3, TSaveData.OptionData.MaxFoodIndex);
 
+            // The screen takes A after its first second.
             mFixture.WaitFrames(70);
             TPad.Press(mFixture, TPad.A);
             Assert.True(mFixture.WaitUntil(game => game.GameStateManager.ActiveGameState is TArcadeRoadState, 120));
@@ -79,10 +79,9 @@ namespace SnowWar.Tests
 
             PlayLevel(2, false);
 
-            Assert.True(mFixture.WaitUntil(game => game.GameStateManager.ActiveGameState is TContinueState, 120));
+            Assert.True(mFixture.WaitUntil(game => game.GameStateManager.ActiveGameState is TContinueState screen && screen.CanInput(), 600));
             // A lost level adds nothing to the lifetime total.
             Assert.Equal(0, TSaveData.OptionData.TotalScore);
-            mFixture.WaitFrames(40);
             TPad.Press(mFixture, TPad.B);
             Assert.True(mFixture.WaitUntil(game => game.GameStateManager.ActiveGameState is TArcadeEndState, 120));
         }
@@ -176,7 +175,8 @@ namespace SnowWar.Tests
                 }
             });
             Assert.True(mFixture.WaitUntil(game => Field<TGameStatus>(match, "mGameStatus") == TGameStatus.Ended, 600));
-            for (int i = 0; i < 3; i++)
+            // A count-up that has already finished by itself takes one press less.
+            for (int i = 0; i < 3 && !match.IsGameExiting; i++)
             {
                 TPad.Press(mFixture, TPad.A);
             }

@@ -250,14 +250,13 @@ namespace SnowWar.GameState
         //--------------------------------------------------------------
         void ProcessKeyboardInput(TInputManager inputManager, float dt)
         {
-            // Keypad plus moves to the next stop and wraps to 0 after the last; at 0, or on the
-            // last stop, the sPathPoints[mLevel] lookups in Update and here go out of range.
+            // Keypad plus moves to the next stop and wraps to the first level after the last.
             if (inputManager.HasKeyPressed(Keys.Add))
             {
                 mLevel++;
                 if (mLevel >= sPathPoints.Length)
                 {
-                   mLevel = 0;
+                   mLevel = 1;
                 }
             }
 
