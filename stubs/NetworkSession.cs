@@ -539,7 +539,7 @@ namespace Microsoft.Xna.Framework.Net
 
         /// <summary>
         /// Lists the joinable sessions of this process; the first maxLocalGamers signed-in gamers
-        /// will join.
+        /// not already playing in one (those play on another machine) will join.
         /// </summary>
         public static IAsyncResult BeginFind(NetworkSessionType sessionType, int maxLocalGamers,
             NetworkSessionProperties searchProperties, AsyncCallback callback, object asyncState)
@@ -549,7 +549,7 @@ namespace Microsoft.Xna.Framework.Net
                 List<SignedInGamer> gamers = new List<SignedInGamer>();
                 foreach (SignedInGamer gamer in Gamer.SignedInGamers)
                 {
-                    if (gamers.Count < maxLocalGamers)
+                    if (gamers.Count < maxLocalGamers && !IsPlaying(gamer))
                     {
                         gamers.Add(gamer);
                     }
@@ -572,6 +572,14 @@ namespace Microsoft.Xna.Framework.Net
                 }
                 return new AvailableNetworkSessionCollection(found);
             }, callback, asyncState);
+        }
+
+        private static bool IsPlaying(SignedInGamer gamer)
+        {
+            lock (sCores)
+            {
+                return sCores.Exists(core => core.mMembers.Exists(member => member.mSignedInGamer == gamer));
+            }
         }
 
         public static AvailableNetworkSessionCollection EndFind(IAsyncResult result)

@@ -95,12 +95,12 @@ namespace SnowWar.Tests
         #region Network
 
         /// <summary>
-        /// Hosts a session with the first signed-in gamer and joins it from a second manager; both
-        /// managers then pump their local gamer.
+        /// Hosts a session with the first signed-in gamer and joins it with the second from a second
+        /// manager; both managers then pump their local gamer.
         /// </summary>
         static void Connect(out TNetworkManager host, out TNetworkManager guest)
         {
-            Guide.ShowSignIn(1, false);
+            Guide.ShowSignIn(2, false);
             host = new TNetworkManager();
             host.HostGame(NetworkSessionType.PlayerMatch, new SignedInGamer[] { Gamer.SignedInGamers[PlayerIndex.One] });
             host.Update();

@@ -187,7 +187,7 @@ namespace SnowWar.Tests
         /// <summary>
         /// A screen that reads no input and draws nothing: the scene is cleared and no camera set.
         /// </summary>
-        private sealed class TIdleState : TGameState
+        internal sealed class TIdleState : TGameState
         {
             public override void OnEnter(TGameStateManager gameStateManager)
             {

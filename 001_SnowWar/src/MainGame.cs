@@ -23,7 +23,7 @@ namespace SnowWar
         /// <summary>
         /// Only the four test states can be named; anything else starts at the logo.
         /// </summary>
-        private static TGameState CreateFirstState(string name)
+        internal static TGameState CreateFirstState(string name)
         {
             switch (name)
             {

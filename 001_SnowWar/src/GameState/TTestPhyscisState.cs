@@ -50,7 +50,6 @@ namespace SnowWar.GameState
         {
             base.Update(dt);
             ProcessInput(dt);
-            mWorldManager.Update(dt);
         }
 
         /// <summary>

@@ -174,6 +174,8 @@ namespace SnowWar.GameState
 
                 lineBuilder.Append("\nMouth: ");
                 lineBuilder.Append(mExpression.Mouth.ToString());
+
+                spriteBatch.DrawString(mFont, lineBuilder, new Vector2(10, 10), Color.Orange);
             }
 
             spriteBatch.End();
