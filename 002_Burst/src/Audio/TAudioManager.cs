@@ -16,8 +16,6 @@ namespace Burst.Audio
 
         private static ContentManager sContentManager;
 
-        private static Dictionary<string, SoundEffect> sSounds = new Dictionary<string, SoundEffect>();
-
         private static AudioListener sListener = new AudioListener();
 
         private static AudioEmitter sEmitter = new AudioEmitter();
@@ -34,7 +32,6 @@ namespace Burst.Audio
         public static void Initialize(ContentManager contentManager)
         {
             sContentManager = contentManager;
-            sSounds.Clear();
         }
 
         /// <summary>
@@ -84,17 +81,13 @@ namespace Burst.Audio
             SoundEffect.MasterVolume = MathHelper.Clamp(volume, 0.0f, 1.0f);
         }
 
+        /// <summary>
+        /// The content manager keeps each sound once loaded.
+        /// </summary>
         private static SoundEffect GetSound(string name)
         {
-            SoundEffect lSound;
-            if (!sSounds.TryGetValue(name, out lSound))
-            {
-                lSound = sContentManager.Load<SoundEffect>("Audio/SE/" + name);
-                sSounds.Add(name, lSound);
-            }
-            return lSound;
+            return sContentManager.Load<SoundEffect>("Audio/SE/" + name);
         }
-
         #endregion
 
         #region Properties
