@@ -1,6 +1,4 @@
 using System;
-using System.Reflection;
-using System.Runtime.InteropServices;
 using Burst.Game;
 using Burst.Scene;
 using Microsoft.Xna.Framework;
@@ -67,7 +65,7 @@ namespace SnowWar.Tests
             mFixture.WaitFrames(70);
             TPad.Press(mFixture, TPad.A);
             Assert.True(mFixture.WaitUntil(game => game.GameStateManager.ActiveGameState is TArcadeRoadState, 120));
-            Assert.Equal(2, Field<int>(mFixture.Invoke(game => game.GameStateManager.ActiveGameState), "mLevel"));
+            Assert.Equal(2, TKeys.Field<int>(mFixture.Invoke(game => game.GameStateManager.ActiveGameState), "mLevel"));
             Assert.Equal(3, LoadSaved().MaxFoodIndex);
         }
 
@@ -129,8 +127,8 @@ namespace SnowWar.Tests
             Decide(lSurvival, 0);
             Assert.True(mFixture.WaitUntil(game => game.GameStateManager.ActiveGameState is THighestScoreState, 120));
             THighestScoreState lTable = (THighestScoreState)mFixture.Invoke(game => game.GameStateManager.ActiveGameState);
-            Assert.Equal(4, Field<int>(lTable, "mHighLightIndex"));
-            Assert.False(Field<bool>(lTable, "mIsArcadeScore"));
+            Assert.Equal(4, TKeys.Field<int>(lTable, "mHighLightIndex"));
+            Assert.False(TKeys.Field<bool>(lTable, "mIsArcadeScore"));
             Assert.Equal(TStatics.sGamerTags[0], TSaveData.OptionData.SurvivalGamerTags[4]);
             Assert.True(TSaveData.OptionData.SurvivalScores[4] > 0);
             Assert.Equal(TStatics.sGamerTags[0], LoadSaved().SurvivalGamerTags[4]);
@@ -164,17 +162,17 @@ namespace SnowWar.Tests
         /// </summary>
         private void Decide(TGameState match, int losingTeam)
         {
-            Assert.True(mFixture.WaitUntil(game => Field<TGameStatus>(match, "mGameStatus") == TGameStatus.Playing, 600));
+            Assert.True(mFixture.WaitUntil(game => TKeys.Field<TGameStatus>(match, "mGameStatus") == TGameStatus.Playing, 600));
             mFixture.Invoke(game =>
             {
-                TGameWorld lWorld = Field<TGameWorld>(match, "mGameWorld");
+                TGameWorld lWorld = TKeys.Field<TGameWorld>(match, "mGameWorld");
                 for (int i = 0; i < lWorld.GetCharacterCount(losingTeam); i++)
                 {
                     Vector3 lVelocity = Vector3.Zero;
                     lWorld.GetCharacter(losingTeam, i).Hurt(null, 1000, 0, ref lVelocity);
                 }
             });
-            Assert.True(mFixture.WaitUntil(game => Field<TGameStatus>(match, "mGameStatus") == TGameStatus.Ended, 600));
+            Assert.True(mFixture.WaitUntil(game => TKeys.Field<TGameStatus>(match, "mGameStatus") == TGameStatus.Ended, 600));
             // A count-up that has already finished by itself takes one press less.
             for (int i = 0; i < 3 && !match.IsGameExiting; i++)
             {
@@ -185,11 +183,6 @@ namespace SnowWar.Tests
         private TOptionData LoadSaved()
         {
             return TOptionData.Load(mFixture.Invoke(game => game.StorageDeviceManager.Device), TSaveData.sTitleName, TSaveData.sOptionFileName);
-        }
-
-        internal static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
         }
     }
 
@@ -226,23 +219,10 @@ namespace SnowWar.Tests
 
         public static void Press(TGameFixture fixture, (int Scancode, int Key) key)
         {
-            PushKey(true, key);
+            TKeys.Push(key, true);
             fixture.WaitFrames(3);
-            PushKey(false, key);
+            TKeys.Push(key, false);
             fixture.WaitFrames(3);
-        }
-
-        [DllImport("libSDL2-2.0.so.0")]
-        private static extern int SDL_PushEvent(byte[] sdlEvent);
-
-        private static void PushKey(bool isDown, (int Scancode, int Key) key)
-        {
-            byte[] lEvent = new byte[56];
-            BitConverter.GetBytes(isDown ? 0x300 : 0x301).CopyTo(lEvent, 0);
-            lEvent[12] = (byte)(isDown ? 1 : 0);
-            BitConverter.GetBytes(key.Scancode).CopyTo(lEvent, 16);
-            BitConverter.GetBytes(key.Key).CopyTo(lEvent, 20);
-            SDL_PushEvent(lEvent);
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Threading;
 using Burst.Game;
 using Microsoft.Xna.Framework;
@@ -131,7 +130,7 @@ namespace SnowWar.Tests
             Assert.True(mFixture.IsPadOneConnectedAtFirstFrame);
 
             bool lIsAPressedWithSpace = false;
-            PushKey(true, 44, ' ');
+            TKeys.Push(TKeys.A, true);
             Assert.True(mFixture.WaitUntil(game =>
             {
                 lIsAPressedWithSpace = game.InputManager.HasButtonPressed(PlayerIndex.One, Buttons.A);
@@ -139,8 +138,8 @@ namespace SnowWar.Tests
             }, 60));
             Assert.True(lIsAPressedWithSpace);
 
-            PushKey(false, 44, ' ');
-            PushKey(true, 12, 'i');
+            TKeys.Push(TKeys.A, false);
+            TKeys.Push(TKeys.Up, true);
             Assert.True(mFixture.WaitUntil(game => game.InputManager.HasKeyPressed(Keys.I), 60));
             mFixture.WaitFrames(5);
             Assert.True(mFixture.Invoke(game =>
@@ -149,20 +148,7 @@ namespace SnowWar.Tests
                 return lState.ThumbSticks.Left.Y > 0.9f && lState.DPad.Up == ButtonState.Pressed
                     && game.InputManager.IsButtonDown(PlayerIndex.One, Buttons.DPadUp);
             }));
-            PushKey(false, 12, 'i');
-        }
-
-        [DllImport("libSDL2-2.0.so.0")]
-        private static extern int SDL_PushEvent(byte[] sdlEvent);
-
-        private static void PushKey(bool isDown, int scancode, int keyCode)
-        {
-            byte[] lEvent = new byte[56];
-            BitConverter.GetBytes(isDown ? 0x300 : 0x301).CopyTo(lEvent, 0);
-            lEvent[12] = (byte)(isDown ? 1 : 0);
-            BitConverter.GetBytes(scancode).CopyTo(lEvent, 16);
-            BitConverter.GetBytes(keyCode).CopyTo(lEvent, 20);
-            SDL_PushEvent(lEvent);
+            TKeys.Push(TKeys.Up, false);
         }
     }
 }

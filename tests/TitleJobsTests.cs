@@ -319,7 +319,6 @@ namespace SnowWar.Tests
             mFixture.Invoke(game => PushKey(key, false));
         }
 
-        [DllImport("libSDL2-2.0.so.0")] private static extern int SDL_PushEvent(byte[] sdlEvent);
         [DllImport("libSDL2-2.0.so.0")] private static extern int SDL_JoystickAttachVirtual(int type, int naxes, int nbuttons, int nhats);
         [DllImport("libSDL2-2.0.so.0")] private static extern int SDL_JoystickDetachVirtual(int deviceIndex);
         [DllImport("libSDL2-2.0.so.0")] private static extern IntPtr SDL_JoystickOpen(int deviceIndex);
@@ -332,13 +331,8 @@ namespace SnowWar.Tests
         /// </summary>
         private static void PushKey(char key, bool isDown)
         {
-            byte[] lEvent = new byte[56];
-            BitConverter.GetBytes(isDown ? 0x300 : 0x301).CopyTo(lEvent, 0);
-            lEvent[12] = (byte)(isDown ? 1 : 0);
             int lScancode = key == ' ' ? 44 : key == '\b' ? 42 : key - 'a' + 4;
-            BitConverter.GetBytes(lScancode).CopyTo(lEvent, 16);
-            BitConverter.GetBytes((int)key).CopyTo(lEvent, 20);
-            SDL_PushEvent(lEvent);
+            TKeys.Push((lScancode, key), isDown);
         }
 
         /// <summary>
