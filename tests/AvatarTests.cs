@@ -85,6 +85,12 @@ namespace SnowWar.Tests
             controller.Update(TimeSpan.FromMilliseconds(150));
             Assert.Equal(8.0f, controller.BoneTransforms[0].Translation.X, 3);
             Assert.Same(controller.GetAnimation(1), controller.CurrentAnimation);
+
+            // Play after Stop plays again.
+            controller.Stop();
+            controller.Play(0);
+            controller.Update(TimeSpan.FromMilliseconds(200));
+            Assert.Equal(0.0f, controller.BoneTransforms[0].Translation.X, 3);
         }
     }
 }

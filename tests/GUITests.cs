@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using Burst.Game;
 using Burst.GUI;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -126,12 +128,60 @@ namespace SnowWar.Tests
             List<string> focus = new List<string>();
             Run(game =>
             {
+                // Down from a group focused by reference goes on to the group after it.
+                TGUILayout jumped = Layout(new[] { "A0" }, new[] { "B0" }, new[] { "C0" });
+                jumped.FocusGroup(jumped.GetButtonGroup(1), true);
+                jumped.FocusMoveDown();
+                focus.Add(jumped.CurrentFocusButton.Text);
+
                 TGUILayout layout = Layout(new[] { "A0", "A1" }, new[] { "B0" });
                 mGui.GUILayout = layout;
                 for (int i = 0; i < 3; i++)
                     Tap(0, sDPadDown, () => focus.Add(layout.CurrentFocusButton.Text + (mGui.HasMoveFocus() ? "+" : "")));
             });
-            Assert.Equal(new[] { "A1+", "B0+", "A0+" }, focus);
+            Assert.Equal(new[] { "C0", "A1+", "B0+", "A0+" }, focus);
+        }
+
+        [Fact]
+        public void AnImageSlidesToItsTargetAlongEitherAxisAndLeavesWhenHidden()
+        {
+            mFixture.Invoke(game =>
+            {
+                Texture2D skin = new Texture2D(game.GraphicsDevice, 100, 100);
+                TImageShower sideways = new TImageShower(skin, new Vector2(1380, 300), new Vector2(240, 300));
+                TImageShower upwards = new TImageShower(skin, new Vector2(240, 800), new Vector2(240, 300));
+                foreach (TImageShower shower in new[] { sideways, upwards })
+                {
+                    shower.Show();
+                    for (int i = 0; i < 60; i++)
+                        shower.Update(1.0f / 60, game.InputManager);
+                    Assert.Equal("Normal", TKeys.Field<object>(shower, "mState").ToString());
+                    Assert.Equal(new Vector2(240, 300), TKeys.Field<Vector2>(shower, "mLeftTop"));
+                }
+                sideways.Hide();
+                for (int i = 0; i < 60; i++)
+                    sideways.Update(1.0f / 60, game.InputManager);
+                Assert.False(sideways.IsActive());
+            });
+        }
+
+        [Fact]
+        public void ABlendGroupShowsAtFullAlphaOrFadesInFromItsStartAlpha()
+        {
+            mFixture.Invoke(game =>
+            {
+                TGUIManager gui = new TGUIManager(game);
+                gui.AddSkin(new Texture2D(game.GraphicsDevice, 1, 1));
+                TBlendButtonGroup plain = new TBlendButtonGroup(gui, Point.Zero), fading = new TBlendButtonGroup(gui, Point.Zero);
+                fading.StartAlpha = 0.0f;
+                foreach (TBlendButtonGroup group in new[] { plain, fading })
+                {
+                    group.Activate();
+                    group.Draw(1.0f / 60);
+                }
+                Assert.Equal(255, plain.Color.A);
+                Assert.InRange(fading.Color.A, 1, 20);
+            });
         }
 
         [Fact]

@@ -37,6 +37,30 @@ namespace SnowWar.Tests
         }
 
         [Fact]
+        public void RankingsWithFewerGamertagsThanRowsCombineIntoOneRowEach()
+        {
+            // Ten gamers, each on two rows, best win rate first; the other list is the same.
+            TRankingData[] Ranking()
+            {
+                TRankingData[] lRows = new TRankingData[20];
+                for (int i = 0; i < lRows.Length; i++)
+                {
+                    lRows[i] = new TRankingData { Gamertag = "P" + (i / 2), MatchPlayed = 10, MatchWon = 10 - i / 2 };
+                }
+                return lRows;
+            }
+            TMultiplayRankingData lRecord = new TMultiplayRankingData { RankingData = Ranking() };
+
+            lRecord.CombineData(Ranking());
+
+            for (int i = 0; i < 10; i++)
+            {
+                Assert.Equal(("P" + i, 10, 10 - i), (lRecord.RankingData[i].Gamertag, lRecord.RankingData[i].MatchPlayed, lRecord.RankingData[i].MatchWon));
+                Assert.Equal((string.Empty, 0), (lRecord.RankingData[10 + i].Gamertag, lRecord.RankingData[10 + i].MatchPlayed));
+            }
+        }
+
+        [Fact]
         public void AIWithHighShootThrowsAtItsOpponentWithinSeconds()
         {
             float lThrownAt = RunSeeded(game =>

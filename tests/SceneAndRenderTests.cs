@@ -82,6 +82,25 @@ namespace SnowWar.Tests
         }
 
         [Fact]
+        public void GrandchildFollowsItsGrandparentsRotationAndMoves()
+        {
+            TNode root = new TNode("root"), grandparent = new TNode("grandparent"), parent = new TNode("parent"), child = new TNode("child");
+            root.AddChild(grandparent);
+            grandparent.AddChild(parent);
+            parent.AddChild(child);
+            grandparent.Rotation = Matrix.CreateRotationY(MathHelper.PiOver2);
+            parent.Position = new Vector3(1, 0, 0);
+            child.Position = new Vector3(1, 0, 0);
+            root.Update();
+            // A quarter turn about Y takes +X to -Z, for both offsets.
+            Assert.True(Vector3.Distance(new Vector3(0, 0, -2), child.DerivedPosition) < 0.001f, child.DerivedPosition.ToString());
+
+            grandparent.Position = new Vector3(0, 5, 0);
+            root.Update();
+            Assert.True(Vector3.Distance(new Vector3(0, 5, -2), child.DerivedPosition) < 0.001f, child.DerivedPosition.ToString());
+        }
+
+        [Fact]
         public void SceneDrawsVisibleNodesWithScaleRotationTranslation()
         {
             mFixture.Invoke(game =>

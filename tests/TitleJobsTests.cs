@@ -203,16 +203,17 @@ namespace SnowWar.Tests
         public void ScreensaverOrbitsAndItsMenuChangesAndSavesTheViewSettings()
         {
             TSaveData.OptionData.CameraHeight = TValueType.Medium;
+            TSaveData.OptionData.MusicPlaybackType = TMusicPlaybackType.Repeat;
             Enter(new TScreenSaverState());
             Vector3 lPosition = mFixture.Invoke(game => game.ActiveCamera.Position);
             mFixture.WaitFrames(2);
             Assert.NotEqual(lPosition, mFixture.Invoke(game => game.ActiveCamera.Position));
 
-            // The placeholder songs last 1 s; repeating, the track only changes on Next Music,
-            // which waits 0.5 s from the last change.
-            mFixture.Invoke(game => MediaPlayer.IsRepeating = true);
-            WaitSeconds(0.6);
+            // The placeholder songs last 1 s; in Repeat playback a finished track plays again, and
+            // the track only changes on Next Music, which waits 0.5 s from the last change.
             int lTrack = TStatics.sMusicIndex;
+            WaitSeconds(1.6);
+            Assert.Equal(lTrack, TStatics.sMusicIndex);
             Press("pkkk ");
             Assert.Equal(lTrack, TStatics.sMusicIndex);
             Guide.SimulateTrialMode = false;

@@ -137,6 +137,16 @@ namespace SnowWar.Tests
             Assert.Equal(TStatics.sGamerTags[0], lPlayer.Name);
             Assert.True(mFixture.WaitUntil(game => TKeys.Field<TGameStatus>(lVersus, "mGameStatus") == TGameStatus.Playing, 600));
 
+            // A player in the fourth slot, whose pad is not connected, pauses the match for it.
+            mFixture.Invoke(game => TStatics.sParticipationTypes[3] = TParticipationType.Player);
+            Assert.True(mFixture.WaitUntil(game => lVersus.IsGamePaused, 10));
+            mFixture.Invoke(game =>
+            {
+                TStatics.sParticipationTypes[3] = TParticipationType.None;
+                TKeys.Field<TPauseMenu>(lVersus, "mPauseMenu").Deactivate(PlayerIndex.Four);
+            });
+            Assert.True(mFixture.WaitUntil(game => !lVersus.IsGamePaused, 120));
+
             // The pad moves the player; the computer player makes snowballs on its own.
             float lX = mFixture.Invoke(game => lPlayer.WorldObject.SceneNode.Position.X);
             TKeys.Hold(mFixture, TKeys.Left, 20);
@@ -180,7 +190,13 @@ namespace SnowWar.Tests
                 TKeys.Press(mFixture, TKeys.A);
                 if (lDowns == 1)
                 {
+                    // Back in the setup, the second slot (a computer player) has no player
+                    // avatar, so X takes it off and then skips Player.
                     WaitFor<TVersusSetupState>();
+                    TKeys.Press(mFixture, TKeys.Right);
+                    TKeys.Press(mFixture, TKeys.X);
+                    TKeys.Press(mFixture, TKeys.X);
+                    Assert.Equal(TParticipationType.CPU, TStatics.sParticipationTypes[1]);
                 }
             }
             WaitFor<TTitleState>();

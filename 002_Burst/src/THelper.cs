@@ -36,6 +36,9 @@ namespace Burst
                 // Tilting the vector slightly gives a helper vector that is not parallel to the
                 // direction, so the cross products are not zero.
                 Vector3 up = new Vector3(direction.X, direction.Y - 0.01f, direction.Z);
+                // Straight up or down that tilt stays parallel, so it tilts along Z as well.
+                if (direction.X == 0 && direction.Z == 0)
+                    up.Z -= 0.01f;
 
                 up.Normalize();
 
@@ -76,7 +79,8 @@ namespace Burst
 
                 yaw = (float)Math.Atan(direction.X / direction.Y);
 
-                if (direction.Y > 0)
+                // Pi is added for Y of +0 too: x / +0 is +infinity, x / -0 is -infinity.
+                if (!float.IsNegative(direction.Y))
                     yaw += MathHelper.Pi;
 
                 if (yaw < 0)
@@ -93,8 +97,8 @@ namespace Burst
 
 				yaw = (float)Math.Atan(x / z);
 
-				// The small threshold treats Z values close to zero as negative.
-				if (z > 0.001f)
+				// Pi is added for z of +0 too: x / +0 is +infinity, x / -0 is -infinity.
+				if (!float.IsNegative(z))
 					yaw += MathHelper.Pi;
 
 				if (yaw < 0)
@@ -212,8 +216,8 @@ namespace Burst
             public static void GetWorldPositionFromScreen(ref Viewport viewport, ref Matrix view, float fov, ref Vector3 position)
             {
                 
-                double viewX = (((position.X / viewport.Width) / 2) - 1) * viewport.AspectRatio;
-                double viewY = 1 - ((position.Y / viewport.Height) / 2);
+                double viewX = (((position.X / viewport.Width) * 2) - 1) * viewport.AspectRatio;
+                double viewY = 1 - ((position.Y / viewport.Height) * 2);
 
                 double tan = Math.Tan(fov / 2);
 

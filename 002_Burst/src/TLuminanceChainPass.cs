@@ -116,6 +116,7 @@ namespace Burst
                 mGraphicsDevice.SetRenderTarget(mLuminanceChain[0]);
 
                 GetTargetDimensions(mLuminanceChain[0], out mTargetDimensions);
+                mEffectParameters[(int)TParam.TargetDimension].SetValue(mTargetDimensions);
 
                 SetSourceTexture(srcTexture);
 

@@ -187,9 +187,9 @@ namespace SnowWar.Game
         public static void Save(StorageDevice device, TOptionData data, string titleName,
             string fileName)
         {
-            // The container is released only when saving gets through; if opening or writing
-            // throws, it stays open.
-            StorageContainer container = device.OpenContainer(titleName);
+            // The container is released when the method leaves, also when opening or writing the
+            // file throws.
+            using StorageContainer container = device.OpenContainer(titleName);
 
             string filePath = System.IO.Path.Combine(container.Path, fileName);
 
@@ -203,12 +203,10 @@ namespace SnowWar.Game
             {
                 stream.Close();
             }
-
-            container.Dispose();
         }
         public static TOptionData Load(StorageDevice device, string titleName, string filename)
         {
-            StorageContainer container = device.OpenContainer(titleName);
+            using StorageContainer container = device.OpenContainer(titleName);
             TOptionData result;
 
             string filePath = System.IO.Path.Combine(container.Path, filename);
@@ -216,8 +214,6 @@ namespace SnowWar.Game
             // A missing options file gives the default options rather than an error.
             if (File.Exists(filePath) == false)
             {
-                container.Dispose();
-
                 result = CreateDefaultData();
 
                 return result;
@@ -239,8 +235,6 @@ namespace SnowWar.Game
             {
                 stream.Close();
             }
-
-            container.Dispose();
 
             return result;
         }

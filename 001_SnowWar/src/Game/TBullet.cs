@@ -398,6 +398,7 @@ namespace SnowWar.Game
                     if (nearestCharacter != null)
                     {
                         Vector3 dir = nearestCharacter.WorldObject.Position - mPosition;
+                        dir.Y = 0;
                         if (dir.LengthSquared() > 0 && mVelocity.LengthSquared() > 0)
                         {
                             dir.Normalize();

@@ -234,9 +234,9 @@ namespace SnowWar.Game
             wo.SetPosition(0.0f, -height - wallRadius);
 
             wo = worldManager.CreateRectangleWorldObject(0.0f, width, 2.0f);
-            // The far wall is 2 deep and placed at height/2 - wallRadius + 1; with height 19.4 its
-            // centre is 10.7 - wallRadius.
-            wo.SetPosition(0.0f, height / 2 - wallRadius + 1);
+            // The far wall is 2 deep and placed at height/2 + wallRadius + 1; with height 19.4 its
+            // centre is 10.7 + wallRadius.
+            wo.SetPosition(0.0f, height / 2 + wallRadius + 1);
 
             wo = worldManager.CreateRectangleWorldObject(0.0f, width, 0.5f);
             // Tagging the geometry with the game world lets collision handlers recognise this

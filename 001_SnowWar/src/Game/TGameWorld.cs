@@ -297,6 +297,7 @@ namespace SnowWar.Game
 
             mTeamACharacters.Clear();
             mTeamBCharacters.Clear();
+            mLastHitCharacter = null;
 
             mTeamAIndex = 0;
             mTeamBIndex = 0;
@@ -547,9 +548,8 @@ namespace SnowWar.Game
                     float minDistance = 10000.0f;
                     for (int i = 0; i < mTeamACharacters.Count; i++)
                     {
-                        // The skip compares the loop position with TeamIndex, so the current
-                        // target is left out only while its list position equals its team index.
-                        if (i == targetCharacter.TeamIndex)
+                        // The current target itself is left out.
+                        if (mTeamACharacters[i] == targetCharacter)
                         {
                             continue;
                         }
@@ -589,7 +589,7 @@ namespace SnowWar.Game
                     float minDistance = 10000.0f;
                     for (int i = 0; i < mTeamBCharacters.Count; i++)
                     {
-                        if (i == targetCharacter.TeamIndex)
+                        if (mTeamBCharacters[i] == targetCharacter)
                         {
                             continue;
                         }
@@ -970,7 +970,7 @@ namespace SnowWar.Game
         public bool IsGameEnded
         {
             get { return mIsGameEnded; }
-            set { mIsGameEnded = false; }
+            set { mIsGameEnded = value; }
         }
 
         public int ItemIndexToAddItem

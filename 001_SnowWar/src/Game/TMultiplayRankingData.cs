@@ -33,8 +33,7 @@ namespace SnowWar.Game
 
 		public static void Save(StorageDevice device, TMultiplayRankingData data, string titleName, string fileName)
 		{
-			StorageContainer container;
-			container = device.OpenContainer(titleName);
+			using StorageContainer container = device.OpenContainer(titleName);
 			
 			// Create a path to the saved device
 			string filename = Path.Combine(container.Path, fileName);
@@ -46,13 +45,11 @@ namespace SnowWar.Game
 				XmlSerializer serializer = new XmlSerializer(typeof(TMultiplayRankingData));
 				serializer.Serialize(stream, data);
 			}
-			container.Dispose();
 		}
 
 		public static TMultiplayRankingData Load(StorageDevice device, string titleName, string filename)
 		{
-			StorageContainer container;
-			container = device.OpenContainer(titleName);
+			using StorageContainer container = device.OpenContainer(titleName);
 
 			// Create a path to the saved device
 			string path = Path.Combine(container.Path, filename);
@@ -60,7 +57,6 @@ namespace SnowWar.Game
 			// if the file doesn't exists, return default ranking data
 			if (!File.Exists(path))
 			{
-				container.Dispose();
 				return CreateDefaultData();
 			}
 
@@ -80,7 +76,6 @@ namespace SnowWar.Game
 					data = CreateDefaultData();
 				}
 			}
-			container.Dispose();
 
 			return data;
 		}
@@ -97,8 +92,13 @@ namespace SnowWar.Game
 
 			for (i = 0; i < newRankingData.Length; ++i)
 			{
+				// Rows left once both lists are used up (they held fewer different gamertags than
+				// there are rows) stay empty.
+				newRankingData[i].Gamertag = string.Empty;
 				k = j;
 				SelectData(RankingData, data, ref j, ref l, ref k, ref first);
+				if (k < 0)
+					continue;
 
 				if (first)
 					gamerTag = RankingData[k].Gamertag;
@@ -108,6 +108,8 @@ namespace SnowWar.Game
 				while (IsGamerTagExisted(newRankingData, gamerTag))
 				{
 					SelectData(RankingData, data, ref j, ref l, ref k, ref first);
+					if (k < 0)
+						break;
 
 					if (first)
 					{
@@ -118,6 +120,8 @@ namespace SnowWar.Game
 						gamerTag = data[k].Gamertag;
 					}
 				}
+				if (k < 0)
+					continue;
 
 				if (first)
 				{
@@ -160,15 +164,20 @@ namespace SnowWar.Game
 					isData1 = false;
 				}
 			}
-			else if (data1Index >= data1.Length)
+			else if (data2Index < data2.Length)
 			{
 				dataIndex = data2Index++;
 				isData1 = false;
 			}
-			else if (data2Index >= data2.Length)
+			else if (data1Index < data1.Length)
 			{
 				dataIndex = data1Index++;
 				isData1 = true;
+			}
+			else
+			{
+				// Both lists are used up.
+				dataIndex = -1;
 			}
 		}
 

@@ -496,6 +496,8 @@ namespace SnowWar.Game
                     }
                     catch (Exception)
                     {
+                        // The slot keeps no profile of the gamer who held it before.
+                        TStatics.sGamerProfiles[index] = null;
                     }
 
                     if (gamer.IsLocal)
@@ -752,7 +754,7 @@ namespace SnowWar.Game
         {
             LocalNetworkGamer localGamer = GetLocalGamer();
 
-            PacketWriter packetWriter = CreatePacket(TPacketType.ChangeTeam);
+            PacketWriter packetWriter = CreatePacket(TPacketType.ChangeAnimation);
 
             packetWriter.Write(index);
             packetWriter.Write(animationIndex);

@@ -118,7 +118,7 @@ namespace SnowWar.Game
             emitter.Color2 = Color.White;
             emitter.HasRotation = true;
             emitter.AngularSpeed1 = 0.05f;
-            emitter.AngularSpeed1 = 0.3f;
+            emitter.AngularSpeed2 = 0.3f;
             // Every emitter starts off; SetSnowType turns on just the chosen one.
             emitter.IsEnabled = false;
             emitter.Velocity1 = new Vector3(-5, 0, 0);

@@ -222,10 +222,15 @@ namespace SnowWar.GameState
         }
 
         /// <summary>
-        /// Assumes mSceneNode is set, which only happens when the player has an avatar entity.
+        /// mSceneNode is only set when the player has an avatar entity; without one there is
+        /// nothing to turn.
         /// </summary>
         private void UpdateRotation()
         {
+            if (mSceneNode == null)
+            {
+                return;
+            }
             Matrix orientation = Matrix.CreateFromYawPitchRoll(mYaw, 0, 0);
             mSceneNode.Rotation = orientation;
         }
@@ -488,9 +493,9 @@ namespace SnowWar.GameState
 
                 Color color1 = Color.OrangeRed;
                 Color color2 = Color.Gold;
-                // Shifts from orange-red toward gold as the total counts up; when the total is
-                // zero this divides 0 by 0.
-                float ratio = mBlendTotalScore / mTotalScore;
+                // Shifts from orange-red toward gold as the total counts up; a total of zero
+                // stays orange-red.
+                float ratio = mTotalScore != 0 ? mBlendTotalScore / mTotalScore : 0.0f;
                 Color color3 = Color.Lerp(color1, color2, ratio);
                 color3.A = (byte)(alpha * 255);
                 int totalScore = (int)mBlendTotalScore;

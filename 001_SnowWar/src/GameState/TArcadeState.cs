@@ -657,15 +657,15 @@ namespace SnowWar.GameState
 
         void Playing(float dt)
         {
-            // Both teams are checked, so if both are defeated in the same frame, team 1 is checked
-            // last and sets mWinTeam to 0, and JustEnded is entered twice with its once-only
-            // effects repeated.
+            // The first defeated team found ends the game, so if both are defeated in the same
+            // frame, team 0 is checked first and team 1 wins, and JustEnded is entered once.
             for (int i = 0; i < 2; ++i)
             {
                 if (mGameWorld.IsTeamDefeated(i))
                 {
                     mWinTeam = (i == 0 ? 1 : 0);
                     SetGameStatus(TGameStatus.JustEnded);
+                    break;
                 }
             }
 
@@ -811,7 +811,7 @@ namespace SnowWar.GameState
             // Height uses -mPhi directly rather than a sine. The vector is renormalised to mRadius
             // below, so the orbit still stays on a sphere.
             vector.Y = mRadius * -mPhi;
-            vector.Z = mRadius * cosTheta;
+            vector.Z = mRadius * cosTheta * cosPhi;
 
             TCharacter character = mPlayerControllers[0].Player;
             Vector3 lookAt = character.WorldObject.SceneNode.Position;

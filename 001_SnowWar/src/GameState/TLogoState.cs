@@ -102,7 +102,7 @@ namespace SnowWar.GameState
 
         public override void DrawInterface(float dt)
         {
-            base.Draw(dt);
+            base.DrawInterface(dt);
 
             TBaseGame lThis = this.BaseGame;
 

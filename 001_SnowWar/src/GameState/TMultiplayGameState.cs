@@ -579,6 +579,7 @@ namespace SnowWar.GameState
                 {
                     mWinTeam = i == 0 ? 1 : 0;
                     SetGameStatus(TGameStatus.JustEnded);
+                    break;
                 }
             }
         }
@@ -697,7 +698,7 @@ namespace SnowWar.GameState
             cameraPosition.Y = mRadius * -mPhi;
             // Height comes from -mPhi rather than sin(mPhi); with mPhi in [-PI/4, 0] this gives 0
             // to about 0.785 times the radius, so looking further down raises the camera.
-            cameraPosition.Z = mRadius * cosTheta;
+            cameraPosition.Z = mRadius * cosTheta * cosPhi;
 
             TCharacter character = mGameWorld.LastHitCharacter;
 

@@ -711,7 +711,7 @@ namespace SnowWar.GameState
 
                 // Readiness is toggled only in the Lobby state. After the host calls StartGame,
                 // presses no longer change it.
-                if (session.SessionState == NetworkSessionState.Lobby)
+                if (session.SessionState == NetworkSessionState.Lobby && mGamer != null)
                 {
                     mGamer.IsReady = !mGamer.IsReady;
                 }

@@ -105,10 +105,10 @@ namespace SnowWar.GameState
                                           null
                                       };
 
-            // Repeating is turned off so a finished track leaves the player in the Stopped state,
-            // which UpdateMusic watches for to start the next track. OnExit turns repeating back
-            // on for the other states.
-            MediaPlayer.IsRepeating = false;
+            // Repeating is turned off, except in Repeat playback, so a finished track leaves the
+            // player in the Stopped state, which UpdateMusic watches for to start the next track.
+            // OnExit turns repeating back on for the other states.
+            MediaPlayer.IsRepeating = TSaveData.OptionData.MusicPlaybackType == TMusicPlaybackType.Repeat;
             BaseGame.IsMusicEnabled = TSaveData.OptionData.IsMusicEnabled;
             BaseGame.SetMusicVolume(TSaveData.OptionData.MusicVolume);
             mGameWorld.SnowEffector.SetSnowType(TSaveData.OptionData.SnowType);
@@ -340,6 +340,7 @@ namespace SnowWar.GameState
                 MusicPlaybackType = (int)TMusicPlaybackType.InOrder;
             }
             TSaveData.OptionData.MusicPlaybackType = (TMusicPlaybackType)MusicPlaybackType;
+            MediaPlayer.IsRepeating = TSaveData.OptionData.MusicPlaybackType == TMusicPlaybackType.Repeat;
         }
 
         private void OnNextMusicPressed(TButton button, PlayerIndex playIndex)
@@ -616,8 +617,8 @@ namespace SnowWar.GameState
             {
                 mMusicUpdateTimer = 0.0f;
 
-                // Repeat falls into the in-order branch here, so it advances to the next index
-                // like InOrder does.
+                // Repeat replays a finished track through MediaPlayer.IsRepeating, so only Next
+                // Music gets here with it, and it advances to the next index like InOrder does.
                 if (TSaveData.OptionData.MusicPlaybackType == TMusicPlaybackType.Random)
                 {
                     TStatics.PlayRandomMusic(BaseGame);

@@ -229,9 +229,10 @@ namespace SnowWar.GameState
             // Fraction of the hit threshold, used to blend the counter colour from sky blue to
             // orange.
             float value = (float)mScretHitCount / (float)mScretHitCountToLeave;
-            // Past the threshold the counter blends orange to yellow over the next 100 hits, e.g.
-            // 50 hits beyond the threshold gives 0.5, and 100 or more stays at full yellow.
-            if( value > 1.0f )
+            // From the threshold on the counter blends orange to yellow over the next 100 hits,
+            // e.g. 50 hits beyond the threshold gives 0.5, and 100 or more stays at full yellow.
+            // With a threshold of 0 this also replaces the fraction's division by zero.
+            if( mScretHitCount >= mScretHitCountToLeave )
             {
                 beginColor = endColor;
                 endColor = Color.Yellow;

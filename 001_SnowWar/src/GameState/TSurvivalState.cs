@@ -767,7 +767,7 @@ namespace SnowWar.GameState
 			// Height comes from -mPhi directly rather than sin(phi); the vector is renormalized
 			// below so its length stays mRadius.
 			targetPosition.Y = mRadius * -mPhi;
-			targetPosition.Z = mRadius * cosTheta;
+			targetPosition.Z = mRadius * cosTheta * cosPhi;
 
 			TCharacter player = mPlayerControllers[0].Player;
 			Vector3 lookAt = player.WorldObject.SceneNode.Position;

@@ -113,8 +113,12 @@ namespace SnowWar.GameState
                 }
 
                 // mPlayerAvatars keeps the player avatar for each slot even while the slot is
-                // switched to CPU or off, so toggling back to Player restores it.
-                mPlayerAvatars[i] = Game.TStatics.sAvatarEntities[i];
+                // switched to CPU or off, so toggling back to Player restores it. A slot that is
+                // not Player holds no player avatar (a CPU slot's is the CPU's).
+                if (Game.TStatics.sParticipationTypes[i] == Game.TParticipationType.Player)
+                {
+                    mPlayerAvatars[i] = Game.TStatics.sAvatarEntities[i];
+                }
                 if (mPlayerAvatars[i] != null)
                 {
                     SetRandomAnimation(mPlayerAvatars[i]);
@@ -538,8 +542,8 @@ namespace SnowWar.GameState
             }
         }
         /// <summary>
-        /// Returns false when every slot is off, so an empty setup does not raise the one-team
-        /// warning.
+        /// Returns true when every slot is off too, so an empty setup raises the one-team warning
+        /// instead of starting.
         /// </summary>
         private bool IsAllPlayerSameTeam()
         {
@@ -567,7 +571,7 @@ namespace SnowWar.GameState
             }
             else
             {
-                return false;
+                return true;
             }
         }
         private void ToggleTeam()

@@ -357,7 +357,7 @@ namespace SnowWar.GameState
         }
         private void ProcessGamepadInput(TInputManager inputManager, float dt)
         {
-            for (int i = 0; i < (int)PlayerIndex.Four; ++i)
+            for (int i = 0; i <= (int)PlayerIndex.Four; ++i)
             {
                 PlayerIndex index = (PlayerIndex)i;
 
@@ -568,8 +568,8 @@ namespace SnowWar.GameState
         }
         private void Playing(float dt)
         {
-            // If both teams are defeated in the same frame, both pass through the loop. Team 1 is
-            // checked last, so team 0 is recorded as the winner.
+            // If both teams are defeated in the same frame, the loop stops at team 0, so team 1 is
+            // recorded as the winner and JustEnded is entered once.
             for (int i = 0; i < 2; ++i)
             {
                 if (mGameWorld.IsTeamDefeated(i))
@@ -577,6 +577,7 @@ namespace SnowWar.GameState
                     mWinTeam = (i == 0 ? 1 : 0);
 
                     SetGameStatus(TGameStatus.JustEnded);
+                    break;
                 }
             }
         }
@@ -652,7 +653,7 @@ namespace SnowWar.GameState
             // back to mRadius. For example, with phi -π/4 and radius 2, the raw Y is about 1.57
             // before normalising.
             targetPosition.Y = mRadius * -mPhi;
-            targetPosition.Z = mRadius * cosTheta;
+            targetPosition.Z = mRadius * cosTheta * cosPhi;
 
             TCharacter character = mGameWorld.LastHitCharacter;
 

@@ -451,10 +451,10 @@ namespace SnowWar.GameState
 
             mAvatarEntity.Expression = mExpression;
 
-            if (inputManager.HasButtonPressed(Buttons.Start))
+            // Takes the avatar of the gamer signed in on controller one; with nobody signed in
+            // there, the collection returns null and the avatar is kept.
+            if (inputManager.HasButtonPressed(Buttons.Start) && SignedInGamer.SignedInGamers[PlayerIndex.One] != null)
             {
-                // Needs a gamer signed in on controller one; the collection returns null for that
-                // index otherwise.
                 mAvatarEntity.Description = SignedInGamer.SignedInGamers[PlayerIndex.One].Avatar;
             }
 

@@ -24,7 +24,7 @@ namespace Burst.GUI
                 {
                     Rectangle buttonBound = new Rectangle(firsTBarButtonBound.X + offset * i,
                         firsTBarButtonBound.Y, firsTBarButtonBound.Width, firsTBarButtonBound.Height);
-                    TBarButton button = new TBarButton(GUIManager, buttonBoundName, buttonBound, 1, texts[i]);
+                    TBarButton button = new TBarButton(GUIManager, buttonBoundName, buttonBound, skinID, texts[i]);
                     AddButton(button);
                 }
             }
@@ -35,7 +35,7 @@ namespace Burst.GUI
                 {
                     Rectangle buttonBound = new Rectangle(firsTBarButtonBound.X, firsTBarButtonBound.Y + offset * i,
                         firsTBarButtonBound.Width, firsTBarButtonBound.Height);
-                    TBarButton button = new TBarButton(GUIManager, buttonBoundName, buttonBound, 1, texts[i]);
+                    TBarButton button = new TBarButton(GUIManager, buttonBoundName, buttonBound, skinID, texts[i]);
                     AddButton(button);
                 }
             }

@@ -16,7 +16,7 @@ namespace Burst.GUI
         private bool mIsFocused = false;
 
         private Color mColor = Color.White;
-        private float mAlpha;
+        private float mAlpha = 1.0f;
         private int mSkinID = 0;
 
         private Rectangle mSrcRect;
@@ -545,7 +545,9 @@ namespace Burst.GUI
 
             set
             {
+                // The fade-in starts from the start alpha.
                 mStartAlpha = value;
+                mAlpha = value;
             }
         }
 

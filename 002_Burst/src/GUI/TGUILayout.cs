@@ -327,6 +327,7 @@ namespace Burst.GUI
                 mFocusButtonGroup.Deactivate();
             }
 
+            mCurrentGroupIndex = mButtonGroups.IndexOf(buttonGroup);
             mFocusButtonGroup = buttonGroup;
             mFocusButtonGroup.Focus();
 

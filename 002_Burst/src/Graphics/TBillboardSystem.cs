@@ -242,8 +242,8 @@ namespace Burst.Graphics
 
         public int ActiveBillboardCount
         {
-            // Returns the number of billboards ever created, not the count drawn last frame.
-            get { return mAvailableStartIndex; }
+            // The count drawn last frame.
+            get { return mActiveBillboardCount; }
         }
 
         public Texture2D BillboardTexture

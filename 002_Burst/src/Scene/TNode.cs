@@ -97,9 +97,7 @@ namespace Burst.Scene
 			{
 				if (mInheritOrientation)
 				{
-					// Uses the parent's local rotation, not its derived one, so only one level of
-					// rotation is inherited.
-					mDerivedRotation = mParent.Rotation * mRotation;
+					mDerivedRotation = mParent.DerivedRotation * mRotation;
 				}
 				else
 				{
@@ -116,8 +114,8 @@ namespace Burst.Scene
 				}
 
                 Vector3 displacement;
-                Matrix parentRotation = mParent.Rotation;
-                // The offset is rotated by the parent's local rotation but not scaled by the
+                Matrix parentRotation = mParent.DerivedRotation;
+                // The offset is rotated by the parent's derived rotation but not scaled by the
                 // parent's scale.
                 Vector3.Transform(ref mPosition, ref parentRotation, out displacement);
 
@@ -125,6 +123,8 @@ namespace Burst.Scene
 			}
 			UpdateTransform();
 			mNeedUpdateFromParent = false;
+			// The children's derived values depend on the ones just worked out.
+			mNeedUpdateAllChildren = true;
 			// The world matrix is only rebuilt on the next WorldTransform read.
 			mNeedRebuildTransform = true;
 		}
@@ -213,6 +213,19 @@ namespace Burst.Scene
                 return mDerivedPosition; 
             }
 		}
+
+        public Matrix DerivedRotation
+        {
+            get
+            {
+                if (mNeedUpdateFromParent)
+                {
+                    UpdateFromParent();
+                }
+
+                return mDerivedRotation;
+            }
+        }
 
         public Vector3 DerivedScale
         {

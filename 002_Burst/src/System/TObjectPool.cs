@@ -26,10 +26,7 @@ namespace Burst.System
         #region Methods (3)
         public T CreateObject()
         {
-            if (mFreeObjects.Count > 0)
-                return mFreeObjects.Pop();
-
-            T newObject = new T();
+            T newObject = mFreeObjects.Count > 0 ? mFreeObjects.Pop() : new T();
             mObjects.Add(newObject);
 
             return newObject;

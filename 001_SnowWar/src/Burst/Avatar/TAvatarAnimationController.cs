@@ -139,11 +139,12 @@ namespace Burst.Avatar
     static TimeSpan sZeroTimeSpan = new TimeSpan();
 
     /// <summary>
-    /// The chosen animation restarts from zero. If an animation is already playing, it becomes the
-    /// blend target instead of replacing it at once.
+    /// The chosen animation restarts from zero, also after Stop or Pause. If an animation is
+    /// already playing, it becomes the blend target instead of replacing it at once.
     /// </summary>
     public void Play( int animationIndex )
     {
+      mIsPlaying = true;
       TAvatarAnimation animation = mAnimations[animationIndex];
       // Every call resets the blend timer, so calling Play again during a blend starts that blend
       // over.

@@ -80,9 +80,9 @@ namespace Burst.Game
         {
             TSceneNode sceneNode = mSceneManager.CreateSceneNode("");
 
-            // A mass of 0 is passed to the factory unchanged and the body is made static only
-            // afterwards.
-            Body body = BodyFactory.Instance.CreateCircleBody(mPhysicsSimulator, radius, mass);
+            // The factory gets a mass of at least 1, so a mass of 0 still yields a valid body,
+            // which is then made static.
+            Body body = BodyFactory.Instance.CreateCircleBody(mPhysicsSimulator, radius, Math.Max(mass, 1.0f));
 
             Geom geom = GeomFactory.Instance.CreateCircleGeom(mPhysicsSimulator, body, radius, sDefaultCircleNumberOfEdge);
 
@@ -112,7 +112,7 @@ namespace Burst.Game
             // gives a circle of radius 1.5. Model Z maps to the physics plane's second axis.
             float radius = Math.Max(boundingBox.Max.X - boundingBox.Min.X, boundingBox.Max.Z - boundingBox.Min.Z) * 0.5f;
 
-            Body body = BodyFactory.Instance.CreateCircleBody(mPhysicsSimulator, radius, mass);
+            Body body = BodyFactory.Instance.CreateCircleBody(mPhysicsSimulator, radius, Math.Max(mass, 1.0f));
 
             Geom geom = GeomFactory.Instance.CreateCircleGeom(mPhysicsSimulator, body, radius, sDefaultCircleNumberOfEdge);
 
@@ -140,7 +140,7 @@ namespace Burst.Game
             BoundingBox boundingBox = meshEntity.AABB;
             float radius = Math.Max(boundingBox.Max.X - boundingBox.Min.X, boundingBox.Max.Z - boundingBox.Min.Z) * 0.5f;
 
-            Body body = BodyFactory.Instance.CreateCircleBody(mPhysicsSimulator, radius, mass);
+            Body body = BodyFactory.Instance.CreateCircleBody(mPhysicsSimulator, radius, Math.Max(mass, 1.0f));
 
             Geom geom = GeomFactory.Instance.CreateCircleGeom(mPhysicsSimulator, body, radius, sDefaultCircleNumberOfEdge);
             geom.RestitutionCoefficient = restitution;
@@ -217,9 +217,7 @@ namespace Burst.Game
 
             sceneNode.AddEntity(meshEntity);
 
-            // Unlike the other rectangle overloads, this one passes the mass to the factory
-            // unclamped, so a mass of 0 reaches it directly.
-            Body body = BodyFactory.Instance.CreateRectangleBody(mPhysicsSimulator, width, height, mass);
+            Body body = BodyFactory.Instance.CreateRectangleBody(mPhysicsSimulator, width, height, Math.Max(mass, 1.0f));
 
             Geom geom = GeomFactory.Instance.CreateRectangleGeom(mPhysicsSimulator, body, width, height);
 

@@ -84,13 +84,12 @@ namespace Burst.Game
                     break;
                 case TState.Entering:
                     // Each frame moves the panel halfway toward the target, giving an ease-out.
-                    // Only X moves; Y keeps the start value set in Show.
-                    mLeftTop.X = (mLeftTop.X + mTargetLefTop.X) / 2.0f;
+                    mLeftTop = (mLeftTop + mTargetLefTop) / 2.0f;
                     if (mSign.X > 0)
                     {
                         // The panel reaches Normal only on exact arrival or overshoot. Halving
                         // approaches the target asymptotically and relies on float rounding to
-                        // reach it, and if mSign.X is 0 the state stays Entering.
+                        // reach it; with no move in X, Y decides.
                         if (mLeftTop.X >= mTargetLefTop.X)
                         {
                             mState = TState.Normal;
@@ -103,11 +102,15 @@ namespace Burst.Game
                             mState = TState.Normal;
                         }
                     }
+                    else if (mSign.Y > 0 ? mLeftTop.Y >= mTargetLefTop.Y : mLeftTop.Y <= mTargetLefTop.Y)
+                    {
+                        mState = TState.Normal;
+                    }
                     break;
                 case TState.Leaving:
-                    // Leaving keeps halving toward the target X, so an exit threshold beyond the
-                    // target is only reached if the target itself lies past it.
-                    mLeftTop.X = (mLeftTop.X + mTargetLefTop.X) / 2.0f;
+                    // Leaving goes on in the entering direction, twice as far from the target each
+                    // frame, an ease-in.
+                    mLeftTop.X += mSign.X * MathHelper.Max(MathHelper.Distance(mLeftTop.X, mTargetLefTop.X), 1.0f);
                     if (mSign.X > 0)
                     {
                         // The panel counts as gone once X reaches 1500 to the right, or the skin
