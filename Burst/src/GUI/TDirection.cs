@@ -18,14 +18,4 @@ namespace Burst.GUI
         Left,
         Right
     }
-
-    /// <summary>
-    /// How text sits in a button: centered or against one side.
-    /// </summary>
-    public enum TextAlignMode
-    {
-        Center,
-        Left,
-        Right
-    }
 }
