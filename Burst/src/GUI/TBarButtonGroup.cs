@@ -15,26 +15,26 @@ namespace Burst.GUI
         /// plus margin, e.g. width 100 and margin 10 put buttons at X, X+110, X+220; any direction
         /// other than Horizontal stacks them downward. An empty texts array adds nothing.
         /// </summary>
-        public void AddButtons(Rectangle firsTBarButtonBound, int margin, String buttonBoundName, int skinID, String[] texts, TButtonDirection buttonDirection)
+        public void AddButtons(Rectangle firstButtonBound, int margin, String buttonBoundName, int skinID, String[] texts, TButtonDirection buttonDirection)
         {
             if (buttonDirection == TButtonDirection.Horizontal)
             {
-                int offset = firsTBarButtonBound.Width + margin;
+                int offset = firstButtonBound.Width + margin;
                 for (int i = 0; i < texts.Length; ++i)
                 {
-                    Rectangle buttonBound = new Rectangle(firsTBarButtonBound.X + offset * i,
-                        firsTBarButtonBound.Y, firsTBarButtonBound.Width, firsTBarButtonBound.Height);
+                    Rectangle buttonBound = new Rectangle(firstButtonBound.X + offset * i,
+                        firstButtonBound.Y, firstButtonBound.Width, firstButtonBound.Height);
                     TBarButton button = new TBarButton(GUIManager, buttonBoundName, buttonBound, skinID, texts[i]);
                     AddButton(button);
                 }
             }
             else
             {
-                int offset = firsTBarButtonBound.Height + margin;
+                int offset = firstButtonBound.Height + margin;
                 for (int i = 0; i < texts.Length; ++i)
                 {
-                    Rectangle buttonBound = new Rectangle(firsTBarButtonBound.X, firsTBarButtonBound.Y + offset * i,
-                        firsTBarButtonBound.Width, firsTBarButtonBound.Height);
+                    Rectangle buttonBound = new Rectangle(firstButtonBound.X, firstButtonBound.Y + offset * i,
+                        firstButtonBound.Width, firstButtonBound.Height);
                     TBarButton button = new TBarButton(GUIManager, buttonBoundName, buttonBound, skinID, texts[i]);
                     AddButton(button);
                 }
