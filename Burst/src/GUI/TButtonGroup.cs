@@ -40,7 +40,7 @@ namespace Burst.GUI
         protected Point mButtonMargin = Point.Zero;
 
 
-        protected TReachBoundEvent mReachBonudEvent;
+        protected TReachBoundEvent mReachBoundEvent;
 
         #endregion Fields 
 
@@ -181,11 +181,11 @@ namespace Burst.GUI
                     mCurrentFocusIndex = mButtons.Count - 1;
                     mFocusButton = mButtons[mCurrentFocusIndex];
                 }
-                else if(mReachBonudEvent != null)
+                else if(mReachBoundEvent != null)
                 {
                     // Without wrapping the index stays at 0, and the event gets Left or Up
                     // depending on layout.
-                    mReachBonudEvent(mButtonDirection == TButtonDirection.Horizontal ? TDirection.Left : TDirection.Up);
+                    mReachBoundEvent(mButtonDirection == TButtonDirection.Horizontal ? TDirection.Left : TDirection.Up);
                 }
             }
         }
@@ -211,11 +211,11 @@ namespace Burst.GUI
                     mCurrentFocusIndex = 0;
                     mFocusButton = mButtons[0];
                 }
-                else if (mReachBonudEvent != null)
+                else if (mReachBoundEvent != null)
                 {
                     // Without wrapping the index stays at the last button, and the event gets
                     // Right or Down.
-                    mReachBonudEvent(mButtonDirection == TButtonDirection.Horizontal ? TDirection.Right : TDirection.Down);
+                    mReachBoundEvent(mButtonDirection == TButtonDirection.Horizontal ? TDirection.Right : TDirection.Down);
                 }
             }
         }
@@ -307,8 +307,8 @@ namespace Burst.GUI
 
         public TReachBoundEvent ReachBoundEvent
         {
-            get { return mReachBonudEvent; }
-            set { mReachBonudEvent = value; }
+            get { return mReachBoundEvent; }
+            set { mReachBoundEvent = value; }
         }
         #endregion Methods 
 
