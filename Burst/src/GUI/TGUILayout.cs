@@ -81,7 +81,7 @@ namespace Burst.GUI
         }
 
 
-        public TGUIManager GuiManger
+        public TGUIManager GuiManager
         {
             get { return mGuiManager; }
             set { mGuiManager = value; }
