@@ -175,7 +175,7 @@ namespace Burst.GUI
 
         #region Public Delegate
         public delegate void TButtonEvent( TButton button );
-        public delegate void TButtonPressEvent(TButton button, PlayerIndex playIndex);
+        public delegate void TButtonPressEvent(TButton button, PlayerIndex playerIndex);
         #endregion
 
         #region Constructors
