@@ -245,14 +245,14 @@ namespace Burst.GUI
                 mLastDisplacement.X = mLeftTop.X;
                 mLastDisplacement.Y = mLeftTop.Y;
 
-                float disX = mPositionBlendSpeed * dt;
+                float distance = mPositionBlendSpeed * dt;
 
                 if(mIsBlendingForward)
                 {
                     posBlendingEnd = BlendPosition(ref mLeftTopVector,
                         ref mStartPoint,
                         ref mEndPoint,
-                        disX);
+                        distance);
 
                     alphaBlendingEnd = BlendFloat(ref mAlpha,
                         mStartAlpha,
@@ -267,7 +267,7 @@ namespace Burst.GUI
                     posBlendingEnd = BlendPosition(ref mLeftTopVector,
                         ref mEndPoint,
                         ref mStartPoint,
-                        disX);
+                        distance);
 
                     // Alpha likewise runs from mEndAlpha back to mStartAlpha on the way out.
                     alphaBlendingEnd = BlendFloat(ref mAlpha,
