@@ -386,16 +386,16 @@ namespace Burst.GUI
         /// </summary>
         public void CreateButtons(String[] buttonNames)
         {
-            Rectangle buttonSize = new Rectangle(0, 
+            Rectangle buttonBound = new Rectangle(0, 
                 0, 
                 mSrcRect.Width, 
                 mSrcRect.Height);
             for(int i = 0; i < buttonNames.Length; ++i)
             {
-                buttonSize.X = mLeftTop.X + i * mButtonMargin.X;
-                buttonSize.Y = mLeftTop.Y + i * (buttonSize.Height + mButtonMargin.Y);
+                buttonBound.X = mLeftTop.X + i * mButtonMargin.X;
+                buttonBound.Y = mLeftTop.Y + i * (buttonBound.Height + mButtonMargin.Y);
 
-                TButton btn = new TButton(mGuiManager, mSrcRectBoundName, buttonSize);
+                TButton btn = new TButton(mGuiManager, mSrcRectBoundName, buttonBound);
                 btn.Text = buttonNames[i];    
 
                 AddButton(btn);
@@ -404,7 +404,7 @@ namespace Burst.GUI
 
         public void AddButton(String buttonName)
         {
-            Rectangle buttonSize = new Rectangle(0, 
+            Rectangle buttonBound = new Rectangle(0, 
                 0, 
                 mSrcRect.Width, 
                 mSrcRect.Height);
@@ -413,10 +413,10 @@ namespace Burst.GUI
             // CreateButtons.
             int i = mButtons.Count;
 
-            buttonSize.X = mLeftTop.X + i * mButtonMargin.X;
-            buttonSize.Y = mLeftTop.Y + i * (buttonSize.Height + mButtonMargin.Y);
+            buttonBound.X = mLeftTop.X + i * mButtonMargin.X;
+            buttonBound.Y = mLeftTop.Y + i * (buttonBound.Height + mButtonMargin.Y);
 
-            TButton btn = new TButton(mGuiManager, mSrcRectBoundName, buttonSize);
+            TButton btn = new TButton(mGuiManager, mSrcRectBoundName, buttonBound);
             btn.Text = buttonName;    
 
             AddButton(btn);
