@@ -36,21 +36,21 @@ namespace Burst.Game
 
 
         // flag to detect redundant calls
-        private bool mIsDisposing;
+        private bool mIsDisposed;
 
         // dispose all managed and unmanaged resources
         protected virtual void Dispose(bool disposing)
         {
             // Only a disposing call marks this object done, so a finalizer-style call with false
             // leaves the GUI manager for a later Dispose(true).
-            if (!mIsDisposing)
+            if (!mIsDisposed)
             {
                 if (disposing)
                 {
                     // mGuiManager is only created in OnEnter, so disposing a state that never
                     // entered fails here.
                     mGuiManager.Dispose();
-                    mIsDisposing = true;
+                    mIsDisposed = true;
                 }
             }
         }
