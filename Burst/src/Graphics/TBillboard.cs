@@ -27,7 +27,7 @@ namespace Burst.Graphics
         public float mAngularVelocity = 0;
 
         // Angular Acceleration (Radian/Sec2)
-        public float mAngularAccerleration = 0;
+        public float mAngularAcceleration = 0;
 
         public float mTextureIndex = 0;
 

@@ -68,11 +68,11 @@ namespace Burst.Graphics
                 {
                     // Update Rotation
                     if (mBillboards[i].mAngularVelocity != 0 ||
-                        mBillboards[i].mAngularAccerleration != 0)
+                        mBillboards[i].mAngularAcceleration != 0)
                     {
                         // Velocity is updated before the angle, so acceleration acts on the same
                         // step (semi-implicit Euler).
-                        mBillboards[i].mAngularVelocity += mBillboards[i].mAngularAccerleration * dt;
+                        mBillboards[i].mAngularVelocity += mBillboards[i].mAngularAcceleration * dt;
                         mBillboards[i].mNormalAndRotation.W += mBillboards[i].mAngularVelocity * dt;
                     }
                 }
