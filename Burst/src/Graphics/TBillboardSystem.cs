@@ -36,7 +36,7 @@ namespace Burst.Graphics
             // Capacity must be set before anything is drawn, since it sizes the vertex array.
             SetCapacity(50);
 
-            mVertexDeclration = new VertexDeclaration(TBillboardParticleBase.VertexElements);
+            mVertexDeclaration = new VertexDeclaration(TBillboardParticleBase.VertexElements);
             mEffect = mContentManager.Load<Effect>("Effect//Billboard").Clone();
             // Goes through the property so the effect parameter matches the field.
             IsTrailMode = false;
@@ -47,7 +47,7 @@ namespace Burst.Graphics
         {
             SetCapacity(capacity);
 
-            mVertexDeclration = new VertexDeclaration(TBillboardParticleBase.VertexElements);
+            mVertexDeclaration = new VertexDeclaration(TBillboardParticleBase.VertexElements);
             mEffect = mContentManager.Load<Effect>("Effect//Billboard").Clone();
             IsTrailMode = false;
         }
@@ -106,7 +106,7 @@ namespace Burst.Graphics
                 pass.Apply();
                 // Two triangles per billboard: for example 10 active billboards give 20 primitives
                 // from 60 vertices.
-                mGraphicsDevice.DrawUserPrimitives(PrimitiveType.TriangleList, mBaseBillboards, 0, mActiveBillboardCount * 2, mVertexDeclration);
+                mGraphicsDevice.DrawUserPrimitives(PrimitiveType.TriangleList, mBaseBillboards, 0, mActiveBillboardCount * 2, mVertexDeclaration);
             }
 
             // Afterwards the device is put back to blending off, depth writes on and

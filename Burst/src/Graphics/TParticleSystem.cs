@@ -16,7 +16,7 @@ namespace Burst.Graphics
         protected ContentManager mContentManager;
         protected Effect mEffect;
         protected Texture2D mTexture;
-        protected VertexDeclaration mVertexDeclration;
+        protected VertexDeclaration mVertexDeclaration;
 
         protected int mMaxParticle;
         protected int mCurrentParticle;
