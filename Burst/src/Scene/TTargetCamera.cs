@@ -84,9 +84,9 @@ namespace Burst.Scene
         /// <summary>
         /// Only the targets change; the camera eases towards them over the next updates.
         /// </summary>
-        public void SetPositionAndTarget(Vector3 postiion, Vector3 lookAtPosition)
+        public void SetPositionAndTarget(Vector3 position, Vector3 lookAtPosition)
         {
-            mTargetPosition = postiion;
+            mTargetPosition = position;
             mLookAtTargetPosition = lookAtPosition;
         }
         //--------------------------Properties--------------------------
