@@ -29,11 +29,11 @@ namespace Burst.Game
         /// <summary>
         /// 入る時の開始左上座標
         /// </summary>
-        Vector2 mStartLefTop;
+        Vector2 mStartLeftTop;
         /// <summary>
         /// 入る時の到達左上座標
         /// </summary>
-        Vector2 mTargetLefTop;
+        Vector2 mTargetLeftTop;
 
         /// <summary>
         /// 目標の左上座標と開始の左上座標の符号
@@ -54,19 +54,19 @@ namespace Burst.Game
 
         public void SetLeftTops(Vector2 startLeftTop, Vector2 targetLeftTop)
         {
-            mStartLefTop = startLeftTop;
-            mTargetLefTop = targetLeftTop;
+            mStartLeftTop = startLeftTop;
+            mTargetLeftTop = targetLeftTop;
 
             // These differences are overwritten straight away by the sign tests below; only -1, 0
             // or 1 remains.
-            mSign.X = mTargetLefTop.X - mStartLefTop.X;
-            mSign.Y = mTargetLefTop.Y - mStartLefTop.Y;
-            if (mTargetLefTop.X > mStartLefTop.X) { mSign.X = 1.0f; }
-            else if (mTargetLefTop.X < mStartLefTop.X) { mSign.X = -1.0f; }
+            mSign.X = mTargetLeftTop.X - mStartLeftTop.X;
+            mSign.Y = mTargetLeftTop.Y - mStartLeftTop.Y;
+            if (mTargetLeftTop.X > mStartLeftTop.X) { mSign.X = 1.0f; }
+            else if (mTargetLeftTop.X < mStartLeftTop.X) { mSign.X = -1.0f; }
             else { mSign.X = 0.0f; }
 
-            if (mTargetLefTop.Y > mStartLefTop.Y) { mSign.Y = 1.0f; }
-            else if (mTargetLefTop.Y < mStartLefTop.Y) { mSign.Y = -1.0f; }
+            if (mTargetLeftTop.Y > mStartLeftTop.Y) { mSign.Y = 1.0f; }
+            else if (mTargetLeftTop.Y < mStartLeftTop.Y) { mSign.Y = -1.0f; }
             else { mSign.Y = 0.0f; }
         }
 
@@ -84,25 +84,25 @@ namespace Burst.Game
                     break;
                 case TState.Entering:
                     // Each frame moves the panel halfway toward the target, giving an ease-out.
-                    mLeftTop = (mLeftTop + mTargetLefTop) / 2.0f;
+                    mLeftTop = (mLeftTop + mTargetLeftTop) / 2.0f;
                     if (mSign.X > 0)
                     {
                         // The panel reaches Normal only on exact arrival or overshoot. Halving
                         // approaches the target asymptotically and relies on float rounding to
                         // reach it; with no move in X, Y decides.
-                        if (mLeftTop.X >= mTargetLefTop.X)
+                        if (mLeftTop.X >= mTargetLeftTop.X)
                         {
                             mState = TState.Normal;
                         }
                     }
                     else if (mSign.X < 0)
                     {
-                        if (mLeftTop.X <= mTargetLefTop.X)
+                        if (mLeftTop.X <= mTargetLeftTop.X)
                         {
                             mState = TState.Normal;
                         }
                     }
-                    else if (mSign.Y > 0 ? mLeftTop.Y >= mTargetLefTop.Y : mLeftTop.Y <= mTargetLefTop.Y)
+                    else if (mSign.Y > 0 ? mLeftTop.Y >= mTargetLeftTop.Y : mLeftTop.Y <= mTargetLeftTop.Y)
                     {
                         mState = TState.Normal;
                     }
@@ -110,7 +110,7 @@ namespace Burst.Game
                 case TState.Leaving:
                     // Leaving goes on in the entering direction, twice as far from the target each
                     // frame, an ease-in.
-                    mLeftTop.X += mSign.X * MathHelper.Max(MathHelper.Distance(mLeftTop.X, mTargetLefTop.X), 1.0f);
+                    mLeftTop.X += mSign.X * MathHelper.Max(MathHelper.Distance(mLeftTop.X, mTargetLeftTop.X), 1.0f);
                     if (mSign.X > 0)
                     {
                         // The panel counts as gone once X reaches 1500 to the right, or the skin
@@ -176,7 +176,7 @@ namespace Burst.Game
         /// </summary>
         public void Show()
         {
-            mLeftTop = mStartLefTop;
+            mLeftTop = mStartLeftTop;
             mState = TState.Entering;
         }
 
