@@ -214,9 +214,7 @@ namespace SnowWar.Game
             // A missing options file gives the default options rather than an error.
             if (File.Exists(filePath) == false)
             {
-                result = CreateDefaultData();
-
-                return result;
+                return CreateDefaultData();
             }
 
             Stream stream = File.Open(filePath, FileMode.Open, FileAccess.Read);

@@ -63,9 +63,7 @@ namespace Burst.Avatar
                 }
             }
 
-            AvatarAnimationEx animation = new AvatarAnimationEx(frames, length);
-
-            return animation;
+            return new AvatarAnimationEx(frames, length);
         }
     }
 }

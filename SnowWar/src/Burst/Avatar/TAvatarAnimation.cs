@@ -151,8 +151,7 @@ namespace Burst.Avatar
         {
             if (mCustomAnimation != null)
             {
-                TimeSpan span = mCustomAnimation.Length;
-                return (float)span.TotalSeconds;
+                return (float)mCustomAnimation.Length.TotalSeconds;
             }
 
             return (float)mDefaultAnimation.Length.TotalSeconds;

@@ -121,14 +121,12 @@ namespace Burst.Avatar
 
     public void AddAnimation( AvatarAnimationPreset animationPreset )
     {
-      TAvatarAnimation animation = new TAvatarAnimation( animationPreset );
-      mAnimations.Add( animation );
+      mAnimations.Add( new TAvatarAnimation( animationPreset ) );
     }
 
     public void AddAnimation( AvatarAnimationEx animation )
     {
-      TAvatarAnimation animation1 = new TAvatarAnimation( animation );
-      mAnimations.Add( animation1 );
+      mAnimations.Add( new TAvatarAnimation( animation ) );
     }
 
     public TAvatarAnimation GetAnimation( int index )

@@ -94,8 +94,7 @@ namespace Burst.Game
 
     public void SetPosition( float x, float z )
     {
-      Vector2 position = new Vector2( x, z );
-      mBody.Position = position;
+      mBody.Position = new Vector2( x, z );
       // Snaps both the body and the node, so smoothing starts with no gap. Height is reset to 0
       // here.
       mSceneNode.Position = new Vector3( x, 0.0f, z );
@@ -103,8 +102,7 @@ namespace Burst.Game
 
     public void SetPosition( ref Vector3 position )
     {
-      Vector2 position2 = new Vector2( position.X, position.Z );
-      mBody.Position = position2;
+      mBody.Position = new Vector2( position.X, position.Z );
       mSceneNode.Position = position;
     }
 
