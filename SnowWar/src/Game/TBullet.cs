@@ -56,9 +56,9 @@ namespace SnowWar.Game
             mShadow = bulletManager.GameWorld.ParticleEffectManager.GetBillboardSystem(TBillboardType.Shadow).AddBillboard(ref mPosition, ref sShadowSize);
             mShadow.mNormalAndRotation.Y = 1;
 
-            // The array is indexed by the TBulletType value, so its size must cover every type
-            // used; adding a type means growing this array and registering its handler.
-            mUpdateFunctions = new TUpdateFunction[7];
+            // The array is indexed by the TBulletType value; adding a type means registering its
+            // handler.
+            mUpdateFunctions = new TUpdateFunction[(int)TBulletType.TypeCount];
             mUpdateFunctions[(int)TBulletType.Normal] = NormalUpdate;
             mUpdateFunctions[(int)TBulletType.Shaking] = ShakingUpdate;
             mUpdateFunctions[(int)TBulletType.Split] = SplitUpdate;

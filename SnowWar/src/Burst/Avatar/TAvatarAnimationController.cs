@@ -47,7 +47,7 @@ namespace Burst.Avatar
     {
       // BoneTransforms wraps this array, so callers see each update without a new collection being
       // made.
-      mAvatarBones = new Matrix[71];
+      mAvatarBones = new Matrix[AvatarAnimationReader.BoneCount];
       mBoneTransforms = new ReadOnlyCollection<Matrix>( mAvatarBones );
 
       mTotalBlendTime = TimeSpan.FromMilliseconds( 200 );
