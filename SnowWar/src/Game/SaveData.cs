@@ -158,9 +158,8 @@ namespace SnowWar.Game
                 "PopcornKiller", "Rookie", "Slowly snowy", "Avatar Wave", "Dodgeman"
             };
 
-            arcadeGamerTags = survivalGamerTags;
-            data.SurvivalGamerTags = new string[arcadeGamerTags.Length];
-            Array.Copy(arcadeGamerTags, data.SurvivalGamerTags, arcadeGamerTags.Length);
+            data.SurvivalGamerTags = new string[survivalGamerTags.Length];
+            Array.Copy(survivalGamerTags, data.SurvivalGamerTags, survivalGamerTags.Length);
 
             data.SurvivalScores = new float[scores.Length];
             Array.Copy(scores, data.SurvivalScores, scores.Length);

@@ -116,9 +116,9 @@ namespace SnowWar.Game
             {
                 float lBestValue = mBattleRecords[0].GetRecord(iResultType);
 
-                for (int iitr = 1; iitr < mBattleRecords.Count; iitr++)
+                for (int iRecord = 1; iRecord < mBattleRecords.Count; iRecord++)
                 {
-                    float lValue = mBattleRecords[iitr].GetRecord(iResultType);
+                    float lValue = mBattleRecords[iRecord].GetRecord(iResultType);
 
                     // Heat Loss, the lower the better.
 

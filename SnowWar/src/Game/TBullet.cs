@@ -510,8 +510,8 @@ namespace SnowWar.Game
             // matter. Because only yaw is applied to Forward, every child starts with zero
             // vertical velocity.
             direction = Vector3.Forward;
-            Matrix matCamera = Matrix.CreateFromYawPitchRoll(yaw, 0, 0);
-            Vector3.TransformNormal(ref direction, ref matCamera, out direction);
+            Matrix matRotation = Matrix.CreateFromYawPitchRoll(yaw, 0, 0);
+            Vector3.TransformNormal(ref direction, ref matRotation, out direction);
             direction.X *= speed;
             direction.Y *= speed;
             direction.Z *= speed;

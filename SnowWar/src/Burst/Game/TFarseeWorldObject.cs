@@ -65,14 +65,14 @@ namespace Burst.Game
         
         Vector3 position = mSceneNode.Position;
         
-        Vector3 pp = Vector3.Zero;
+        Vector3 smoothedPosition = Vector3.Zero;
         // Moves halfway from the node position toward the body each update to smooth motion.
         // Example: node X 0 and body X 4 gives 2, then 3, then 3.5.
-        pp.X = position.X * 0.5f + mBody.Position.X * 0.5f;
-        pp.Y = position.Y;
-        pp.Z = position.Z * 0.5f + mBody.Position.Y * 0.5f;
+        smoothedPosition.X = position.X * 0.5f + mBody.Position.X * 0.5f;
+        smoothedPosition.Y = position.Y;
+        smoothedPosition.Z = position.Z * 0.5f + mBody.Position.Y * 0.5f;
 
-        mSceneNode.Position = pp;
+        mSceneNode.Position = smoothedPosition;
       }
     }
 
