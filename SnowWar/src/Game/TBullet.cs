@@ -469,7 +469,7 @@ namespace SnowWar.Game
                     // SubType 0 makes the inner pair (±0.25 rad) the decoys and the outer pair
                     // (±0.5 rad) real. Any other SubType reverses this. Each side therefore always
                     // has one real ball and one decoy.
-                    bool fake = mSubType == 0 ? true : false;
+                    bool fake = mSubType == 0;
                     float yaw = THelper.GetYawFromDirection(ref dir);
 
                     TBullet bullet;
