@@ -95,7 +95,7 @@ namespace SnowWar.Game
                         / record.GetRecord(TBattleResultType.SnowballThrown) * 100);
             }
 
-            // Calculate socre.
+            // Calculate score.
 
             record.AddRecord(TBattleResultType.Score, (
                 record.GetRecord(TBattleResultType.PointGained)

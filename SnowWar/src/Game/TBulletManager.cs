@@ -52,8 +52,7 @@ namespace SnowWar.Game
         public void Update(float dt)
         {
             int index = 0;
-            // Same removal pattern as above: the index does not advance after RemoveBullet,
-            // because the list shifts down.
+            // The index does not advance after RemoveBullet, because the list shifts down.
             while (index < mBullets.Count)
             {
                 TBullet bullet = mBullets[index];

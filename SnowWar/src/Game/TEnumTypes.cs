@@ -36,7 +36,7 @@ namespace SnowWar.Game
   } 
 
   /// <summary>
-  /// The values appear to index animation data, so reordering could play the wrong clip. New
+  /// The values index the avatar's animations, so reordering would play the wrong clip. New
   /// entries go before TypeCount.
   /// </summary>
   public enum TAnimationState
