@@ -56,9 +56,9 @@ namespace SnowWar.Game
             mShadow = bulletManager.GameWorld.ParticleEffectManager.GetBillboardSystem(TBillboardType.Shadow).AddBillboard(ref mPosition, ref sShadowSize);
             mShadow.mNormalAndRotation.Y = 1;
 
-            // The array is indexed by the TBulletType value, so its size must cover every type
-            // used; adding a type means growing this array and registering its handler.
-            mUpdateFunctions = new TUpdateFunction[7];
+            // The array is indexed by the TBulletType value; adding a type means registering its
+            // handler.
+            mUpdateFunctions = new TUpdateFunction[(int)TBulletType.TypeCount];
             mUpdateFunctions[(int)TBulletType.Normal] = NormalUpdate;
             mUpdateFunctions[(int)TBulletType.Shaking] = ShakingUpdate;
             mUpdateFunctions[(int)TBulletType.Split] = SplitUpdate;
@@ -469,7 +469,7 @@ namespace SnowWar.Game
                     // SubType 0 makes the inner pair (±0.25 rad) the decoys and the outer pair
                     // (±0.5 rad) real. Any other SubType reverses this. Each side therefore always
                     // has one real ball and one decoy.
-                    bool fake = mSubType == 0 ? true : false;
+                    bool fake = mSubType == 0;
                     float yaw = THelper.GetYawFromDirection(ref dir);
 
                     TBullet bullet;
@@ -510,8 +510,8 @@ namespace SnowWar.Game
             // matter. Because only yaw is applied to Forward, every child starts with zero
             // vertical velocity.
             direction = Vector3.Forward;
-            Matrix matCamera = Matrix.CreateFromYawPitchRoll(yaw, 0, 0);
-            Vector3.TransformNormal(ref direction, ref matCamera, out direction);
+            Matrix matRotation = Matrix.CreateFromYawPitchRoll(yaw, 0, 0);
+            Vector3.TransformNormal(ref direction, ref matRotation, out direction);
             direction.X *= speed;
             direction.Y *= speed;
             direction.Z *= speed;
