@@ -113,7 +113,7 @@ namespace SnowWar.Game
 					ring.SetLife((float)THelper.sRandom.NextDouble() * 3.5f + 1.0f);
 					ring.Position.X						= THelper.sRandom.Next(0, 1280);
 					ring.Position.Y						= THelper.sRandom.Next(0, 720);
-					ring.Size							= 0.1f;
+					ring.Size							= sDefaultSize;
 
 					mRings.Add(ring);
 				}
