@@ -101,7 +101,7 @@ namespace SnowWar.Game
         /// One expression per avatar animation index; SetAvatarAnimation reads it by the same
         /// index, so there must be an entry for every animation that can be played.
         /// </summary>
-        public static AvatarExpression[] sAvatarExpressions = new AvatarExpression[0x25];
+        public static AvatarExpression[] sAvatarExpressions = new AvatarExpression[(int)TAnimationState.TypeCount];
 
         static TStatics()
         {
@@ -111,26 +111,26 @@ namespace SnowWar.Game
             {
                 sAvatarExpressions[i] = CreateRandomExpression();
             }
-            sAvatarExpressions[3] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Neutral, AvatarMouth.PhoneticW);
-            sAvatarExpressions[0x10] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Neutral, AvatarMouth.Shocked);
-            sAvatarExpressions[4] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Neutral, AvatarMouth.Shocked);
-            sAvatarExpressions[0x11] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Neutral, AvatarMouth.Shocked);
-            sAvatarExpressions[6] = CreateAvatarExpression(AvatarEyebrow.Confused, AvatarEye.LookRight, AvatarMouth.Confused);
-            sAvatarExpressions[0x12] = CreateAvatarExpression(AvatarEyebrow.Confused, AvatarEye.LookRight, AvatarMouth.Confused);
-            sAvatarExpressions[0x13] = CreateAvatarExpression(AvatarEyebrow.Confused, AvatarEye.LookRight, AvatarMouth.Confused);
-            sAvatarExpressions[7] = CreateAvatarExpression(AvatarEyebrow.Confused, AvatarEye.Yawning, AvatarMouth.PhoneticEe);
-            sAvatarExpressions[10] = CreateAvatarExpression(AvatarEyebrow.Raised, AvatarEye.Laughing, AvatarMouth.PhoneticL);
-            sAvatarExpressions[20] = CreateAvatarExpression(AvatarEyebrow.Raised, AvatarEye.Neutral, AvatarMouth.PhoneticL);
-            sAvatarExpressions[0x15] = CreateAvatarExpression(AvatarEyebrow.Raised, AvatarEye.LookRight, AvatarMouth.Neutral);
-            sAvatarExpressions[0x16] = CreateAvatarExpression(AvatarEyebrow.Confused, AvatarEye.Neutral, AvatarMouth.Laughing);
-            sAvatarExpressions[11] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Happy, AvatarMouth.Laughing);
-            sAvatarExpressions[0x17] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Sleeping, AvatarMouth.Confused);
-            sAvatarExpressions[0x18] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Blink, AvatarMouth.Laughing);
-            sAvatarExpressions[0x19] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Happy, AvatarMouth.PhoneticW);
-            sAvatarExpressions[0x1a] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Happy, AvatarMouth.PhoneticW);
-            sAvatarExpressions[0x1b] = CreateAvatarExpression(AvatarEyebrow.Neutral, AvatarEye.Sad, AvatarMouth.PhoneticDth);
-            sAvatarExpressions[0x1c] = CreateAvatarExpression(AvatarEyebrow.Raised, AvatarEye.Laughing, AvatarMouth.Happy);
-            sAvatarExpressions[0x1d] = CreateAvatarExpression(AvatarEyebrow.Raised, AvatarEye.LookDown, AvatarMouth.PhoneticEe);
+            sAvatarExpressions[(int)TAnimationState.ThrowPrepare] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Neutral, AvatarMouth.PhoneticW);
+            sAvatarExpressions[(int)TAnimationState.ThrowReleaseLight] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Neutral, AvatarMouth.Shocked);
+            sAvatarExpressions[(int)TAnimationState.ThrowReleaseNormal] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Neutral, AvatarMouth.Shocked);
+            sAvatarExpressions[(int)TAnimationState.ThrowReleaseHeavy] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Neutral, AvatarMouth.Shocked);
+            sAvatarExpressions[(int)TAnimationState.HurtA] = CreateAvatarExpression(AvatarEyebrow.Confused, AvatarEye.LookRight, AvatarMouth.Confused);
+            sAvatarExpressions[(int)TAnimationState.HurtB] = CreateAvatarExpression(AvatarEyebrow.Confused, AvatarEye.LookRight, AvatarMouth.Confused);
+            sAvatarExpressions[(int)TAnimationState.HurtC] = CreateAvatarExpression(AvatarEyebrow.Confused, AvatarEye.LookRight, AvatarMouth.Confused);
+            sAvatarExpressions[(int)TAnimationState.HurtD] = CreateAvatarExpression(AvatarEyebrow.Confused, AvatarEye.Yawning, AvatarMouth.PhoneticEe);
+            sAvatarExpressions[(int)TAnimationState.WarmUp_A] = CreateAvatarExpression(AvatarEyebrow.Raised, AvatarEye.Laughing, AvatarMouth.PhoneticL);
+            sAvatarExpressions[(int)TAnimationState.WarmUp_B] = CreateAvatarExpression(AvatarEyebrow.Raised, AvatarEye.Neutral, AvatarMouth.PhoneticL);
+            sAvatarExpressions[(int)TAnimationState.WarmUp_C] = CreateAvatarExpression(AvatarEyebrow.Raised, AvatarEye.LookRight, AvatarMouth.Neutral);
+            sAvatarExpressions[(int)TAnimationState.WarmUp_D] = CreateAvatarExpression(AvatarEyebrow.Confused, AvatarEye.Neutral, AvatarMouth.Laughing);
+            sAvatarExpressions[(int)TAnimationState.Win_A] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Happy, AvatarMouth.Laughing);
+            sAvatarExpressions[(int)TAnimationState.Win_B] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Sleeping, AvatarMouth.Confused);
+            sAvatarExpressions[(int)TAnimationState.Win_C] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Blink, AvatarMouth.Laughing);
+            sAvatarExpressions[(int)TAnimationState.Win_D] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Happy, AvatarMouth.PhoneticW);
+            sAvatarExpressions[(int)TAnimationState.Win_E] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Happy, AvatarMouth.PhoneticW);
+            sAvatarExpressions[(int)TAnimationState.Win_F] = CreateAvatarExpression(AvatarEyebrow.Neutral, AvatarEye.Sad, AvatarMouth.PhoneticDth);
+            sAvatarExpressions[(int)TAnimationState.Win_G] = CreateAvatarExpression(AvatarEyebrow.Raised, AvatarEye.Laughing, AvatarMouth.Happy);
+            sAvatarExpressions[(int)TAnimationState.Win_H] = CreateAvatarExpression(AvatarEyebrow.Raised, AvatarEye.LookDown, AvatarMouth.PhoneticEe);
         }
 
         /// <summary>
