@@ -84,7 +84,7 @@ namespace SnowWar.Game
         /// GetPointsToUnlock. Each entry sets a maximum index, so within one item type the indices
         /// must rise through the list or a later unlock would lower the limit.
         /// </summary>
-        public static TItemUnlocked[] sItemUnlocked = new TItemUnlocked[] { new TItemUnlocked(0, TItemType.Food, 3), new TItemUnlocked(1, TMiscItemType.Snow, 3), new TItemUnlocked(2, TMiscItemType.Music, 6), new TItemUnlocked(3, TItemType.Skill, 3), new TItemUnlocked(4, TItemType.Food, 4), new TItemUnlocked(5, TMiscItemType.Snow, 4), new TItemUnlocked(6, TItemType.Score, 1), new TItemUnlocked(7, TMiscItemType.Music, 7), new TItemUnlocked(8, TItemType.Skill, 4), new TItemUnlocked(9, TItemType.Food, 5), new TItemUnlocked(10, TMiscItemType.Snow, 5), new TItemUnlocked(11, TItemType.Score, 2), new TItemUnlocked(12, TMiscItemType.Music, 8), new TItemUnlocked(13, TItemType.Skill, 5), new TItemUnlocked(14, TItemType.Food, 6), new TItemUnlocked(15, TMiscItemType.Snow, 6), new TItemUnlocked(0x10, TItemType.Score, 3), new TItemUnlocked(0x11, TMiscItemType.Music, 9), new TItemUnlocked(0x12, TMiscItemType.Snow, 7), new TItemUnlocked(0x13, TItemType.Food, 7), new TItemUnlocked(20, TItemType.Score, 4), new TItemUnlocked(0x15, TMiscItemType.Music, 10) };
+        public static TItemUnlocked[] sItemUnlocked = new TItemUnlocked[] { new TItemUnlocked(0, TItemType.Food, 3), new TItemUnlocked(1, TMiscItemType.Snow, 3), new TItemUnlocked(2, TMiscItemType.Music, 6), new TItemUnlocked(3, TItemType.Skill, 3), new TItemUnlocked(4, TItemType.Food, 4), new TItemUnlocked(5, TMiscItemType.Snow, 4), new TItemUnlocked(6, TItemType.Score, 1), new TItemUnlocked(7, TMiscItemType.Music, 7), new TItemUnlocked(8, TItemType.Skill, 4), new TItemUnlocked(9, TItemType.Food, 5), new TItemUnlocked(10, TMiscItemType.Snow, 5), new TItemUnlocked(11, TItemType.Score, 2), new TItemUnlocked(12, TMiscItemType.Music, 8), new TItemUnlocked(13, TItemType.Skill, 5), new TItemUnlocked(14, TItemType.Food, 6), new TItemUnlocked(15, TMiscItemType.Snow, 6), new TItemUnlocked(16, TItemType.Score, 3), new TItemUnlocked(17, TMiscItemType.Music, 9), new TItemUnlocked(18, TMiscItemType.Snow, 7), new TItemUnlocked(19, TItemType.Food, 7), new TItemUnlocked(20, TItemType.Score, 4), new TItemUnlocked(21, TMiscItemType.Music, 10) };
         public static string[][] sCommonPlayerNames = new string[][] { new string[] { 
             "Mary", "Patricia", "Linda", "Barbara", "Elizabeth", "Jennifer", "Maria", "Susan", "Margaret", "Dorothy", "Lisa", "Nancy", "Karen", "Betty", "Helen", "Sandra", 
             "Donna", "Carol", "Ruth", "Sharon", "Michelle", "Laura", "Sarah", "Kimberly", "Deborah"
@@ -279,7 +279,7 @@ namespace SnowWar.Game
         /// </summary>
         public static int GetUnlockIndex(float points)
         {
-            return ((((int)(points / 3000f)) - 1));
+            return (int)(points / 3000f) - 1;
         }
 
         /// <summary>
@@ -287,7 +287,7 @@ namespace SnowWar.Game
         /// </summary>
         public static int GetPointsToUnlock(int itemIndex)
         {
-            return ((itemIndex + 1) * 0xbb8);
+            return (itemIndex + 1) * 3000;
         }
 
         public static string GetRandomName()
@@ -300,7 +300,7 @@ namespace SnowWar.Game
         {
             // The body type value selects a first-name list, so only values 0 and 1 are valid
             // here.
-            return (sCommonPlayerNames[((int)bodyType)][THelper.sRandom.Next(0, sCommonPlayerNames[((int)bodyType)].Length)] + " " + sCommonPlayerSurnames[THelper.sRandom.Next(0, sCommonPlayerSurnames.Length)]);
+            return sCommonPlayerNames[(int)bodyType][THelper.sRandom.Next(0, sCommonPlayerNames[(int)bodyType].Length)] + " " + sCommonPlayerSurnames[THelper.sRandom.Next(0, sCommonPlayerSurnames.Length)];
         }
 
         public static void SetAvatarAnimation(TAvatarEntity avatarEntity, int animationIndex)
