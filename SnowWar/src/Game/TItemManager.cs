@@ -229,14 +229,14 @@ namespace SnowWar.Game
         public static TItemType GetRandomItemType()
         {
             // Picks one of the first four item type values with equal odds.
-            return (TItemType)THelper.sRandom.Next(0, 4);
+            return (TItemType)THelper.sRandom.Next(0, (int)TItemType.TypeCount);
         }
 
         public static int GetRandomSubType(TItemType itemType)
         {
             if (itemType == TItemType.Enhancement)
             {
-                return THelper.sRandom.Next(0, 5);
+                return THelper.sRandom.Next(0, (int)TEnhancementType.TypeCount);
             }
             else if (itemType == TItemType.Food)
             {

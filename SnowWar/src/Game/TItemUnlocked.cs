@@ -51,11 +51,11 @@ namespace SnowWar.Game
             }
             else if (item.ItemType == TItemType.Misc)
             {
-                if (item.SubType == 2)
+                if (item.SubType == (int)TMiscItemType.Music)
                 {
                     TSaveData.OptionData.MaxMusicIndex = item.MiscType;
                 }
-                else if (item.SubType == 1)
+                else if (item.SubType == (int)TMiscItemType.Snow)
                 {
                     TSaveData.OptionData.MaxSnowIndex = item.MiscType;
                 }
