@@ -118,7 +118,7 @@ namespace SnowWar.Game
 		public void Draw(SpriteBatch sb, float dt)
 		{
 			sb.Draw(mSkin, new Rectangle((int)mPosition.X, (int)mPosition.Y, 752, 500),
-				TRects.sRect[7], Color.Black);
+				TRects.sRect[(int)TRects.TRectType.SemiWhite], Color.Black);
 
 			Vector2 stringDrawPos = Vector2.Zero;
 			Color stringColor = Color.Orange;
