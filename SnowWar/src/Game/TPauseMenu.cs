@@ -19,7 +19,7 @@ namespace SnowWar.Game
 	/// </summary>
 	class TPauseMenu
 	{
-		private static string[]		sInstrctionTextureFilIDs		=
+		private static string[]		sInstructionTextureFileIDs		=
 													new string[]{
 																	"Texture/HowToPlay/ASW_HowToPlay_1",
 																	"Texture/HowToPlay/ASW_HowToPlay_2",
@@ -64,7 +64,7 @@ namespace SnowWar.Game
 		private bool				mIsTitleMenu			= false;
 
 		// === How To Play ===
-		Texture2D[]					mIntrctionTextures		= null;
+		Texture2D[]					mInstructionTextures	= null;
 		private bool				mIsShowingHowToPlay		= false;
 		private TImageShower		mEnterShower			= null;
 		private TImageShower		mLeaveShower			= null;
@@ -202,22 +202,22 @@ namespace SnowWar.Game
 
 		private void SetupImageShowers()
 		{
-			mIntrctionTextures					= new Texture2D[sInstrctionTextureFilIDs.Length];
+			mInstructionTextures				= new Texture2D[sInstructionTextureFileIDs.Length];
 
-			for(int i = 0; i < mIntrctionTextures.Length; i++)
+			for(int i = 0; i < mInstructionTextures.Length; i++)
 			{
-				mIntrctionTextures[i]		= mBaseGame.ContentManager.Load<Texture2D>(sInstrctionTextureFilIDs[i]);
+				mInstructionTextures[i]		= mBaseGame.ContentManager.Load<Texture2D>(sInstructionTextureFileIDs[i]);
 			}
 
 			// Centres the pages on a 1280x720 screen from the size of the first texture, so every
 			// page is placed as if it had that size.
-			float		enterImageTop		= (720 - mIntrctionTextures[0].Height) / 2.0f;
+			float		enterImageTop		= (720 - mInstructionTextures[0].Height) / 2.0f;
 
 			// Pages enter from off-screen right at x 1380 and leave to x -1200 on the left.
 			mEnterImageLeftTop				= new Vector2(1380.0f, enterImageTop);
-			mEnterImageTargetLeftTop		= new Vector2((1280 - mIntrctionTextures[0].Width) / 2.0f, enterImageTop);
+			mEnterImageTargetLeftTop		= new Vector2((1280 - mInstructionTextures[0].Width) / 2.0f, enterImageTop);
 			mLeaveImageTargetLeftTop		= new Vector2(-1200.0f, enterImageTop);
-			mEnterShower					= new TImageShower(mIntrctionTextures[0], mEnterImageLeftTop, mEnterImageTargetLeftTop);
+			mEnterShower					= new TImageShower(mInstructionTextures[0], mEnterImageLeftTop, mEnterImageTargetLeftTop);
 			// The leave shower starts with no skin; it is given the outgoing page on the first
 			// page change.
 			mLeaveShower					= new TImageShower(null, mEnterImageTargetLeftTop, mLeaveImageTargetLeftTop);
@@ -241,7 +241,7 @@ namespace SnowWar.Game
 					mCurrentShowImage++;
 				}
 
-				int		lastImgIndex	= sInstrctionTextureFilIDs.Length - 1;
+				int		lastImgIndex	= sInstructionTextureFileIDs.Length - 1;
 				// Paging wraps around, so left from page 0 goes to the last page and right from
 				// the last goes to page 0.
 				if(mCurrentShowImage < 0)						mCurrentShowImage = lastImgIndex;
@@ -249,12 +249,12 @@ namespace SnowWar.Game
 
 				if(mCurrentShowImage != currentShowImg)
 				{
-					mEnterShower.Skin		= mIntrctionTextures[mCurrentShowImage];
+					mEnterShower.Skin		= mInstructionTextures[mCurrentShowImage];
 
-					mLeaveShower.Skin		= mIntrctionTextures[currentShowImg];
+					mLeaveShower.Skin		= mInstructionTextures[currentShowImg];
 
 					// Setup enter / leave shower
-					int		texCount		= mIntrctionTextures.Length - 1;
+					int		texCount		= mInstructionTextures.Length - 1;
 
 					// Moving forward, including the wrap from last to first, slides the new page
 					// in from the right and the old one out to the left.
