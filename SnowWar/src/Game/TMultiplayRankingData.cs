@@ -83,7 +83,7 @@ namespace SnowWar.Game
 		public void CombineData(TRankingData[] data)
 		{
 			TRankingData[] newRankingData = new TRankingData[RankingData.Length];
-			EraseDulplicateData(RankingData, data);
+			EraseDuplicateData(RankingData, data);
 
 			int i, j, k, l;
 			j = l = 0;
@@ -278,8 +278,8 @@ namespace SnowWar.Game
 			}
 		}
 
-		// erase dulplicate data
-		private void EraseDulplicateData(TRankingData[] data1, TRankingData[] data2)
+		// erase duplicate data
+		private void EraseDuplicateData(TRankingData[] data1, TRankingData[] data2)
 		{
 			for (int i = 0; i < data1.Length; i++)
 			    {
