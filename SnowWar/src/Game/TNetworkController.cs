@@ -93,10 +93,10 @@ namespace SnowWar.Game
         {
             // Half the round-trip time is used as the one-way delay. Speed 4, direction (1, 0) and
             // a 0.1 s RTT move the target 0.2 units ahead in X. Y is not updated.
-            float RTT = roundTripTime * 0.5f;
+            float oneWayDelay = roundTripTime * 0.5f;
             this.mNextMoveDirection = direction;
-            this.mNextPosition.X = position.X + direction.X * speed * RTT;
-            this.mNextPosition.Z = position.Z + direction.Y * speed * RTT;
+            this.mNextPosition.X = position.X + direction.X * speed * oneWayDelay;
+            this.mNextPosition.Z = position.Z + direction.Y * speed * oneWayDelay;
             this.mCharacter.HP = hp;
             this.mCharacter.SnowBallCount = snowballCount;
         }
