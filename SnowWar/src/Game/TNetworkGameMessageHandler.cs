@@ -216,7 +216,7 @@ namespace SnowWar.Game
                     int hp = packetReader.ReadInt32();
                     int snowballCount = packetReader.ReadInt32();
                     
-                    networkController.ReceiveMovement(position, direction, speed, hp, /*from XX to seconds*/(float)sender.RoundtripTime.TotalSeconds, snowballCount);
+                    networkController.ReceiveMovement(position, direction, speed, hp, /*from TimeSpan to seconds*/(float)sender.RoundtripTime.TotalSeconds, snowballCount);
                 }
             }
         }
@@ -365,7 +365,7 @@ namespace SnowWar.Game
                     TBullet newBullet = mGameWorld.BulletManager.CreateBullet(
                         creator, ref startPosition, ref velocity, (TBulletType)bulletType, bulletSubType, powerFactor);
 
-                    float deltaTime = (float)sender.RoundtripTime.TotalSeconds * 0.5f;    // from [XX] to seconds
+                    float deltaTime = (float)sender.RoundtripTime.TotalSeconds * 0.5f;    // from TimeSpan to seconds
                     newBullet.Update(deltaTime);
                 }
             }
