@@ -93,7 +93,7 @@ namespace SnowWar.Game
             mParticleSystem.DestBlend = Blend.One;
             mParticleSystem.IsDepthBufferEnabled = true;
 
-            // Sized by Max and indexed by type; any slot not assigned below stays null.
+            // Sized by TypeCount and indexed by type; any slot not assigned below stays null.
             mEmitters = new TParticleEmitter[(int)TSnowEffectorType.TypeCount];
 
             TParticleEmitter emitter;
@@ -174,8 +174,8 @@ namespace SnowWar.Game
 
         public void SetRandomSnowType()
         {
-            // Next's upper bound is exclusive, so this picks from 1 up to Max - 1 and never
-            // returns Max.
+            // Next's upper bound is exclusive, so this picks from 1 up to TypeCount - 1 and never
+            // returns TypeCount.
             SetSnowType((TSnowEffectorType)THelper.sRandom.Next(1, (int)TSnowEffectorType.TypeCount));
         }
 
