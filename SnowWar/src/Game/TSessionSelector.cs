@@ -242,7 +242,7 @@ namespace SnowWar.Game
                 TRects.sRect[(int)TRects.TRectType.sessionItem],
                 Color.Black);
 
-            Color z = Color.Goldenrod;
+            Color winRateHeaderColor = Color.Goldenrod;
             mGUIManager.mDTextLine.DrawLoop(0,
                             sb,
                             mFont,
@@ -260,7 +260,7 @@ namespace SnowWar.Game
                 mFont, 
 				TGUIManager.popupText["Win Rate"],
                 pos,
-                ref z,
+                ref winRateHeaderColor,
 				1.0f,
 				0.8f);
 
