@@ -48,7 +48,7 @@ namespace SnowWar.Game
             /// Picks which pass draws the message: Draw takes the false ones, DrawAddictive the
             /// true ones.
             /// </summary>
-            public bool IsAddictive;
+            public bool IsAdditive;
 
             //----------------------------------------------------------
             public TMessage(   int boundIndex,
@@ -59,7 +59,7 @@ namespace SnowWar.Game
                                 float targetScale,
                                 float alpha,
                                 float targetAlpha, 
-                                bool isAddictive)
+                                bool isAdditive)
             {
                 this.BoundIndex = boundIndex;
                 this.SkinIndex = 0;
@@ -70,7 +70,7 @@ namespace SnowWar.Game
                 this.TargetScale = targetScale;
                 this.Alpha = alpha;
                 this.TargetAlpha = targetAlpha;
-                this.IsAddictive = isAddictive;
+                this.IsAdditive = isAdditive;
             }
 
             //----------------------------------------------------------
@@ -83,7 +83,7 @@ namespace SnowWar.Game
                                 float targetScale,
                                 float alpha,
                                 float targetAlpha, 
-                                bool isAddictive)
+                                bool isAdditive)
             {
                 this.BoundIndex = boundIndex;
                 this.SkinIndex = skinIndex;
@@ -94,7 +94,7 @@ namespace SnowWar.Game
                 this.TargetScale = targetScale;
                 this.Alpha = alpha;
                 this.TargetAlpha = targetAlpha;
-                this.IsAddictive = isAddictive;
+                this.IsAdditive = isAdditive;
             }
         };
 
@@ -199,7 +199,7 @@ namespace SnowWar.Game
         {
             for (int i = 0; i < mMessages.Count; i++)
             {
-                if (mMessages[i].IsAddictive == false)
+                if (mMessages[i].IsAdditive == false)
                 {
                     // BoundIndex must be a valid index into TRects.sRect.
                     Rectangle rect = TRects.sRect[mMessages[i].BoundIndex];
@@ -226,7 +226,7 @@ namespace SnowWar.Game
         {
             for (int i = 0; i < mMessages.Count; i++)
             {
-                if (mMessages[i].IsAddictive == true)
+                if (mMessages[i].IsAdditive == true)
                 {
                     Rectangle rect = TRects.sRect[mMessages[i].BoundIndex];
                     Point dim = new Point((int)(rect.Width * mMessages[i].Scale),
@@ -300,10 +300,10 @@ namespace SnowWar.Game
                                 float targetScale,
                                 float alpha,
                                 float targetAlpha, 
-                                bool isAddictive)
+                                bool isAdditive)
         {
             mMessages.Add(new TMessage((int)iconType,
-                lifeTime, startPosition, endPosition, scale, targetScale, alpha, targetAlpha, isAddictive));
+                lifeTime, startPosition, endPosition, scale, targetScale, alpha, targetAlpha, isAdditive));
         }
 
         //------------------------------------------------------------------
@@ -316,9 +316,9 @@ namespace SnowWar.Game
                                 float targetScale,
                                 float alpha,
                                 float targetAlpha, 
-                                bool isAddictive)
+                                bool isAdditive)
         {
-            mMessages.Add(new TMessage(rectType, skinType, lifeTime, startPosition, endPosition, scale, targetScale, alpha, targetAlpha, isAddictive));
+            mMessages.Add(new TMessage(rectType, skinType, lifeTime, startPosition, endPosition, scale, targetScale, alpha, targetAlpha, isAdditive));
         }
 
         //------------------------------------------------------------------
@@ -331,12 +331,12 @@ namespace SnowWar.Game
                                 float targetScale,
                                 float alpha,
                                 float targetAlpha, 
-                                bool isAddictive)
+                                bool isAdditive)
         {
             // The delay and the message are stored at the same index; Update relies on this
             // pairing.
             mDelayedMessages.Add(new TMessage((int)iconType,
-                lifeTime, startPosition, endPosition, scale, targetScale, alpha, targetAlpha, isAddictive));
+                lifeTime, startPosition, endPosition, scale, targetScale, alpha, targetAlpha, isAdditive));
             mDelayTime.Add(delayTime);
         }
     }
