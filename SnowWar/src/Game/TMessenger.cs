@@ -179,12 +179,12 @@ namespace SnowWar.Game
             if (value < targetValue)
             {
                 value += delta;
-                value = (float)Math.Min(value, targetValue);
+                value = Math.Min(value, targetValue);
             }
             else if (value > targetValue)
             {
                 value -= delta;
-                value = (float)Math.Max(value, targetValue);
+                value = Math.Max(value, targetValue);
             }
         }
 
