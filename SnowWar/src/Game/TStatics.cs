@@ -84,7 +84,7 @@ namespace SnowWar.Game
         /// GetPointsToUnlock. Each entry sets a maximum index, so within one item type the indices
         /// must rise through the list or a later unlock would lower the limit.
         /// </summary>
-        public static TItemUnlocked[] sItemUnlocked = new TItemUnlocked[] { new TItemUnlocked(0, TItemType.Food, 3), new TItemUnlocked(1, TMiscItemType.Snow, 3), new TItemUnlocked(2, TMiscItemType.Music, 6), new TItemUnlocked(3, TItemType.Skill, 3), new TItemUnlocked(4, TItemType.Food, 4), new TItemUnlocked(5, TMiscItemType.Snow, 4), new TItemUnlocked(6, TItemType.Score, 1), new TItemUnlocked(7, TMiscItemType.Music, 7), new TItemUnlocked(8, TItemType.Skill, 4), new TItemUnlocked(9, TItemType.Food, 5), new TItemUnlocked(10, TMiscItemType.Snow, 5), new TItemUnlocked(11, TItemType.Score, 2), new TItemUnlocked(12, TMiscItemType.Music, 8), new TItemUnlocked(13, TItemType.Skill, 5), new TItemUnlocked(14, TItemType.Food, 6), new TItemUnlocked(15, TMiscItemType.Snow, 6), new TItemUnlocked(0x10, TItemType.Score, 3), new TItemUnlocked(0x11, TMiscItemType.Music, 9), new TItemUnlocked(0x12, TMiscItemType.Snow, 7), new TItemUnlocked(0x13, TItemType.Food, 7), new TItemUnlocked(20, TItemType.Score, 4), new TItemUnlocked(0x15, TMiscItemType.Music, 10) };
+        public static TItemUnlocked[] sItemUnlocked = new TItemUnlocked[] { new TItemUnlocked(0, TItemType.Food, 3), new TItemUnlocked(1, TMiscItemType.Snow, 3), new TItemUnlocked(2, TMiscItemType.Music, 6), new TItemUnlocked(3, TItemType.Skill, 3), new TItemUnlocked(4, TItemType.Food, 4), new TItemUnlocked(5, TMiscItemType.Snow, 4), new TItemUnlocked(6, TItemType.Score, 1), new TItemUnlocked(7, TMiscItemType.Music, 7), new TItemUnlocked(8, TItemType.Skill, 4), new TItemUnlocked(9, TItemType.Food, 5), new TItemUnlocked(10, TMiscItemType.Snow, 5), new TItemUnlocked(11, TItemType.Score, 2), new TItemUnlocked(12, TMiscItemType.Music, 8), new TItemUnlocked(13, TItemType.Skill, 5), new TItemUnlocked(14, TItemType.Food, 6), new TItemUnlocked(15, TMiscItemType.Snow, 6), new TItemUnlocked(16, TItemType.Score, 3), new TItemUnlocked(17, TMiscItemType.Music, 9), new TItemUnlocked(18, TMiscItemType.Snow, 7), new TItemUnlocked(19, TItemType.Food, 7), new TItemUnlocked(20, TItemType.Score, 4), new TItemUnlocked(21, TMiscItemType.Music, 10) };
         public static string[][] sCommonPlayerNames = new string[][] { new string[] { 
             "Mary", "Patricia", "Linda", "Barbara", "Elizabeth", "Jennifer", "Maria", "Susan", "Margaret", "Dorothy", "Lisa", "Nancy", "Karen", "Betty", "Helen", "Sandra", 
             "Donna", "Carol", "Ruth", "Sharon", "Michelle", "Laura", "Sarah", "Kimberly", "Deborah"
@@ -101,7 +101,7 @@ namespace SnowWar.Game
         /// One expression per avatar animation index; SetAvatarAnimation reads it by the same
         /// index, so there must be an entry for every animation that can be played.
         /// </summary>
-        public static AvatarExpression[] sAvatarExpressions = new AvatarExpression[0x25];
+        public static AvatarExpression[] sAvatarExpressions = new AvatarExpression[(int)TAnimationState.TypeCount];
 
         static TStatics()
         {
@@ -111,26 +111,26 @@ namespace SnowWar.Game
             {
                 sAvatarExpressions[i] = CreateRandomExpression();
             }
-            sAvatarExpressions[3] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Neutral, AvatarMouth.PhoneticW);
-            sAvatarExpressions[0x10] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Neutral, AvatarMouth.Shocked);
-            sAvatarExpressions[4] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Neutral, AvatarMouth.Shocked);
-            sAvatarExpressions[0x11] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Neutral, AvatarMouth.Shocked);
-            sAvatarExpressions[6] = CreateAvatarExpression(AvatarEyebrow.Confused, AvatarEye.LookRight, AvatarMouth.Confused);
-            sAvatarExpressions[0x12] = CreateAvatarExpression(AvatarEyebrow.Confused, AvatarEye.LookRight, AvatarMouth.Confused);
-            sAvatarExpressions[0x13] = CreateAvatarExpression(AvatarEyebrow.Confused, AvatarEye.LookRight, AvatarMouth.Confused);
-            sAvatarExpressions[7] = CreateAvatarExpression(AvatarEyebrow.Confused, AvatarEye.Yawning, AvatarMouth.PhoneticEe);
-            sAvatarExpressions[10] = CreateAvatarExpression(AvatarEyebrow.Raised, AvatarEye.Laughing, AvatarMouth.PhoneticL);
-            sAvatarExpressions[20] = CreateAvatarExpression(AvatarEyebrow.Raised, AvatarEye.Neutral, AvatarMouth.PhoneticL);
-            sAvatarExpressions[0x15] = CreateAvatarExpression(AvatarEyebrow.Raised, AvatarEye.LookRight, AvatarMouth.Neutral);
-            sAvatarExpressions[0x16] = CreateAvatarExpression(AvatarEyebrow.Confused, AvatarEye.Neutral, AvatarMouth.Laughing);
-            sAvatarExpressions[11] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Happy, AvatarMouth.Laughing);
-            sAvatarExpressions[0x17] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Sleeping, AvatarMouth.Confused);
-            sAvatarExpressions[0x18] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Blink, AvatarMouth.Laughing);
-            sAvatarExpressions[0x19] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Happy, AvatarMouth.PhoneticW);
-            sAvatarExpressions[0x1a] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Happy, AvatarMouth.PhoneticW);
-            sAvatarExpressions[0x1b] = CreateAvatarExpression(AvatarEyebrow.Neutral, AvatarEye.Sad, AvatarMouth.PhoneticDth);
-            sAvatarExpressions[0x1c] = CreateAvatarExpression(AvatarEyebrow.Raised, AvatarEye.Laughing, AvatarMouth.Happy);
-            sAvatarExpressions[0x1d] = CreateAvatarExpression(AvatarEyebrow.Raised, AvatarEye.LookDown, AvatarMouth.PhoneticEe);
+            sAvatarExpressions[(int)TAnimationState.ThrowPrepare] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Neutral, AvatarMouth.PhoneticW);
+            sAvatarExpressions[(int)TAnimationState.ThrowReleaseLight] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Neutral, AvatarMouth.Shocked);
+            sAvatarExpressions[(int)TAnimationState.ThrowReleaseNormal] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Neutral, AvatarMouth.Shocked);
+            sAvatarExpressions[(int)TAnimationState.ThrowReleaseHeavy] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Neutral, AvatarMouth.Shocked);
+            sAvatarExpressions[(int)TAnimationState.HurtA] = CreateAvatarExpression(AvatarEyebrow.Confused, AvatarEye.LookRight, AvatarMouth.Confused);
+            sAvatarExpressions[(int)TAnimationState.HurtB] = CreateAvatarExpression(AvatarEyebrow.Confused, AvatarEye.LookRight, AvatarMouth.Confused);
+            sAvatarExpressions[(int)TAnimationState.HurtC] = CreateAvatarExpression(AvatarEyebrow.Confused, AvatarEye.LookRight, AvatarMouth.Confused);
+            sAvatarExpressions[(int)TAnimationState.HurtD] = CreateAvatarExpression(AvatarEyebrow.Confused, AvatarEye.Yawning, AvatarMouth.PhoneticEe);
+            sAvatarExpressions[(int)TAnimationState.WarmUp_A] = CreateAvatarExpression(AvatarEyebrow.Raised, AvatarEye.Laughing, AvatarMouth.PhoneticL);
+            sAvatarExpressions[(int)TAnimationState.WarmUp_B] = CreateAvatarExpression(AvatarEyebrow.Raised, AvatarEye.Neutral, AvatarMouth.PhoneticL);
+            sAvatarExpressions[(int)TAnimationState.WarmUp_C] = CreateAvatarExpression(AvatarEyebrow.Raised, AvatarEye.LookRight, AvatarMouth.Neutral);
+            sAvatarExpressions[(int)TAnimationState.WarmUp_D] = CreateAvatarExpression(AvatarEyebrow.Confused, AvatarEye.Neutral, AvatarMouth.Laughing);
+            sAvatarExpressions[(int)TAnimationState.Win_A] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Happy, AvatarMouth.Laughing);
+            sAvatarExpressions[(int)TAnimationState.Win_B] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Sleeping, AvatarMouth.Confused);
+            sAvatarExpressions[(int)TAnimationState.Win_C] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Blink, AvatarMouth.Laughing);
+            sAvatarExpressions[(int)TAnimationState.Win_D] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Happy, AvatarMouth.PhoneticW);
+            sAvatarExpressions[(int)TAnimationState.Win_E] = CreateAvatarExpression(AvatarEyebrow.Angry, AvatarEye.Happy, AvatarMouth.PhoneticW);
+            sAvatarExpressions[(int)TAnimationState.Win_F] = CreateAvatarExpression(AvatarEyebrow.Neutral, AvatarEye.Sad, AvatarMouth.PhoneticDth);
+            sAvatarExpressions[(int)TAnimationState.Win_G] = CreateAvatarExpression(AvatarEyebrow.Raised, AvatarEye.Laughing, AvatarMouth.Happy);
+            sAvatarExpressions[(int)TAnimationState.Win_H] = CreateAvatarExpression(AvatarEyebrow.Raised, AvatarEye.LookDown, AvatarMouth.PhoneticEe);
         }
 
         /// <summary>
@@ -279,7 +279,7 @@ namespace SnowWar.Game
         /// </summary>
         public static int GetUnlockIndex(float points)
         {
-            return ((((int)(points / 3000f)) - 1));
+            return (int)(points / 3000f) - 1;
         }
 
         /// <summary>
@@ -287,7 +287,7 @@ namespace SnowWar.Game
         /// </summary>
         public static int GetPointsToUnlock(int itemIndex)
         {
-            return ((itemIndex + 1) * 0xbb8);
+            return (itemIndex + 1) * 3000;
         }
 
         public static string GetRandomName()
@@ -300,7 +300,7 @@ namespace SnowWar.Game
         {
             // The body type value selects a first-name list, so only values 0 and 1 are valid
             // here.
-            return (sCommonPlayerNames[((int)bodyType)][THelper.sRandom.Next(0, sCommonPlayerNames[((int)bodyType)].Length)] + " " + sCommonPlayerSurnames[THelper.sRandom.Next(0, sCommonPlayerSurnames.Length)]);
+            return sCommonPlayerNames[(int)bodyType][THelper.sRandom.Next(0, sCommonPlayerNames[(int)bodyType].Length)] + " " + sCommonPlayerSurnames[THelper.sRandom.Next(0, sCommonPlayerSurnames.Length)];
         }
 
         public static void SetAvatarAnimation(TAvatarEntity avatarEntity, int animationIndex)
