@@ -97,7 +97,7 @@ namespace SnowWar.GameState
             Vector2 position = new Vector2(800, 600);
             TGUIHelper.DrawButtonInstruction(spriteBatch, mSkin, mFont, ref position, TRects.TButtonRectType.Start, "Skip");
 
-            spriteBatch.Draw(mSkin, new Vector2(128, 590), TRects.sRect[24], Color.White);
+            spriteBatch.Draw(mSkin, new Vector2(128, 590), TRects.sRect[(int)TRects.TRectType.Logo], Color.White);
 
             spriteBatch.End();
         }

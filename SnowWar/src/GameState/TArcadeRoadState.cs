@@ -197,11 +197,11 @@ namespace SnowWar.GameState
 
             DrawGamerPicture(sb);
 
-            TGUIHelper.DrawImageCentered(sb, mTitleSkin, 72, ref TRects.sRect[46], Color.White);
+            TGUIHelper.DrawImageCentered(sb, mTitleSkin, 72, ref TRects.sRect[(int)TRects.TRectType.Arcade], Color.White);
 
             Vector2 pos = new Vector2(800, 600);
             TGUIHelper.DrawButtonInstruction(sb, mSkin, mFont, ref pos, TRects.TButtonRectType.A, (mIsBlendingEnded == true) ? "Continue" : "Skip");
-            sb.Draw(mSkin, new Vector2(128, 590), TRects.sRect[24], Color.White);
+            sb.Draw(mSkin, new Vector2(128, 590), TRects.sRect[(int)TRects.TRectType.Logo], Color.White);
 
             sb.End();
 

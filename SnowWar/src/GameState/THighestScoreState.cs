@@ -212,7 +212,7 @@ namespace SnowWar.GameState
                         // because mTimer is multiplied by 10 inside the sine.
                         float s = 0.9f + 0.1f * (float)Math.Sin(mTimer * 10f);
 
-                        sb.Draw(mSkin, pos, TRects.sRect[12], Color.White, 0, new Vector2(17.5f), s, SpriteEffects.None, 0f);
+                        sb.Draw(mSkin, pos, TRects.sRect[(int)TRects.TRectType.WhiteRim], Color.White, 0, new Vector2(17.5f), s, SpriteEffects.None, 0f);
                     }
 
                     x += 50;
@@ -248,7 +248,7 @@ namespace SnowWar.GameState
                 TGUIHelper.DrawButtonInstruction(sb, mSkin, mFont, ref pos, TRects.TButtonRectType.RB, "Toggle Ranking Type");
 
                 pos.X = 320;
-                sb.Draw(mSkin, pos, TRects.sButtonRect[5], drawColor);
+                sb.Draw(mSkin, pos, TRects.sButtonRect[(int)TRects.TButtonRectType.RB], drawColor);
             }
         }
     }
