@@ -68,7 +68,7 @@ namespace SnowWar.GameState
             // order None, GetReady, Playing, JustEnded, Ended. None (preparing) has no handler,
             // which is why index 0 is null.
             mStateTransitionFunctions =
-                new TFunction[5]
+                new TFunction[(int)TGameStatus.Length]
                 {
                     null,
                     new TFunction(GetReady),
@@ -79,7 +79,7 @@ namespace SnowWar.GameState
             // The same order as the transition table; these run every frame through UpdateGame,
             // while the transition functions run once inside SetGameStatus.
             mStateUpdateFunctions =
-                new TUpdateFunction[5]
+                new TUpdateFunction[(int)TGameStatus.Length]
                 {
                     null,
                     new TUpdateFunction(GetReady),
