@@ -941,10 +941,9 @@ namespace SnowWar.GameState
         void EndBlendValue()
         {
             // Skips the count-up animation by jumping every value to its final target. This
-            // assumes there are 8 battle record types, so mBlendValues must hold at least 9
-            // entries.
+            // assumes mBlendValues holds one entry more than there are battle record types.
             mBlendValues[0] = mTimer;
-            for (int i = 0; i < 8; ++i)
+            for (int i = 0; i < (int)TBattleResultType.TypeCount; ++i)
             {
                 mBlendValues[i + 1] = mBattleRecord.GetRecord(i);
             }
