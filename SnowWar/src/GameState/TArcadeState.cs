@@ -287,9 +287,9 @@ namespace SnowWar.GameState
             mGameWorld.IsBiasedItemGeneration = true;
 
             int teamIndex = 0;
-            int palyerCount = mGameWorld.GetCharacterCount(teamIndex);
+            int playerCount = mGameWorld.GetCharacterCount(teamIndex);
             int characterIndex = 1;
-            for (int i = 0; i < palyerCount; ++i)
+            for (int i = 0; i < playerCount; ++i)
             {
                 TCharacter character = mGameWorld.GetCharacter(teamIndex, i);
                 int playerIndex = character.PlayerIndex;
@@ -304,8 +304,8 @@ namespace SnowWar.GameState
             }
 
             teamIndex = 1;
-            palyerCount = mGameWorld.GetCharacterCount(teamIndex);
-            for (int i = 0; i < palyerCount; ++i)
+            playerCount = mGameWorld.GetCharacterCount(teamIndex);
+            for (int i = 0; i < playerCount; ++i)
             {
                 TCharacter character = mGameWorld.GetCharacter(teamIndex, i);
                 int playerIndex = character.PlayerIndex;
