@@ -374,7 +374,7 @@ namespace SnowWar.GameState
                             Color.White,
                             0,
                             new Vector2(45, 22),
-                            0.9f + (float)Math.Abs((float)Math.Sin(mTimer * 4)) * 0.1f,
+                            0.9f + Math.Abs((float)Math.Sin(mTimer * 4)) * 0.1f,
                             SpriteEffects.None, 0);
                 }
             }
@@ -453,7 +453,7 @@ namespace SnowWar.GameState
                 Color.White,
                 0,
                 new Vector2(45, 22),
-                0.9f + (float)Math.Abs((float)Math.Sin(mTimer * 6)) * 0.1f,
+                0.9f + Math.Abs((float)Math.Sin(mTimer * 6)) * 0.1f,
                 SpriteEffects.None, 0);
         }
     }

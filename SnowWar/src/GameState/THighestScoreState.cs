@@ -196,7 +196,7 @@ namespace SnowWar.GameState
                     // The rank colour fades from yellow toward orange-red over a fixed ten rows.
                     // Rank 1 gives l=0.1 and rank 10 gives l=1.0, so rank 10 is pure orange-red. A
                     // list longer than ten rows would push l past 1.
-                    float l = (float)(i + 1) / (float)10;
+                    float l = (float)(i + 1) / 10;
                     Color rankColor = Color.Lerp(topRankColor, bottomRankColor, l);
 
                     int x = rect.X + 15;

@@ -134,7 +134,7 @@ namespace SnowWar.GameState
 				sb, 
 				skin,
 				leftTop, 
-                (int)((float)scale * 200), 
+                (int)(scale * 200), 
 				TRects.TRectsType.MiddleFrame, 
 				ref headerTextColor,
 				scale);
@@ -249,11 +249,11 @@ namespace SnowWar.GameState
             }
 			else if (subType == (int)TMiscItemType.Snow)
 			{
-				name = TStatics.sSnowNames[(int)miscType];
+				name = TStatics.sSnowNames[miscType];
 			}
 			else if (subType == (int)TMiscItemType.Music)
 			{
-				name = TStatics.sMusicNames[(int)miscType];
+				name = TStatics.sMusicNames[miscType];
 			}
 			else
 			{
