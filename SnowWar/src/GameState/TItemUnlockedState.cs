@@ -124,7 +124,7 @@ namespace SnowWar.GameState
 			if (itemIndex > TSaveData.OptionData.UnlockIndex)
 			{
                 itemType = TItemType.Misc;
-                subType = 3; // Lock for ???
+                subType = (int)TMiscItemType.Unknown; // Lock for ???
 			}
 
             // Frame
