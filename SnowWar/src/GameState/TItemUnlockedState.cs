@@ -120,7 +120,7 @@ namespace SnowWar.GameState
             int subType = TStatics.sItemUnlocked[itemIndex].SubType;
 			int miscType = TStatics.sItemUnlocked[itemIndex].MiscType;
 
-			// Fix not-yet unlocked item with image and text.
+			// A not-yet unlocked item shows the lock image and text.
 			if (itemIndex > TSaveData.OptionData.UnlockIndex)
 			{
                 itemType = TItemType.Misc;
