@@ -104,7 +104,7 @@ namespace SnowWar.GameState
         {
             base.DrawInterface(dt);
 
-            TBaseGame lThis = this.BaseGame;
+            TBaseGame lBG = this.BaseGame;
 
             // Goes from 0 to 1 over the first 2 s and is then clamped. The clear colour fades from
             // black to white while the caption fades in. For example, at 1 s elapsed the ratio is
@@ -118,7 +118,7 @@ namespace SnowWar.GameState
             
             TRenderManager.sClearColor = new Color(new Vector3(lTimeRatio));
 
-            SpriteBatch lSpriteBatch = lThis.SpriteBatch;
+            SpriteBatch lSpriteBatch = lBG.SpriteBatch;
 
             lSpriteBatch.Begin();
 
