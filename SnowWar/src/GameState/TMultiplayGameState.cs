@@ -272,8 +272,7 @@ namespace SnowWar.GameState
             mGameWorld.AssignCharacterTargets();
 
             Viewport viewport = baseGame.Viewport;
-            Vector3 position1 = new Vector3(0.0f, 9.24f, 16.0f);
-            mCamera = new TTargetCamera(position1, new Vector3(0.0f, -0.3f, 1.3f));
+            mCamera = new TTargetCamera(new Vector3(0.0f, 9.24f, 16.0f), new Vector3(0.0f, -0.3f, 1.3f));
             baseGame.SetCamera1(mCamera);
             mCamera.SetFOV(MathHelper.PiOver4, viewport.AspectRatio, TStatics.sNearPlaneDistance, TStatics.sFarPlaneDistance);
             mCamera.PositionBlendRatio = TStatics.sCameraPositionBlendRatio;
