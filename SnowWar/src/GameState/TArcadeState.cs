@@ -68,7 +68,7 @@ namespace SnowWar.GameState
             // order None, GetReady, Playing, JustEnded, Ended. None (preparing) has no handler,
             // which is why index 0 is null.
             mStateTransitionFunctions =
-                new TFunction[5]
+                new TFunction[(int)TGameStatus.Length]
                 {
                     null,
                     new TFunction(GetReady),
@@ -79,7 +79,7 @@ namespace SnowWar.GameState
             // The same order as the transition table; these run every frame through UpdateGame,
             // while the transition functions run once inside SetGameStatus.
             mStateUpdateFunctions =
-                new TUpdateFunction[5]
+                new TUpdateFunction[(int)TGameStatus.Length]
                 {
                     null,
                     new TUpdateFunction(GetReady),
@@ -287,9 +287,9 @@ namespace SnowWar.GameState
             mGameWorld.IsBiasedItemGeneration = true;
 
             int teamIndex = 0;
-            int palyerCount = mGameWorld.GetCharacterCount(teamIndex);
+            int playerCount = mGameWorld.GetCharacterCount(teamIndex);
             int characterIndex = 1;
-            for (int i = 0; i < palyerCount; ++i)
+            for (int i = 0; i < playerCount; ++i)
             {
                 TCharacter character = mGameWorld.GetCharacter(teamIndex, i);
                 int playerIndex = character.PlayerIndex;
@@ -304,8 +304,8 @@ namespace SnowWar.GameState
             }
 
             teamIndex = 1;
-            palyerCount = mGameWorld.GetCharacterCount(teamIndex);
-            for (int i = 0; i < palyerCount; ++i)
+            playerCount = mGameWorld.GetCharacterCount(teamIndex);
+            for (int i = 0; i < playerCount; ++i)
             {
                 TCharacter character = mGameWorld.GetCharacter(teamIndex, i);
                 int playerIndex = character.PlayerIndex;
@@ -941,10 +941,9 @@ namespace SnowWar.GameState
         void EndBlendValue()
         {
             // Skips the count-up animation by jumping every value to its final target. This
-            // assumes there are 8 battle record types, so mBlendValues must hold at least 9
-            // entries.
+            // assumes mBlendValues holds one entry more than there are battle record types.
             mBlendValues[0] = mTimer;
-            for (int i = 0; i < 8; ++i)
+            for (int i = 0; i < (int)TBattleResultType.TypeCount; ++i)
             {
                 mBlendValues[i + 1] = mBattleRecord.GetRecord(i);
             }

@@ -120,11 +120,11 @@ namespace SnowWar.GameState
             int subType = TStatics.sItemUnlocked[itemIndex].SubType;
 			int miscType = TStatics.sItemUnlocked[itemIndex].MiscType;
 
-			// Fix not-yet unlocked item with image and text.
+			// A not-yet unlocked item shows the lock image and text.
 			if (itemIndex > TSaveData.OptionData.UnlockIndex)
 			{
                 itemType = TItemType.Misc;
-                subType = 3; // Lock for ???
+                subType = (int)TMiscItemType.Unknown; // Lock for ???
 			}
 
             // Frame
@@ -134,7 +134,7 @@ namespace SnowWar.GameState
 				sb, 
 				skin,
 				leftTop, 
-                (int)((float)scale * 200), 
+                (int)(scale * 200), 
 				TRects.TRectsType.MiddleFrame, 
 				ref headerTextColor,
 				scale);
@@ -249,11 +249,11 @@ namespace SnowWar.GameState
             }
 			else if (subType == (int)TMiscItemType.Snow)
 			{
-				name = TStatics.sSnowNames[(int)miscType];
+				name = TStatics.sSnowNames[miscType];
 			}
 			else if (subType == (int)TMiscItemType.Music)
 			{
-				name = TStatics.sMusicNames[(int)miscType];
+				name = TStatics.sMusicNames[miscType];
 			}
 			else
 			{
