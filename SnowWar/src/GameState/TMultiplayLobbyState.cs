@@ -69,7 +69,7 @@ namespace SnowWar.GameState
         private StringBuilder mStringBuilder = null;
 
         private TNetworkManager mNetworkManager = null;
-        private TNetworkGameMessageHandler mNetworkMessageHander = null;
+        private TNetworkGameMessageHandler mNetworkMessageHandler = null;
         private NetworkGamer mGamer = null;
 
         private TGameWorld mGameWorld = null;
@@ -316,7 +316,7 @@ namespace SnowWar.GameState
             }
 
             // Register message handlers
-            mNetworkMessageHander = new TNetworkGameMessageHandler(mNetworkManager, null, mGameWorld);
+            mNetworkMessageHandler = new TNetworkGameMessageHandler(mNetworkManager, null, mGameWorld);
             
             NetworkSession session = mNetworkManager.Session;
             if (session != null)
@@ -337,7 +337,7 @@ namespace SnowWar.GameState
         /// </summary>
         private void UnHookNetworkEvents()
         {
-            mNetworkMessageHander.OnDestroy();
+            mNetworkMessageHandler.OnDestroy();
 
 
             NetworkSession session = mNetworkManager.Session;
@@ -683,7 +683,7 @@ namespace SnowWar.GameState
 
                     TStatics.sTeams[TStatics.sGamerIndex] = iTemp;
 
-                    mNetworkMessageHander.BroadcastChangeTeam(TStatics.sGamerIndex, iTemp);
+                    mNetworkMessageHandler.BroadcastChangeTeam(TStatics.sGamerIndex, iTemp);
                 }
             }
         }
@@ -1053,7 +1053,7 @@ namespace SnowWar.GameState
                 TStatics.sMultiplayRecord[gamerIndex].MatchWon =
                     TMultiplayRecord.MultiplayRecord.MatchWon;
 
-                mNetworkMessageHander.BroadcastGameInfo(gamerIndex);
+                mNetworkMessageHandler.BroadcastGameInfo(gamerIndex);
             }
 
 
@@ -1074,7 +1074,7 @@ namespace SnowWar.GameState
 
             }
 
-            mNetworkMessageHander.BroadcastRankingData();
+            mNetworkMessageHandler.BroadcastRankingData();
         }
 
         private void OnSessionEnded(object sender, NetworkSessionEndedEventArgs e)
