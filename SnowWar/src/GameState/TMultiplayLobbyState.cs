@@ -462,16 +462,16 @@ namespace SnowWar.GameState
             
             if (TStatics.sNetworkGamers[playerIndex] != null)
             {
-                bool bValue = TStatics.sNetworkGamers[playerIndex].IsReady;
-                string pressStart = bValue ? "Ready" : "Not Ready";
-                Color color = bValue ? Color.SpringGreen : Color.Tomato;
+                bool isReady = TStatics.sNetworkGamers[playerIndex].IsReady;
+                string readyText = isReady ? "Ready" : "Not Ready";
+                Color color = isReady ? Color.SpringGreen : Color.Tomato;
             
 
                 Vector2 position = new Vector2(
                     pos.X + (sWidth / 2.0f), 
                     pos.Y + 3f);
 
-                TGUIHelper.DrawTextCentered(sb, mFont, pressStart, ref position, ref color);
+                TGUIHelper.DrawTextCentered(sb, mFont, readyText, ref position, ref color);
             }
 
 
@@ -677,13 +677,13 @@ namespace SnowWar.GameState
                 // not ready. The new team is broadcast so the other players update the same slot.
                 if (mGamer != null && mGamer.IsReady == false)
                 {
-                    int iTemp = TStatics.sTeams[TStatics.sGamerIndex];
+                    int team = TStatics.sTeams[TStatics.sGamerIndex];
                     // Any team value other than 0 flips to 0, and 0 flips to 1.
-                    iTemp = (iTemp != 0) ? 0 : 1;
+                    team = (team != 0) ? 0 : 1;
 
-                    TStatics.sTeams[TStatics.sGamerIndex] = iTemp;
+                    TStatics.sTeams[TStatics.sGamerIndex] = team;
 
-                    mNetworkMessageHandler.BroadcastChangeTeam(TStatics.sGamerIndex, iTemp);
+                    mNetworkMessageHandler.BroadcastChangeTeam(TStatics.sGamerIndex, team);
                 }
             }
         }
@@ -724,17 +724,17 @@ namespace SnowWar.GameState
         /// </summary>
         private bool IsAllPlayerSameTeam()
         {
-            int localBalancedTeam = -1;
+            int firstOccupiedSlot = -1;
             for (int loop = 0; loop < TStatics.sNetworkGamers.Length; loop++)
             {
                 if (TStatics.sNetworkGamers[loop] != null)
                 {
-                    localBalancedTeam = loop;
+                    firstOccupiedSlot = loop;
                     break;
                 }
             }
 
-            if (localBalancedTeam >= 0)
+            if (firstOccupiedSlot >= 0)
             {
                 // This loop runs over sTeams but also indexes sNetworkGamers, so both arrays need
                 // at least the same length.
@@ -742,7 +742,7 @@ namespace SnowWar.GameState
                 {
                     if (TStatics.sNetworkGamers[loop] != null)
                     {
-                        if (TStatics.sTeams[loop] != TStatics.sTeams[localBalancedTeam]) return false;
+                        if (TStatics.sTeams[loop] != TStatics.sTeams[firstOccupiedSlot]) return false;
                     }
                 }
 
