@@ -511,17 +511,17 @@ namespace SnowWar.GameState
                 position.X = pos.X + 5f;
                 position.Y = y;
                 focusColor = Color.Aqua;
-                float scalex = 1.0f;
-                float scaley = 0.7f;
+                float outline = 1.0f;
+                float scale = 0.7f;
 
                 float spacing = 20f;
 
 
-                TGUIManager.DrawStringWithOutline(sb, mFont, "Match Won", ref position, focusColor, scalex, scaley);
+                TGUIManager.DrawStringWithOutline(sb, mFont, "Match Won", ref position, focusColor, outline, scale);
 
                 position.Y = position.Y + spacing;
 
-                TGUIManager.DrawStringWithOutline(sb, mFont, "Win Rate", ref position, focusColor, scalex, scaley);
+                TGUIManager.DrawStringWithOutline(sb, mFont, "Win Rate", ref position, focusColor, outline, scale);
 
                 focusColor = Color.White;
 
@@ -530,7 +530,7 @@ namespace SnowWar.GameState
                 StringBuilder builder = new StringBuilder();
 
                 builder.Append(TStatics.sMultiplayRecord[playerIndex].MatchWon);
-                TGUIManager.DrawStringWithOutline(sb, mFont, builder.ToString(), ref position, focusColor, scalex, scaley);
+                TGUIManager.DrawStringWithOutline(sb, mFont, builder.ToString(), ref position, focusColor, outline, scale);
 
 
 
@@ -552,7 +552,7 @@ namespace SnowWar.GameState
                 builder.Append(winRate);
                 builder.Append("%");
 
-                TGUIManager.DrawStringWithOutline(sb, mFont, builder.ToString(), ref position, focusColor, scalex, scaley);
+                TGUIManager.DrawStringWithOutline(sb, mFont, builder.ToString(), ref position, focusColor, outline, scale);
             }
         }
 
@@ -567,8 +567,8 @@ namespace SnowWar.GameState
 
             Vector2 leftTop = sMessageLeftTop;
             Color messageColor = Color.White;
-            float scalex = 1.0f;
-            float scaley = 0.8f;
+            float outline = 1.0f;
+            float scale = 0.8f;
             float spacing = 25f;
 
             TMessageLogger messageLogger = mNetworkManager.DisplayMessageLogger;
@@ -592,7 +592,7 @@ namespace SnowWar.GameState
                     if (message != null)
                     {
                         TGUIManager.DrawStringWithOutline(sb, mFont, message, 
-                            ref leftTop, messageColor, scalex, scaley);
+                            ref leftTop, messageColor, outline, scale);
                     }
                 }
             }

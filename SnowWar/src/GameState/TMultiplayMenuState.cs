@@ -539,19 +539,19 @@ namespace SnowWar.GameState {
             TGUIHelper.DrawTextCentered(sb, mFont, "Record", location, ref c, 1.0f, 0.8f);
 
             location.X = 128 + 20;
-            float xScale = 1.0f;
-            float yScale = 0.7f;
+            float outline = 1.0f;
+            float scale = 0.7f;
             c = Color.Aqua;
             location.Y += 30;
-            TGUIManager.DrawStringWithOutline(sb, mFont, "Match Won", ref location, c, xScale, yScale);
+            TGUIManager.DrawStringWithOutline(sb, mFont, "Match Won", ref location, c, outline, scale);
             c = Color.White;
             stringBuilder.Append(TMultiplayRecord.MultiplayRecord.MatchWon);
             location.Y += 25;
-            TGUIManager.DrawStringWithOutline(sb, mFont, stringBuilder.ToString(), ref location, c, xScale, yScale);
+            TGUIManager.DrawStringWithOutline(sb, mFont, stringBuilder.ToString(), ref location, c, outline, scale);
 
             c = Color.Aqua;
             location.Y += 30;
-            TGUIManager.DrawStringWithOutline(sb, mFont, "Win Rate", ref location, c, xScale, yScale);
+            TGUIManager.DrawStringWithOutline(sb, mFont, "Win Rate", ref location, c, outline, scale);
             location.Y += 25;
             c = Color.White;
 
@@ -566,7 +566,7 @@ namespace SnowWar.GameState {
             THelper.ClearStringBuilder(stringBuilder);
             stringBuilder.Append(rate);
             stringBuilder.Append("%");
-            TGUIManager.DrawStringWithOutline(sb, mFont, stringBuilder.ToString(), ref location, c, xScale, yScale);
+            TGUIManager.DrawStringWithOutline(sb, mFont, stringBuilder.ToString(), ref location, c, outline, scale);
         }
         #endregion
     }

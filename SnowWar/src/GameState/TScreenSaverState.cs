@@ -677,14 +677,14 @@ namespace SnowWar.GameState
             }
 
             // Music index
-            float outline = 0.7f;
+            float scale = 0.7f;
             string STR = "Music:  ";
             Vector2 pos = new Vector2(330, mButtonGroup.GetButton(0).Top - 35);
             TGUIManager.DrawStringWithOutline(sb, mFont, STR, ref pos, Color.LightGray,
-                                              1.0f, outline);
+                                              1.0f, scale);
             // The label is drawn at scale 0.7, so its measured width is scaled the same way to
             // place the track name just after it.
-            pos.X += mFont.MeasureString(STR).X*outline;
+            pos.X += mFont.MeasureString(STR).X*scale;
             pos.Y -= 5;
             StringBuilder STRB = new StringBuilder();
             // The index is shown counting from 1; sMusicIndex has to be a valid index into
