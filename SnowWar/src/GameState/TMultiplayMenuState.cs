@@ -251,8 +251,8 @@ namespace SnowWar.GameState {
             mPopupMessageLayout.ClearButtonGroups();
 
             mNotificationLayout = TGUIHelper.CreatePopupLayout(mGuiManager, ref popColor);
-            TButton ntypeButton = mNotificationLayout.GetButtonGroup(0).GetButton(0);
-            ntypeButton.PressEvent += OnNotificationPressed;
+            TButton notificationButton = mNotificationLayout.GetButtonGroup(0).GetButton(0);
+            notificationButton.PressEvent += OnNotificationPressed;
 
             mConfirmSelectLayout = TGUIHelper.CreatePopupLayout(mGuiManager, ref popColor);
             // The default buttons are replaced by the Join and Back group below.
