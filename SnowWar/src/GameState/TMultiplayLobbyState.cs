@@ -1037,7 +1037,7 @@ namespace SnowWar.GameState
                 if (TStatics.sNetworkGamers[loop] != null &&
                     TStatics.sNetworkGamers[loop].IsLocal == true)
                 {
-                    gamer = (NetworkGamer) TStatics.sNetworkGamers[loop];
+                    gamer = TStatics.sNetworkGamers[loop];
                     gamerIndex = loop;
                 }
             }

@@ -176,7 +176,7 @@ namespace SnowWar.GameState
         private void LoadResources()
         {
             TBaseGame baseGame = base.BaseGame;
-            ContentManager content = baseGame.Content as ContentManager;
+            ContentManager content = baseGame.Content;
 
             mFont = content.Load<SpriteFont>(@"Arial");
             mSkin = content.Load<Texture2D>(@"Texture/AvatarSnowWar_GUI_export");

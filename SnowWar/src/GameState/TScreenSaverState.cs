@@ -206,7 +206,7 @@ namespace SnowWar.GameState
         private void LoadResources()
         {
             TBaseGame baseGame = BaseGame;
-            ContentManager content = ((Microsoft.Xna.Framework.Game) baseGame).Content;
+            ContentManager content = baseGame.Content;
 
             mFont = content.Load<SpriteFont>("Arial");
             mSkin = content.Load<Texture2D>("Texture/AvatarSnowWar_GUI_export");
@@ -245,7 +245,7 @@ namespace SnowWar.GameState
 
             // Create mGuiManager
             mGuiManager = new TGUIManager(baseGame);
-            mGuiManager.LoadFont(((Microsoft.Xna.Framework.Game) baseGame).Content.Load<SpriteFont>("GUI"));
+            mGuiManager.LoadFont(baseGame.Content.Load<SpriteFont>("GUI"));
             mGuiManager.AddSkin(mSkin);
             TGUIHelper.AddRect(mGuiManager, TRects.TRectType.Button);
             TGUIHelper.AddRect(mGuiManager, TRects.TRectType.FocusedButton);
