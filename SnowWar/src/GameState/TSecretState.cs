@@ -52,7 +52,7 @@ namespace SnowWar.GameState
         protected TTalkBubbleManager mTalkBubbleManager;
 
         protected int mScretHitCount;
-        protected int mScretHitCountToLeave;
+        protected int mSecretHitCountToLeave;
 
         protected TGUIManager mGuiManager;
         protected TPurchaseMenu mPurchaseMenu;
@@ -214,7 +214,7 @@ namespace SnowWar.GameState
 
             // The Exit hint appears on the same condition that lets B leave the scene in
             // ProcessGamepadInput.
-            if( mScretHitCount >= mScretHitCountToLeave )
+            if( mScretHitCount >= mSecretHitCountToLeave )
             {
                 buttonPosition.X -= 120;
                 TGUIHelper.DrawButtonInstruction( spriteBatch, mSkin, mFont, ref buttonPosition, TRects.TButtonRectType.B, "Exit" );
@@ -228,15 +228,15 @@ namespace SnowWar.GameState
 
             // Fraction of the hit threshold, used to blend the counter colour from sky blue to
             // orange.
-            float value = (float)mScretHitCount / (float)mScretHitCountToLeave;
+            float value = (float)mScretHitCount / (float)mSecretHitCountToLeave;
             // From the threshold on the counter blends orange to yellow over the next 100 hits,
             // e.g. 50 hits beyond the threshold gives 0.5, and 100 or more stays at full yellow.
             // With a threshold of 0 this also replaces the fraction's division by zero.
-            if( mScretHitCount >= mScretHitCountToLeave )
+            if( mScretHitCount >= mSecretHitCountToLeave )
             {
                 beginColor = endColor;
                 endColor = Color.Yellow;
-                value = ( mScretHitCount - mScretHitCountToLeave ) / 100.0f;
+                value = ( mScretHitCount - mSecretHitCountToLeave ) / 100.0f;
                 if( value > 1.0f ) value = 1.0f;
             }
 
@@ -401,7 +401,7 @@ namespace SnowWar.GameState
         private void ProcessGamepadInput( TInputManager inputManager, float dt )
         {
             // B leaves only once the hit threshold is reached, matching the Exit hint.
-            if( mScretHitCount >= mScretHitCountToLeave )
+            if( mScretHitCount >= mSecretHitCountToLeave )
             {
                 if( inputManager.HasButtonPressed( TStatics.sPlayerIndex, Buttons.B ) )
                 {
