@@ -69,7 +69,7 @@ namespace SnowWar.GameState
         private StringBuilder mStringBuilder = null;
 
         private TNetworkManager mNetworkManager = null;
-        private TNetworkGameMessageHandler mNetworkMessageHander = null;
+        private TNetworkGameMessageHandler mNetworkMessageHandler = null;
         private NetworkGamer mGamer = null;
 
         private TGameWorld mGameWorld = null;
@@ -316,7 +316,7 @@ namespace SnowWar.GameState
             }
 
             // Register message handlers
-            mNetworkMessageHander = new TNetworkGameMessageHandler(mNetworkManager, null, mGameWorld);
+            mNetworkMessageHandler = new TNetworkGameMessageHandler(mNetworkManager, null, mGameWorld);
             
             NetworkSession session = mNetworkManager.Session;
             if (session != null)
@@ -337,7 +337,7 @@ namespace SnowWar.GameState
         /// </summary>
         private void UnHookNetworkEvents()
         {
-            mNetworkMessageHander.OnDestroy();
+            mNetworkMessageHandler.OnDestroy();
 
 
             NetworkSession session = mNetworkManager.Session;
@@ -462,16 +462,16 @@ namespace SnowWar.GameState
             
             if (TStatics.sNetworkGamers[playerIndex] != null)
             {
-                bool bValue = TStatics.sNetworkGamers[playerIndex].IsReady;
-                string pressStart = bValue ? "Ready" : "Not Ready";
-                Color color = bValue ? Color.SpringGreen : Color.Tomato;
+                bool isReady = TStatics.sNetworkGamers[playerIndex].IsReady;
+                string readyText = isReady ? "Ready" : "Not Ready";
+                Color color = isReady ? Color.SpringGreen : Color.Tomato;
             
 
                 Vector2 position = new Vector2(
                     pos.X + (sWidth / 2.0f), 
                     pos.Y + 3f);
 
-                TGUIHelper.DrawTextCentered(sb, mFont, pressStart, ref position, ref color);
+                TGUIHelper.DrawTextCentered(sb, mFont, readyText, ref position, ref color);
             }
 
 
@@ -511,17 +511,17 @@ namespace SnowWar.GameState
                 position.X = pos.X + 5f;
                 position.Y = y;
                 focusColor = Color.Aqua;
-                float scalex = 1.0f;
-                float scaley = 0.7f;
+                float outline = 1.0f;
+                float scale = 0.7f;
 
                 float spacing = 20f;
 
 
-                TGUIManager.DrawStringWithOutline(sb, mFont, "Match Won", ref position, focusColor, scalex, scaley);
+                TGUIManager.DrawStringWithOutline(sb, mFont, "Match Won", ref position, focusColor, outline, scale);
 
                 position.Y = position.Y + spacing;
 
-                TGUIManager.DrawStringWithOutline(sb, mFont, "Win Rate", ref position, focusColor, scalex, scaley);
+                TGUIManager.DrawStringWithOutline(sb, mFont, "Win Rate", ref position, focusColor, outline, scale);
 
                 focusColor = Color.White;
 
@@ -530,7 +530,7 @@ namespace SnowWar.GameState
                 StringBuilder builder = new StringBuilder();
 
                 builder.Append(TStatics.sMultiplayRecord[playerIndex].MatchWon);
-                TGUIManager.DrawStringWithOutline(sb, mFont, builder.ToString(), ref position, focusColor, scalex, scaley);
+                TGUIManager.DrawStringWithOutline(sb, mFont, builder.ToString(), ref position, focusColor, outline, scale);
 
 
 
@@ -552,7 +552,7 @@ namespace SnowWar.GameState
                 builder.Append(winRate);
                 builder.Append("%");
 
-                TGUIManager.DrawStringWithOutline(sb, mFont, builder.ToString(), ref position, focusColor, scalex, scaley);
+                TGUIManager.DrawStringWithOutline(sb, mFont, builder.ToString(), ref position, focusColor, outline, scale);
             }
         }
 
@@ -567,8 +567,8 @@ namespace SnowWar.GameState
 
             Vector2 leftTop = sMessageLeftTop;
             Color messageColor = Color.White;
-            float scalex = 1.0f;
-            float scaley = 0.8f;
+            float outline = 1.0f;
+            float scale = 0.8f;
             float spacing = 25f;
 
             TMessageLogger messageLogger = mNetworkManager.DisplayMessageLogger;
@@ -592,7 +592,7 @@ namespace SnowWar.GameState
                     if (message != null)
                     {
                         TGUIManager.DrawStringWithOutline(sb, mFont, message, 
-                            ref leftTop, messageColor, scalex, scaley);
+                            ref leftTop, messageColor, outline, scale);
                     }
                 }
             }
@@ -677,13 +677,13 @@ namespace SnowWar.GameState
                 // not ready. The new team is broadcast so the other players update the same slot.
                 if (mGamer != null && mGamer.IsReady == false)
                 {
-                    int iTemp = TStatics.sTeams[TStatics.sGamerIndex];
+                    int team = TStatics.sTeams[TStatics.sGamerIndex];
                     // Any team value other than 0 flips to 0, and 0 flips to 1.
-                    iTemp = (iTemp != 0) ? 0 : 1;
+                    team = (team != 0) ? 0 : 1;
 
-                    TStatics.sTeams[TStatics.sGamerIndex] = iTemp;
+                    TStatics.sTeams[TStatics.sGamerIndex] = team;
 
-                    mNetworkMessageHander.BroadcastChangeTeam(TStatics.sGamerIndex, iTemp);
+                    mNetworkMessageHandler.BroadcastChangeTeam(TStatics.sGamerIndex, team);
                 }
             }
         }
@@ -724,17 +724,17 @@ namespace SnowWar.GameState
         /// </summary>
         private bool IsAllPlayerSameTeam()
         {
-            int localBalancedTeam = -1;
+            int firstOccupiedSlot = -1;
             for (int loop = 0; loop < TStatics.sNetworkGamers.Length; loop++)
             {
                 if (TStatics.sNetworkGamers[loop] != null)
                 {
-                    localBalancedTeam = loop;
+                    firstOccupiedSlot = loop;
                     break;
                 }
             }
 
-            if (localBalancedTeam >= 0)
+            if (firstOccupiedSlot >= 0)
             {
                 // This loop runs over sTeams but also indexes sNetworkGamers, so both arrays need
                 // at least the same length.
@@ -742,7 +742,7 @@ namespace SnowWar.GameState
                 {
                     if (TStatics.sNetworkGamers[loop] != null)
                     {
-                        if (TStatics.sTeams[loop] != TStatics.sTeams[localBalancedTeam]) return false;
+                        if (TStatics.sTeams[loop] != TStatics.sTeams[firstOccupiedSlot]) return false;
                     }
                 }
 
@@ -1037,7 +1037,7 @@ namespace SnowWar.GameState
                 if (TStatics.sNetworkGamers[loop] != null &&
                     TStatics.sNetworkGamers[loop].IsLocal == true)
                 {
-                    gamer = (NetworkGamer) TStatics.sNetworkGamers[loop];
+                    gamer = TStatics.sNetworkGamers[loop];
                     gamerIndex = loop;
                 }
             }
@@ -1053,7 +1053,7 @@ namespace SnowWar.GameState
                 TStatics.sMultiplayRecord[gamerIndex].MatchWon =
                     TMultiplayRecord.MultiplayRecord.MatchWon;
 
-                mNetworkMessageHander.BroadcastGameInfo(gamerIndex);
+                mNetworkMessageHandler.BroadcastGameInfo(gamerIndex);
             }
 
 
@@ -1074,7 +1074,7 @@ namespace SnowWar.GameState
 
             }
 
-            mNetworkMessageHander.BroadcastRankingData();
+            mNetworkMessageHandler.BroadcastRankingData();
         }
 
         private void OnSessionEnded(object sender, NetworkSessionEndedEventArgs e)

@@ -206,7 +206,7 @@ namespace SnowWar.GameState
         private void LoadResources()
         {
             TBaseGame baseGame = BaseGame;
-            ContentManager content = ((Microsoft.Xna.Framework.Game) baseGame).Content;
+            ContentManager content = baseGame.Content;
 
             mFont = content.Load<SpriteFont>("Arial");
             mSkin = content.Load<Texture2D>("Texture/AvatarSnowWar_GUI_export");
@@ -245,7 +245,7 @@ namespace SnowWar.GameState
 
             // Create mGuiManager
             mGuiManager = new TGUIManager(baseGame);
-            mGuiManager.LoadFont(((Microsoft.Xna.Framework.Game) baseGame).Content.Load<SpriteFont>("GUI"));
+            mGuiManager.LoadFont(baseGame.Content.Load<SpriteFont>("GUI"));
             mGuiManager.AddSkin(mSkin);
             TGUIHelper.AddRect(mGuiManager, TRects.TRectType.Button);
             TGUIHelper.AddRect(mGuiManager, TRects.TRectType.FocusedButton);
@@ -677,14 +677,14 @@ namespace SnowWar.GameState
             }
 
             // Music index
-            float outline = 0.7f;
+            float scale = 0.7f;
             string STR = "Music:  ";
             Vector2 pos = new Vector2(330, mButtonGroup.GetButton(0).Top - 35);
             TGUIManager.DrawStringWithOutline(sb, mFont, STR, ref pos, Color.LightGray,
-                                              1.0f, outline);
+                                              1.0f, scale);
             // The label is drawn at scale 0.7, so its measured width is scaled the same way to
             // place the track name just after it.
-            pos.X += mFont.MeasureString(STR).X*outline;
+            pos.X += mFont.MeasureString(STR).X*scale;
             pos.Y -= 5;
             StringBuilder STRB = new StringBuilder();
             // The index is shown counting from 1; sMusicIndex has to be a valid index into
