@@ -239,12 +239,12 @@ namespace SnowWar.GameState
 
             lSpriteBatch.End();
 
-            // Count addictive.
+            // Count additive.
 
             if (mIsCounting)
             {
                 lSpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Additive);
-                DrawCountDownAddictive(lSpriteBatch);
+                DrawCountDownAdditive(lSpriteBatch);
                 lSpriteBatch.End();
 
             }
@@ -331,7 +331,7 @@ namespace SnowWar.GameState
 
             Texture2D lPlayerPic = mSkin;
 
-            bool lIsCustomeDefinedPlayerPic = false;
+            bool lIsCustomDefinedPlayerPic = false;
 
             // A profile picture is drawn whole. With no profile, a generic picture is cut from the
             // skin atlas instead.
@@ -339,10 +339,10 @@ namespace SnowWar.GameState
             {
                 lPlayerPic = TStatics.sGamerProfiles[(int)playerIndex].GamerPicture;
 
-                lIsCustomeDefinedPlayerPic = true;
+                lIsCustomDefinedPlayerPic = true;
             }
             
-            if (lIsCustomeDefinedPlayerPic)
+            if (lIsCustomDefinedPlayerPic)
             {
                 sb.Draw(lPlayerPic, lLeftTop, null, lColor);
             }
@@ -461,7 +461,7 @@ namespace SnowWar.GameState
             }
         }
 
-        private void DrawCountDownAddictive(SpriteBatch sb)
+        private void DrawCountDownAdditive(SpriteBatch sb)
         {            
             // Draw rim.
 
