@@ -131,9 +131,7 @@ namespace SnowWar.GameState
         {
             base.OnEnter(gameStateManager);
 
-            TBaseGame lThis = this.BaseGame;
-
-            ContentManager lContentManager = ((Microsoft.Xna.Framework.Game)lThis).Content;
+            ContentManager lContentManager = this.BaseGame.Content;
 
             mFont = lContentManager.Load<SpriteFont>("GUI");
 
@@ -199,8 +197,6 @@ namespace SnowWar.GameState
         public override void DrawInterface(float dt)
         {
             base.DrawInterface(dt);
-
-            TBaseGame lThis = this.BaseGame;
 
             SpriteBatch lSpriteBatch = this.BaseGame.SpriteBatch;
 
