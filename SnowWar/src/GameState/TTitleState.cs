@@ -506,7 +506,7 @@ namespace SnowWar.GameState
                     Color.White, 0.0f, sTitleCenters[index], 1.0f, SpriteEffects.None, 0.0f);
             }
         }
-        private void DrawTitleAddictive(SpriteBatch sb,float dt)
+        private void DrawTitleAdditive(SpriteBatch sb,float dt)
         {
             if (mIsTitleBlendingEnded)
             {
@@ -740,7 +740,7 @@ ref origin, Color.White, fontSize, interval);
             // The glow pass is drawn in its own additive batch, between the base logo and the
             // topping, so it brightens only the logo underneath.
             sb.Begin(SpriteSortMode.Deferred, BlendState.Additive);
-            this.DrawTitleAddictive(sb, dt);
+            this.DrawTitleAdditive(sb, dt);
             sb.End();
             sb.Begin();
             this.DrawTitleTopping(sb, dt);
