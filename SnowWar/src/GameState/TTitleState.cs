@@ -197,7 +197,7 @@ namespace SnowWar.GameState
             mGuiManager.GUILayout = mMainLayout;
 
             mPauseMenu = new TPauseMenu(baseGame, mGuiManager,
-                (TGameState)this, mFont, true);
+                this, mFont, true);
             TButton button = mPauseMenu.GetBackToTitleButton();
             button.PressEvent += OnExitOptionPressed;
         }
