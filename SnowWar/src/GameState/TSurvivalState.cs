@@ -856,19 +856,19 @@ namespace SnowWar.GameState
 			catPos.Y += sumHeight;
 			for (int i = 1; i < mBlendValues.Length; i++)
 			{
-				int task = (int)mBlendValues[i];
-				TGUIHelper.DrawNumber(sb, mSkin, task, (int)catPos.X, (int)catPos.Y, color);
+				int value = (int)mBlendValues[i];
+				TGUIHelper.DrawNumber(sb, mSkin, value, (int)catPos.X, (int)catPos.Y, color);
 				// Row 6 is shown with a percent sign, placed after the number's digit count, 25
 				// pixels per digit for up to three digits.
 				if (i == 6)
 				{
 					Vector2 v = new Vector2(catPos.X, catPos.Y);
 					int charSize = 25;
-					if (task > 99)
+					if (value > 99)
 					{
 						v.X += charSize * 3;
 					}
-					else if (task > 9)
+					else if (value > 9)
 					{
 						v.X += charSize * 2;
 					}
