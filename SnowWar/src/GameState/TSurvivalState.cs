@@ -422,15 +422,15 @@ namespace SnowWar.GameState
 
 				PlayerIndex index = (PlayerIndex)player.PlayerIndex;
 
-				float zoomOutVelocity = dt * 3.0f;
+				float zoomVelocity = dt * 3.0f;
 				if (inputManager.IsButtonDown(index, Buttons.LeftShoulder))
 				{
-					mRadius -= zoomOutVelocity;
+					mRadius -= zoomVelocity;
 				}
 
 				if (inputManager.IsButtonDown(index, Buttons.RightShoulder))
 				{
-					mRadius += zoomOutVelocity;
+					mRadius += zoomVelocity;
 				}
 
 				// Zoom speed is 3 units per second while a shoulder is held, clamped to 2.5..8.
