@@ -235,9 +235,7 @@ namespace SnowWar.GameState
 
 		private void LoadResources()
 		{
-			TBaseGame baseGame = BaseGame;
-			Microsoft.Xna.Framework.Game game = baseGame;
-			ContentManager content = game.Content;
+			ContentManager content = BaseGame.Content;
 			mFont = content.Load<SpriteFont>("Arial");
 			mSkin = content.Load<Texture2D>("Texture/AvatarSnowWar_GUI_export");
 			mInGameSkin = content.Load<Texture2D>("Texture/AvatarSnowWar_inGame_export");
@@ -761,7 +759,7 @@ namespace SnowWar.GameState
 			Vector3 targetPosition = Vector3.Zero;
 			float cosTheta = (float)Math.Cos(mTheta);
 			float sinTheta = (float)Math.Sin(mTheta);
-			float cosPhi = (float)Math.Cos((double)mPhi);
+			float cosPhi = (float)Math.Cos(mPhi);
 
 			targetPosition.X = mRadius * sinTheta * cosPhi;
 			// Height comes from -mPhi directly rather than sin(phi); the vector is renormalized
