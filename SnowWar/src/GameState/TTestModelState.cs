@@ -160,11 +160,11 @@ namespace SnowWar.GameState
 
         private void ProcessInput(float dt)
         {
-            ProessKeyboardInput(dt);
-            ProessGamepadInput(dt);
+            ProcessKeyboardInput(dt);
+            ProcessGamepadInput(dt);
         }
 
-		private void ProessKeyboardInput(float dt)
+		private void ProcessKeyboardInput(float dt)
 		{
 			TInputManager inputManager = BaseGame.InputManager;
 			KeyboardState keyboardState = inputManager.CurrentKeyboardState;
@@ -232,7 +232,7 @@ namespace SnowWar.GameState
 				renderManager.IsEmissiveEnabled = !renderManager.IsEmissiveEnabled;
 		}
 
-		private void ProessGamepadInput(float dt)
+		private void ProcessGamepadInput(float dt)
 		{
 			TInputManager inputManager = BaseGame.InputManager;
 			GamePadState gamePadState = inputManager.GetGamePadState(0);

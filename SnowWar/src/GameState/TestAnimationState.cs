@@ -185,13 +185,13 @@ namespace SnowWar.GameState
 
         private void ProcessInput(float dt)
         {
-            ProessKeyboardInput(dt);
-            ProessGamepadInput(dt);
+            ProcessKeyboardInput(dt);
+            ProcessGamepadInput(dt);
 
             return;
         }
 
-        private void ProessKeyboardInput(float dt)
+        private void ProcessKeyboardInput(float dt)
         {
             TInputManager inputManager = base.BaseGame.InputManager;
 
@@ -338,7 +338,7 @@ namespace SnowWar.GameState
             return;
         }
 
-        private void ProessGamepadInput(float dt)
+        private void ProcessGamepadInput(float dt)
         {
             TInputManager inputManager = base.BaseGame.InputManager;
 
