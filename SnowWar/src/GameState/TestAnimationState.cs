@@ -59,7 +59,7 @@ namespace SnowWar.GameState
             base.OnEnter(gameStateManager);
 
             TBaseGame baseGame = base.BaseGame;
-            ContentManager content = baseGame.Content as ContentManager;
+            ContentManager content = baseGame.Content;
 
             //----------------------------------------
             // フォントをロードする
