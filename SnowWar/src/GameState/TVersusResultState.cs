@@ -117,7 +117,7 @@ namespace SnowWar.GameState {
         private void SetupGUI() {
             TBaseGame baseGame = BaseGame;
             mGuiManager = new TGUIManager(baseGame);
-            mGuiManager.LoadFont(((Game) baseGame).Content.Load<SpriteFont>("GUI"));
+            mGuiManager.LoadFont(baseGame.Content.Load<SpriteFont>("GUI"));
             mGuiManager.AddSkin(mSkin);
 
             TGUIHelper.AddRect(mGuiManager, TRects.TRectType.Button);
