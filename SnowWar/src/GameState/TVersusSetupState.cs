@@ -320,10 +320,10 @@ namespace SnowWar.GameState
 
             Color color = Color.White;
 
-            int mNameSpace = 40;
+            int nameSpace = 40;
             // A dark bar fills the bottom 40 pixels of the column behind the name.
-            Rectangle nameBound = new Rectangle((int)position.X, (int)sTop + sHeight - mNameSpace,
-                (int)sWidth, mNameSpace);
+            Rectangle nameBound = new Rectangle((int)position.X, (int)sTop + sHeight - nameSpace,
+                (int)sWidth, nameSpace);
             spriteBatch.Draw(mSkin, nameBound, Game.TRects.sRect[7], Color.Black);
 
             Vector2 nameBasePosition = position;
