@@ -547,21 +547,21 @@ namespace SnowWar.GameState
         /// </summary>
         private bool IsAllPlayerSameTeam()
         {
-            int teamIndex = -1;
+            int firstSlotIndex = -1;
             for (int index = 0; index < Game.TStatics.sParticipationTypes.Length; index++)
             {
                 if (Game.TStatics.sParticipationTypes[index] != Game.TParticipationType.None)
                 {
-                    teamIndex = index; break;
+                    firstSlotIndex = index; break;
                 }
             }
 
-            if (teamIndex >= 0)
+            if (firstSlotIndex >= 0)
             {
                 for (int index = 0; index < Game.TStatics.sTeams.Length; index++)
                 {
                     if (Game.TStatics.sParticipationTypes[index] != Game.TParticipationType.None
-                        && Game.TStatics.sTeams[index] != Game.TStatics.sTeams[teamIndex])
+                        && Game.TStatics.sTeams[index] != Game.TStatics.sTeams[firstSlotIndex])
                     {
                         return false;
                     }
