@@ -556,11 +556,7 @@ namespace SnowWar.GameState
 
             if (mStateDuration >= 1.5f)
             {
-                TGameStatus newState;
-
-                newState = TGameStatus.Playing;                
-
-                SetGameStatus(newState);
+                SetGameStatus(TGameStatus.Playing);
             }
         }
         private void Playing()
