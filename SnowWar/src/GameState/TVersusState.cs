@@ -665,14 +665,14 @@ namespace SnowWar.GameState
             targetPosition.Y += lookAtPosition.Y;
             targetPosition.Z += lookAtPosition.Z;
 
-            Vector3 wallVector = targetPosition - lookAtPosition;
+            Vector3 direction = targetPosition - lookAtPosition;
 
-            if (wallVector.LengthSquared() > 0f)
+            if (direction.LengthSquared() > 0f)
             {
-                wallVector.Normalize();
-                targetPosition.X = lookAtPosition.X + wallVector.X * mRadius;
-                targetPosition.Y = lookAtPosition.Y + wallVector.Y * mRadius;
-                targetPosition.Z = lookAtPosition.Z + wallVector.Z * mRadius;
+                direction.Normalize();
+                targetPosition.X = lookAtPosition.X + direction.X * mRadius;
+                targetPosition.Y = lookAtPosition.Y + direction.Y * mRadius;
+                targetPosition.Z = lookAtPosition.Z + direction.Z * mRadius;
             }
 
             // Keeps the camera at least 0.4 units above the ground.
