@@ -131,9 +131,7 @@ namespace SnowWar.GameState
         {
             base.OnEnter(gameStateManager);
 
-            TBaseGame lThis = this.BaseGame;
-
-            ContentManager lContentManager = ((Microsoft.Xna.Framework.Game)lThis).Content;
+            ContentManager lContentManager = this.BaseGame.Content;
 
             mFont = lContentManager.Load<SpriteFont>("GUI");
 
@@ -200,8 +198,6 @@ namespace SnowWar.GameState
         {
             base.DrawInterface(dt);
 
-            TBaseGame lThis = this.BaseGame;
-
             SpriteBatch lSpriteBatch = this.BaseGame.SpriteBatch;
 
             lSpriteBatch.Begin();
@@ -239,12 +235,12 @@ namespace SnowWar.GameState
 
             lSpriteBatch.End();
 
-            // Count addictive.
+            // Count additive.
 
             if (mIsCounting)
             {
                 lSpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Additive);
-                DrawCountDownAddictive(lSpriteBatch);
+                DrawCountDownAdditive(lSpriteBatch);
                 lSpriteBatch.End();
 
             }
@@ -331,7 +327,7 @@ namespace SnowWar.GameState
 
             Texture2D lPlayerPic = mSkin;
 
-            bool lIsCustomeDefinedPlayerPic = false;
+            bool lIsCustomDefinedPlayerPic = false;
 
             // A profile picture is drawn whole. With no profile, a generic picture is cut from the
             // skin atlas instead.
@@ -339,10 +335,10 @@ namespace SnowWar.GameState
             {
                 lPlayerPic = TStatics.sGamerProfiles[(int)playerIndex].GamerPicture;
 
-                lIsCustomeDefinedPlayerPic = true;
+                lIsCustomDefinedPlayerPic = true;
             }
             
-            if (lIsCustomeDefinedPlayerPic)
+            if (lIsCustomDefinedPlayerPic)
             {
                 sb.Draw(lPlayerPic, lLeftTop, null, lColor);
             }
@@ -461,7 +457,7 @@ namespace SnowWar.GameState
             }
         }
 
-        private void DrawCountDownAddictive(SpriteBatch sb)
+        private void DrawCountDownAdditive(SpriteBatch sb)
         {            
             // Draw rim.
 

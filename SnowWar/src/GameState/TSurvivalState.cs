@@ -235,9 +235,7 @@ namespace SnowWar.GameState
 
 		private void LoadResources()
 		{
-			TBaseGame baseGame = BaseGame;
-			Microsoft.Xna.Framework.Game game = baseGame;
-			ContentManager content = game.Content;
+			ContentManager content = BaseGame.Content;
 			mFont = content.Load<SpriteFont>("Arial");
 			mSkin = content.Load<Texture2D>("Texture/AvatarSnowWar_GUI_export");
 			mInGameSkin = content.Load<Texture2D>("Texture/AvatarSnowWar_inGame_export");
@@ -422,15 +420,15 @@ namespace SnowWar.GameState
 
 				PlayerIndex index = (PlayerIndex)player.PlayerIndex;
 
-				float zoomOutVelocity = dt * 3.0f;
+				float zoomVelocity = dt * 3.0f;
 				if (inputManager.IsButtonDown(index, Buttons.LeftShoulder))
 				{
-					mRadius -= zoomOutVelocity;
+					mRadius -= zoomVelocity;
 				}
 
 				if (inputManager.IsButtonDown(index, Buttons.RightShoulder))
 				{
-					mRadius += zoomOutVelocity;
+					mRadius += zoomVelocity;
 				}
 
 				// Zoom speed is 3 units per second while a shoulder is held, clamped to 2.5..8.
@@ -761,7 +759,7 @@ namespace SnowWar.GameState
 			Vector3 targetPosition = Vector3.Zero;
 			float cosTheta = (float)Math.Cos(mTheta);
 			float sinTheta = (float)Math.Sin(mTheta);
-			float cosPhi = (float)Math.Cos((double)mPhi);
+			float cosPhi = (float)Math.Cos(mPhi);
 
 			targetPosition.X = mRadius * sinTheta * cosPhi;
 			// Height comes from -mPhi directly rather than sin(phi); the vector is renormalized
@@ -856,19 +854,19 @@ namespace SnowWar.GameState
 			catPos.Y += sumHeight;
 			for (int i = 1; i < mBlendValues.Length; i++)
 			{
-				int task = (int)mBlendValues[i];
-				TGUIHelper.DrawNumber(sb, mSkin, task, (int)catPos.X, (int)catPos.Y, color);
+				int value = (int)mBlendValues[i];
+				TGUIHelper.DrawNumber(sb, mSkin, value, (int)catPos.X, (int)catPos.Y, color);
 				// Row 6 is shown with a percent sign, placed after the number's digit count, 25
 				// pixels per digit for up to three digits.
 				if (i == 6)
 				{
 					Vector2 v = new Vector2(catPos.X, catPos.Y);
 					int charSize = 25;
-					if (task > 99)
+					if (value > 99)
 					{
 						v.X += charSize * 3;
 					}
-					else if (task > 9)
+					else if (value > 9)
 					{
 						v.X += charSize * 2;
 					}

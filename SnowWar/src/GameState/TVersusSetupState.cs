@@ -320,10 +320,10 @@ namespace SnowWar.GameState
 
             Color color = Color.White;
 
-            int mNameSpace = 40;
+            int nameSpace = 40;
             // A dark bar fills the bottom 40 pixels of the column behind the name.
-            Rectangle nameBound = new Rectangle((int)position.X, (int)sTop + sHeight - mNameSpace,
-                (int)sWidth, mNameSpace);
+            Rectangle nameBound = new Rectangle((int)position.X, (int)sTop + sHeight - nameSpace,
+                (int)sWidth, nameSpace);
             spriteBatch.Draw(mSkin, nameBound, Game.TRects.sRect[7], Color.Black);
 
             Vector2 nameBasePosition = position;
@@ -547,21 +547,21 @@ namespace SnowWar.GameState
         /// </summary>
         private bool IsAllPlayerSameTeam()
         {
-            int teamIndex = -1;
+            int firstSlotIndex = -1;
             for (int index = 0; index < Game.TStatics.sParticipationTypes.Length; index++)
             {
                 if (Game.TStatics.sParticipationTypes[index] != Game.TParticipationType.None)
                 {
-                    teamIndex = index; break;
+                    firstSlotIndex = index; break;
                 }
             }
 
-            if (teamIndex >= 0)
+            if (firstSlotIndex >= 0)
             {
                 for (int index = 0; index < Game.TStatics.sTeams.Length; index++)
                 {
                     if (Game.TStatics.sParticipationTypes[index] != Game.TParticipationType.None
-                        && Game.TStatics.sTeams[index] != Game.TStatics.sTeams[teamIndex])
+                        && Game.TStatics.sTeams[index] != Game.TStatics.sTeams[firstSlotIndex])
                     {
                         return false;
                     }
