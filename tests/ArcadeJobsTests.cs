@@ -205,7 +205,7 @@ namespace SnowWar.Tests
                 {
                     TTargetCamera lCamera = new TTargetCamera(new Vector3(0, 5, 10), Vector3.Zero);
                     lCamera.SetFOV(MathHelper.PiOver4, game.Viewport.AspectRatio, 0.1f, 100);
-                    game.SetCamera1(lCamera);
+                    game.SetCamera(lCamera);
                 }
                 game.GameStateManager.SetActiveGameState(state);
             });

@@ -193,7 +193,7 @@ namespace SnowWar.Tests
             {
                 base.OnEnter(gameStateManager);
                 BaseGame.Reset();
-                BaseGame.SetCamera1(null);
+                BaseGame.SetCamera(null);
             }
         }
     }

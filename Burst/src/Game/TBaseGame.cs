@@ -165,7 +165,7 @@ namespace Burst.Game
 
         #region Methods
 
-        public void SetCamera1(TCamera camera)
+        public void SetCamera(TCamera camera)
         {
             mActiveCamera = camera;
         }

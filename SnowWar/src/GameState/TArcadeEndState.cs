@@ -169,7 +169,7 @@ namespace SnowWar.GameState
         {
             TBaseGame baseGame = BaseGame;
             mCamera = new TTargetCamera(sCameraStartPosition, new Vector3(0, 2, 0));
-            baseGame.SetCamera1(mCamera);
+            baseGame.SetCamera(mCamera);
             // 0.5 is used as a blend ratio, so moves of the camera are eased rather than snapped.
             mCamera.PositionBlendRatio = 0.5f;
             Viewport viewport = baseGame.Viewport;

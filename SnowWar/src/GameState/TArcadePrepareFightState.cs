@@ -124,7 +124,7 @@ namespace SnowWar.GameState
             TBaseGame baseGame = BaseGame;
 
             mCamera = new TTargetCamera(sCameraStartPosition, new Vector3(0, 2.0f, 0));
-            baseGame.SetCamera1(mCamera);
+            baseGame.SetCamera(mCamera);
             // The camera's target position follows mCameraPosition while its actual position
             // blends toward it at a ratio of 0.5, so the sweep eases rather than jumping.
             mCameraPosition = sCameraStartPosition;

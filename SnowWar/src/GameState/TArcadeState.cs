@@ -267,7 +267,7 @@ namespace SnowWar.GameState
 
             //Setup camera
             mCamera = new TTargetCamera(new Vector3(0, 9.24f, 16), new Vector3(0, -0.3f, 1.3f));
-            baseGame.SetCamera1(mCamera);
+            baseGame.SetCamera(mCamera);
 
             Viewport viewport = baseGame.Viewport;
             mCamera.SetFOV(MathHelper.PiOver4, viewport.AspectRatio, TStatics.sNearPlaneDistance, TStatics.sFarPlaneDistance);

@@ -59,7 +59,7 @@ namespace SnowWar.GameState
             mInGameSkin = content.Load<Texture2D>("Texture/AvatarSnowWar_inGame_export");
 
             mCamera = new TTargetCamera(new Vector3(24.38f, 15.31f, 21.27f), new Vector3(0, 2, 0));
-            baseGame.SetCamera1(mCamera);
+            baseGame.SetCamera(mCamera);
             mCamera.SetFOV(MathHelper.PiOver4, baseGame.Viewport.AspectRatio, TStatics.sNearPlaneDistance, TStatics.sFarPlaneDistance);
 
             mGameWorld = new TGameWorld(baseGame);

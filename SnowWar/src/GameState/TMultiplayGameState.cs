@@ -273,7 +273,7 @@ namespace SnowWar.GameState
 
             Viewport viewport = baseGame.Viewport;
             mCamera = new TTargetCamera(new Vector3(0.0f, 9.24f, 16.0f), new Vector3(0.0f, -0.3f, 1.3f));
-            baseGame.SetCamera1(mCamera);
+            baseGame.SetCamera(mCamera);
             mCamera.SetFOV(MathHelper.PiOver4, viewport.AspectRatio, TStatics.sNearPlaneDistance, TStatics.sFarPlaneDistance);
             mCamera.PositionBlendRatio = TStatics.sCameraPositionBlendRatio;
         }

@@ -131,7 +131,7 @@ namespace SnowWar.GameState
             mRingEffector = new TRingEffector(content.Load<Texture2D>("Texture/ring"));
             // Setup camera
             TCamera camera = new TCamera();
-            baseGame.SetCamera1(camera);
+            baseGame.SetCamera(camera);
 
             camera.Position = new Vector3(0, 1, -2.651f);
             camera.LookAt(new Vector3(0, 1, 0), Vector3.Up);

@@ -195,7 +195,7 @@ namespace SnowWar.GameState
 
             // ターゲットカメラを作成・設定
             mCamera = new TTargetCamera(sCameraStartPosition, new Vector3(0.0f, 2.0f, 0.0f));
-            baseGame.SetCamera1(mCamera);
+            baseGame.SetCamera(mCamera);
             // UpdateCamera moves this copy, not sCameraStartPosition, so the start value stays
             // intact for the end test.
             mCameraPosition = sCameraStartPosition;

@@ -223,7 +223,7 @@ namespace SnowWar.GameState
             // index sCameraHeights.
             sCameraStartPosition.Y = sCameraHeights[(int) TSaveData.OptionData.CameraHeight];
             mCamera = new TTargetCamera(sCameraStartPosition, new Vector3(0.0f, 2.0f, 0.0f));
-            baseGame.SetCamera1(mCamera);
+            baseGame.SetCamera(mCamera);
             mCameraPosition = sCameraStartPosition;
             mCamera.PositionBlendRatio = 0.08f;
 

@@ -301,7 +301,7 @@ namespace SnowWar.GameState
             mCameraPosition = new Vector3( -4.66f, 2.0f, 25.32f );
             mCamera = new TTargetCamera( mCameraPosition,
                                          new Vector3( 0.0f, 3.0f, 0.0f ) );
-            baseGame.SetCamera1( mCamera );
+            baseGame.SetCamera( mCamera );
             mCamera.PositionBlendRatio = TStatics.sCameraPositionBlendRatio;
 
             Viewport viewPort = baseGame.Viewport;

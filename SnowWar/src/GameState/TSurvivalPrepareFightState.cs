@@ -120,7 +120,7 @@ namespace SnowWar.GameState
             TBaseGame baseGame = this.BaseGame;
 
             this.mCamera = new TTargetCamera(sCameraStartPosition, new Vector3(0, 2f, 0));
-            baseGame.SetCamera1(this.mCamera);
+            baseGame.SetCamera(this.mCamera);
             this.mCameraPosition = sCameraStartPosition;
 
             // The camera moves only part of the way toward TargetPosition, so its actual Position

@@ -257,7 +257,7 @@ namespace SnowWar.GameState
 			mCamera = new TTargetCamera(new Vector3(0f, 9.240f, 16.0f), new Vector3(0, -0.3f, 1.3f));
 
 			// Set the camera for BaseGame
-			baseGame.SetCamera1(mCamera);
+			baseGame.SetCamera(mCamera);
 
 			// Configure projection for the camera
 			Viewport viewport = baseGame.Viewport;

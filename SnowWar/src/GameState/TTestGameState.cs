@@ -108,7 +108,7 @@ namespace SnowWar.GameState
       {
         mCamera = new TTargetCamera( new Vector3( 0.0f, 9.24f, 16.0f ), new Vector3( 0.0f, -0.3f, 1.3f ) );
 
-        base.BaseGame.SetCamera1( mCamera );
+        base.BaseGame.SetCamera( mCamera );
 
         Viewport viewport = game.Viewport;
         // The camera is registered with the game before its projection is set, using the

@@ -64,7 +64,7 @@ namespace SnowWar.GameState
 			mFont = baseGame.Content.Load<SpriteFont>("Arial");
 
 			mCamera = new TCamera();
-			baseGame.SetCamera1(mCamera);
+			baseGame.SetCamera(mCamera);
 
 			Viewport viewport = baseGame.Viewport;
 			mCamera.SetFOV(

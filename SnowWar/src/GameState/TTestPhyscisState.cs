@@ -86,7 +86,7 @@ namespace SnowWar.GameState
         {
             TBaseGame baseGame = BaseGame;
             mCamera = new TTargetCamera(new Vector3(0, 20, 30), new Vector3(0,0.5f,0));
-            baseGame.SetCamera1(mCamera);
+            baseGame.SetCamera(mCamera);
 
             Viewport vp = baseGame.Viewport;
             // The aspect ratio is taken from the current viewport when the scene is built, and is

@@ -599,7 +599,7 @@ ref origin, Color.White, fontSize, interval);
             this.SetupGUI();
 
             mCamera = new TTargetCamera(new Vector3(24.38f, 48.0f, 21.27f), new Vector3(0, 2, 0));
-            baseGame.SetCamera1(mCamera);
+            baseGame.SetCamera(mCamera);
             mCamera.PositionBlendRatio = 0.5f;
             Viewport viewport = baseGame.Viewport;
             mCamera.SetFOV((float)Math.PI / 4, viewport.AspectRatio, TStatics.sNearPlaneDistance, TStatics.sFarPlaneDistance);

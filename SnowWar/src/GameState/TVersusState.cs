@@ -224,7 +224,7 @@ namespace SnowWar.GameState
 
             mCamera = new TTargetCamera(new Vector3(0f, 9.24f, 16f), new Vector3(0f, -0.3f, 1.3f));
 
-            game.SetCamera1(mCamera);
+            game.SetCamera(mCamera);
 
             Viewport viewport = game.Viewport;
             mCamera.SetFOV(MathHelper.PiOver4, viewport.AspectRatio, TStatics.sNearPlaneDistance, TStatics.sFarPlaneDistance);

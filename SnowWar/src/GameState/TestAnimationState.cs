@@ -85,7 +85,7 @@ namespace SnowWar.GameState
             // カメラを作成・設定
 
             mCamera = new TCamera();
-            baseGame.SetCamera1(mCamera);
+            baseGame.SetCamera(mCamera);
 
             Viewport viewport = baseGame.Viewport;
             mCamera.SetFOV(MathHelper.PiOver4, viewport.AspectRatio, TStatics.sNearPlaneDistance, TStatics.sFarPlaneDistance);
