@@ -64,7 +64,7 @@ namespace Burst.Game
             return mCurrentKeyboardState.IsKeyDown(key) && mLastKeyboardState.IsKeyUp(key);
         }
 
-        public bool HasKeyRelease(Keys key)
+        public bool HasKeyReleased(Keys key)
         {
             return mCurrentKeyboardState.IsKeyUp(key) && mLastKeyboardState.IsKeyDown(key);
         }

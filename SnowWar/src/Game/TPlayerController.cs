@@ -108,7 +108,7 @@ namespace SnowWar.Game
             {
                 mCharacter.ThrowPrepare();
             }
-            else if (inputManager.HasKeyRelease(Keys.R))
+            else if (inputManager.HasKeyReleased(Keys.R))
             {
                 mCharacter.ReleaseThrowButton();
             }
@@ -117,7 +117,7 @@ namespace SnowWar.Game
             {
                 mCharacter.MakeSnowBall();
             }
-            else if(inputManager.HasKeyRelease(Keys.Q))
+            else if(inputManager.HasKeyReleased(Keys.Q))
             {
                 mCharacter.Idle();
             }
