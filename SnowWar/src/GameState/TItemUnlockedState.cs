@@ -229,7 +229,7 @@ namespace SnowWar.GameState
 			sb.Draw(skin,
 				dest,
 				TRects.sRect[(int)TRects.TRectType.green],
-				new Color((byte)91, (byte)177, (byte)40));
+				new Color(91, 177, 40));
 
 			// Item name
 			offsetPos = new Vector2(30 * scale, 140 * scale);

@@ -100,7 +100,7 @@ namespace SnowWar.GameState
         };
         #endregion
 
-        #region OK
+        #region State Methods
 
         public TSecretState()
         {
