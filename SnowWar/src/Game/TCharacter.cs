@@ -112,7 +112,7 @@ namespace SnowWar.Game
         private float mScore;
         private float mBlendScore;
 
-        private int mComoboCount;               // 콤보 카운트
+        private int mComboCount;                // 콤보 카운트
         private int mMaxComboCount;             // 최대 콤보 카운트.
 
         //---------------------------------------------------------
@@ -167,7 +167,7 @@ namespace SnowWar.Game
         
         private bool mIsNetworkControlled;
         private int mGamerID;
-        private float mFoorPrintTimer;
+        private float mFootprintTimer;
         private float mRunSoundTimer;
 
         #endregion
@@ -179,13 +179,13 @@ namespace SnowWar.Game
         //---------------------------------------------------------
 
         public TCharacter(TGameWorld gameWorld, TFarseeWorldObject worldObject,
-            AvatarDescription avatarDesription,
+            AvatarDescription avatarDescription,
             int teamID, int teamIndex)
         {
             //***
             mGameWorld = gameWorld;
             mWorldObject = worldObject;
-            mAvatarDescription = avatarDesription;
+            mAvatarDescription = avatarDescription;
             mTeamID = teamID;
             mTeamIndex = teamIndex;
             mRotation = Matrix.Identity;
@@ -440,10 +440,10 @@ namespace SnowWar.Game
                 }
                 
                 // footprint update.
-                mFoorPrintTimer -= dt;
-                if (mFoorPrintTimer <= 0)
+                mFootprintTimer -= dt;
+                if (mFootprintTimer <= 0)
                 {
-                    mFoorPrintTimer = 0.2f;
+                    mFootprintTimer = 0.2f;
                     
                     Vector3 pos = mWorldObject.SceneNode.Position;
                     pos.Y = TStatics.sShadowHeight;
@@ -1111,19 +1111,19 @@ namespace SnowWar.Game
 
         private void AddCombo()
         {
-            mComoboCount++;
+            mComboCount++;
 
             // 최대 콤보 카운팅.
-            mMaxComboCount = Math.Max(mComoboCount, mMaxComboCount);
+            mMaxComboCount = Math.Max(mComboCount, mMaxComboCount);
             if (mMaxComboCount > 1)
             {
                 mBattleRecord.SetRecord(TBattleResultType.MaxCombo, mMaxComboCount);
             }
 
-            if (mComoboCount > 1)
+            if (mComboCount > 1)
             {
-                AddScore(2.0f * mComoboCount);
-                AddEventMessage(TEventMessageType.Combo, mComoboCount);
+                AddScore(2.0f * mComboCount);
+                AddEventMessage(TEventMessageType.Combo, mComboCount);
             }
             else
             {
@@ -1133,7 +1133,7 @@ namespace SnowWar.Game
 
         private void BreakCombo()
         {
-            mComoboCount = 0;
+            mComboCount = 0;
         }
 
         #endregion
