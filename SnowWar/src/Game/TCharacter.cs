@@ -133,8 +133,8 @@ namespace SnowWar.Game
         private TSceneNode mRightSnowBall;
         private Vector3 mLeftHandPosition;
         private Vector3 mRightHandPosition;
-        private Vector3 sLeftSnowballOffset = new Vector3(0.05f, -0.1f, 0.05f);
-        private Vector3 sRightSnowballOffset = new Vector3(-0.05f, -0.1f, 0.05f);
+        private Vector3 mLeftSnowballOffset = new Vector3(0.05f, -0.1f, 0.05f);
+        private Vector3 mRightSnowballOffset = new Vector3(-0.05f, -0.1f, 0.05f);
         
         private TBulletType mBulletType;
         
@@ -479,11 +479,11 @@ namespace SnowWar.Game
         {
             // right hand snowball
             Matrix m = mAvatarEntity.GetWorldMatrix(AvatarBone.RightLowerarm);
-            Vector3.Transform(ref sRightSnowballOffset, ref m, out mRightHandPosition);
+            Vector3.Transform(ref mRightSnowballOffset, ref m, out mRightHandPosition);
 
             // left hand snowball
             m = mAvatarEntity.GetWorldMatrix(AvatarBone.LeftLowerarm);
-            Vector3.Transform(ref sLeftSnowballOffset, ref m, out mLeftHandPosition);
+            Vector3.Transform(ref mLeftSnowballOffset, ref m, out mLeftHandPosition);
 
             // 씬노드에 손위치의 눈뭉치 갱신.
             mLeftSnowBall.Position = mLeftHandPosition;
@@ -1079,11 +1079,11 @@ namespace SnowWar.Game
             {
                 mStateFlag = true;
 
-                Vector2 opposite = new Vector2(mMoveDirection.X, mMoveDirection.Y);
+                Vector2 impulse = new Vector2(mMoveDirection.X, mMoveDirection.Y);
                 float magnitude = 200;
-                opposite.X *= magnitude;
-                opposite.Y *= magnitude;
-                mWorldObject.Body.ApplyImpulse(ref opposite);
+                impulse.X *= magnitude;
+                impulse.Y *= magnitude;
+                mWorldObject.Body.ApplyImpulse(ref impulse);
 
                 // 눈 파티클 이펙트 출력.
                 Vector3 pos = mWorldObject.SceneNode.Position;
