@@ -94,7 +94,7 @@ namespace SnowWar.Game
         /// <summary>
         /// 道具のEquip関数リスト
         /// </summary>
-        static TEquipFunction[] sEndhancementEquipFunctions =
+        static TEquipFunction[] sEnhancementEquipFunctions =
             {
                 PowerUp,
                 MoveSpeed,
@@ -118,14 +118,14 @@ namespace SnowWar.Game
         /// </summary>
         /// <param name="itemManager">アイテムマネージャインスタンス</param>
         /// <param name="itemID">道具のID</param>
-        /// <param name="postion">道具の位置</param>
+        /// <param name="position">道具の位置</param>
         /// <param name="itemBillboard">道具表現用のビルボード</param>
         /// <param name="targetTeamID">効果を適用するキャラクターのチームID</param>
         /// <param name="itemType">道具のタイプ</param>
         /// <param name="subType">道具のサブタイプ</param>
         public TItem(TItemManager itemManager,
             int itemID,
-            Vector3 postion,
+            Vector3 position,
             TBillboard itemBillboard,
             int targetTeamID,
             TItemType itemType,
@@ -136,7 +136,7 @@ namespace SnowWar.Game
             mLife = 10.0f;
             mItemManager = itemManager;
             mItemID = itemID;
-            mPosition = postion;
+            mPosition = position;
             mItemType = itemType;
             mSubType = subType;
             mTargetTeamID = targetTeamID;
@@ -293,7 +293,7 @@ namespace SnowWar.Game
                 // mSubType indexes the equip table directly, so it must be in 0..4 for
                 // enhancements. The same function is called again on unequip, and mItemFlag
                 // decides whether it adds or removes the bonus.
-                sEndhancementEquipFunctions[mSubType](this, character);
+                sEnhancementEquipFunctions[mSubType](this, character);
                 character.AddEventMessage((TEventMessageType)mSubType);
                 TAudioHelper.PlayCue3D(TAudioHelper.TCue3DType.GetEnhancement, ref mPosition);
             }
@@ -346,7 +346,7 @@ namespace SnowWar.Game
             {
                 // Calling the same toggle a second time reverts the bonus, because mItemFlag was
                 // set on Equip; calling it without a prior Equip would apply the bonus instead.
-                sEndhancementEquipFunctions[mSubType](this, character);
+                sEnhancementEquipFunctions[mSubType](this, character);
             }
             else if (mItemType == TItemType.Skill)
             {
@@ -362,10 +362,9 @@ namespace SnowWar.Game
             TGameWorld gameWorld = mItemManager.GameWorld;
 
             int characterCount = gameWorld.GetCharacterCount(mTargetTeamID);
-            // Despite its name, this holds the squared sum of radii, so the distance test can
-            // avoid a square root.
-            float totalRadiusSquard = TStatics.sItemRadius + TStatics.sCharacterRadius;
-            totalRadiusSquard *= totalRadiusSquard;
+            // This holds the squared sum of radii, so the distance test can avoid a square root.
+            float totalRadiusSquared = TStatics.sItemRadius + TStatics.sCharacterRadius;
+            totalRadiusSquared *= totalRadiusSquared;
             for (int i = 0; i < characterCount; ++i)
             {
                 TCharacter character = gameWorld.GetCharacter(mTargetTeamID, i);
@@ -377,7 +376,7 @@ namespace SnowWar.Game
                     // The range test is done in the horizontal plane only; the height check
                     // follows separately.
                     diff.Y = 0.0f;
-                    if (diff.LengthSquared() <= totalRadiusSquard)
+                    if (diff.LengthSquared() <= totalRadiusSquared)
                     {
                         // The item must be no higher than the character's height plus its radius,
                         // with 0.01 of slack, so a falling item can only be caught once it has
