@@ -143,7 +143,7 @@ namespace SnowWar.Game
             mItemBillboard = itemBillboard;
             // The shadow billboard is owned by this item and is returned to the shadow system in
             // OnRemove.
-            mShadow = (TBillboard)itemManager.GameWorld.ParticleEffectManager
+            mShadow = itemManager.GameWorld.ParticleEffectManager
                 .GetBillboardSystem(TBillboardType.Shadow).AddBillboard(ref mPosition, ref sShadowSize);
             // Points the shadow's normal straight up so it lies flat on the ground.
             mShadow.mNormalAndRotation.Y = 1.0f;
