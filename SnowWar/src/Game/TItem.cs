@@ -252,7 +252,7 @@ namespace SnowWar.Game
         {
             TGameWorld gameWorld = mItemManager.GameWorld;
             // In a network game only the host applies the pickup and broadcasts it; other clients
-            // do nothing here and presumably apply it when the broadcast arrives.
+            // do nothing here and apply it when the broadcast arrives.
             if (gameWorld.IsNetworkGame)
             {
                 if (gameWorld.IsHost)
@@ -545,7 +545,7 @@ namespace SnowWar.Game
             if (!item.mItemFlag)
             {
                 item.mItemFlag = true;
-                // The skill subtype is offset by 1 because Normal presumably occupies the first
+                // The skill subtype is offset by 1 because Normal occupies the first
                 // slot of TBulletType.
                 character.BulletType = (TBulletType)item.mSubType + 1;
             }
