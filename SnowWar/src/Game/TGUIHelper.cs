@@ -36,20 +36,20 @@ namespace SnowWar.Game
         {
             Rectangle[] barRecs = TRects.sRects[(int)rectsType];
 
-            int top = destRect.Height;
+            int height = destRect.Height;
             // When destRect is narrower than both end caps, no middle piece is drawn and the two
             // caps share the width. For a width of 7, the left cap gets 3 and the right cap gets
             // 4.
             int mBWidth = Math.Max(0, destRect.Width - barRecs[(int)TRects.TSubRectType.LeftRect].Width * 2);
             int lBWidth = (mBWidth == 0) ? (destRect.Width / 2) : barRecs[(int)TRects.TSubRectType.LeftRect].Width;
 
-            Rectangle destRectFragment = new Rectangle(destRect.X, destRect.Y, lBWidth, top);
+            Rectangle destRectFragment = new Rectangle(destRect.X, destRect.Y, lBWidth, height);
             sb.Draw(skin, destRectFragment, barRecs[(int)TRects.TSubRectType.LeftRect], Color.White);
 
             // Draw middle bar
             if (mBWidth > 0)
             {
-                destRectFragment = new Rectangle(destRect.X + lBWidth, destRect.Y, mBWidth, top);
+                destRectFragment = new Rectangle(destRect.X + lBWidth, destRect.Y, mBWidth, height);
                 sb.Draw(skin, destRectFragment, barRecs[(int)TRects.TSubRectType.MiddleRect], Color.White);
             }
 
@@ -57,7 +57,7 @@ namespace SnowWar.Game
             // exactly with no overlap.
             if (mBWidth == 0)  // avoid overlapping
                 lBWidth = destRect.Width - lBWidth;
-            destRectFragment = new Rectangle(destRect.Right - lBWidth, destRect.Y, lBWidth, top);
+            destRectFragment = new Rectangle(destRect.Right - lBWidth, destRect.Y, lBWidth, height);
             sb.Draw(skin, destRectFragment, barRecs[(int)TRects.TSubRectType.RightRect], Color.White);
         }
 
