@@ -19,7 +19,7 @@ namespace SnowWar.Game
         static int sNumberWidth = 16;
 
         public static Vector3 sCameraPosition = new Vector3(0.0f, 1.5f, -5.302f);
-        public static Matrix sView = Matrix.CreateLookAt(new Vector3(0.0f, 1.5f, -5.302f), new Vector3(0.0f, 1.0f, 0.0f), Vector3.Up);
+        public static Matrix sView = Matrix.CreateLookAt(sCameraPosition, new Vector3(0.0f, 1.0f, 0.0f), Vector3.Up);
         public static Matrix sProjection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45.0f), 1280.0f / 720.0f, 0.01f, 200.0f);
         static float sCoordinateFactor = 160.0f;
         public static float sScreenWidth = 1280.0f / sCoordinateFactor;
