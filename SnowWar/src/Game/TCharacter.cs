@@ -112,7 +112,7 @@ namespace SnowWar.Game
         private float mScore;
         private float mBlendScore;
 
-        private int mComoboCount;               // 콤보 카운트
+        private int mComboCount;                // 콤보 카운트
         private int mMaxComboCount;             // 최대 콤보 카운트.
 
         //---------------------------------------------------------
@@ -133,8 +133,8 @@ namespace SnowWar.Game
         private TSceneNode mRightSnowBall;
         private Vector3 mLeftHandPosition;
         private Vector3 mRightHandPosition;
-        private Vector3 sLeftSnowballOffset = new Vector3(0.05f, -0.1f, 0.05f);
-        private Vector3 sRightSnowballOffset = new Vector3(-0.05f, -0.1f, 0.05f);
+        private Vector3 mLeftSnowballOffset = new Vector3(0.05f, -0.1f, 0.05f);
+        private Vector3 mRightSnowballOffset = new Vector3(-0.05f, -0.1f, 0.05f);
         
         private TBulletType mBulletType;
         
@@ -167,7 +167,7 @@ namespace SnowWar.Game
         
         private bool mIsNetworkControlled;
         private int mGamerID;
-        private float mFoorPrintTimer;
+        private float mFootprintTimer;
         private float mRunSoundTimer;
 
         #endregion
@@ -179,13 +179,13 @@ namespace SnowWar.Game
         //---------------------------------------------------------
 
         public TCharacter(TGameWorld gameWorld, TFarseeWorldObject worldObject,
-            AvatarDescription avatarDesription,
+            AvatarDescription avatarDescription,
             int teamID, int teamIndex)
         {
             //***
             mGameWorld = gameWorld;
             mWorldObject = worldObject;
-            mAvatarDescription = avatarDesription;
+            mAvatarDescription = avatarDescription;
             mTeamID = teamID;
             mTeamIndex = teamIndex;
             mRotation = Matrix.Identity;
@@ -440,10 +440,10 @@ namespace SnowWar.Game
                 }
                 
                 // footprint update.
-                mFoorPrintTimer -= dt;
-                if (mFoorPrintTimer <= 0)
+                mFootprintTimer -= dt;
+                if (mFootprintTimer <= 0)
                 {
-                    mFoorPrintTimer = 0.2f;
+                    mFootprintTimer = 0.2f;
                     
                     Vector3 pos = mWorldObject.SceneNode.Position;
                     pos.Y = TStatics.sShadowHeight;
@@ -479,11 +479,11 @@ namespace SnowWar.Game
         {
             // right hand snowball
             Matrix m = mAvatarEntity.GetWorldMatrix(AvatarBone.RightLowerarm);
-            Vector3.Transform(ref sRightSnowballOffset, ref m, out mRightHandPosition);
+            Vector3.Transform(ref mRightSnowballOffset, ref m, out mRightHandPosition);
 
             // left hand snowball
             m = mAvatarEntity.GetWorldMatrix(AvatarBone.LeftLowerarm);
-            Vector3.Transform(ref sLeftSnowballOffset, ref m, out mLeftHandPosition);
+            Vector3.Transform(ref mLeftSnowballOffset, ref m, out mLeftHandPosition);
 
             // 씬노드에 손위치의 눈뭉치 갱신.
             mLeftSnowBall.Position = mLeftHandPosition;
@@ -1079,11 +1079,11 @@ namespace SnowWar.Game
             {
                 mStateFlag = true;
 
-                Vector2 opposite = new Vector2(mMoveDirection.X, mMoveDirection.Y);
+                Vector2 impulse = new Vector2(mMoveDirection.X, mMoveDirection.Y);
                 float magnitude = 200;
-                opposite.X *= magnitude;
-                opposite.Y *= magnitude;
-                mWorldObject.Body.ApplyImpulse(ref opposite);
+                impulse.X *= magnitude;
+                impulse.Y *= magnitude;
+                mWorldObject.Body.ApplyImpulse(ref impulse);
 
                 // 눈 파티클 이펙트 출력.
                 Vector3 pos = mWorldObject.SceneNode.Position;
@@ -1111,19 +1111,19 @@ namespace SnowWar.Game
 
         private void AddCombo()
         {
-            mComoboCount++;
+            mComboCount++;
 
             // 최대 콤보 카운팅.
-            mMaxComboCount = Math.Max(mComoboCount, mMaxComboCount);
+            mMaxComboCount = Math.Max(mComboCount, mMaxComboCount);
             if (mMaxComboCount > 1)
             {
                 mBattleRecord.SetRecord(TBattleResultType.MaxCombo, mMaxComboCount);
             }
 
-            if (mComoboCount > 1)
+            if (mComboCount > 1)
             {
-                AddScore(2.0f * mComoboCount);
-                AddEventMessage(TEventMessageType.Combo, mComoboCount);
+                AddScore(2.0f * mComboCount);
+                AddEventMessage(TEventMessageType.Combo, mComboCount);
             }
             else
             {
@@ -1133,7 +1133,7 @@ namespace SnowWar.Game
 
         private void BreakCombo()
         {
-            mComoboCount = 0;
+            mComboCount = 0;
         }
 
         #endregion
