@@ -132,7 +132,7 @@ namespace SnowWar.Tests
         public void PhysicsTestMovesTheCircleAtSevenWithArrowsAndOnlyTheFirstBoxLetsItThrough()
         {
             TGameState lState = Start("TTestPhyscisState");
-            FarseerGames.FarseerPhysics.Dynamics.Body lCircle = TKeys.Field<TFarseeWorldObject>(lState, "mWorldObject").Body;
+            FarseerGames.FarseerPhysics.Dynamics.Body lCircle = TKeys.Field<TFarseerWorldObject>(lState, "mWorldObject").Body;
             TUpdateCounter lCounter = new TUpdateCounter();
             mFixture.Invoke(game => game.Components.Add(lCounter));
             try

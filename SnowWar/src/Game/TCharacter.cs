@@ -45,7 +45,7 @@ namespace SnowWar.Game
         //---------------------------------------------------------
 
         private TGameWorld mGameWorld;
-        private TFarseeWorldObject mWorldObject;
+        private TFarseerWorldObject mWorldObject;
         private AvatarDescription mAvatarDescription;
         private TAvatarEntity mAvatarEntity;
         private TAvatarAnimationController mAnimationController;
@@ -178,7 +178,7 @@ namespace SnowWar.Game
         //      Create & Destroy
         //---------------------------------------------------------
 
-        public TCharacter(TGameWorld gameWorld, TFarseeWorldObject worldObject,
+        public TCharacter(TGameWorld gameWorld, TFarseerWorldObject worldObject,
             AvatarDescription avatarDescription,
             int teamID, int teamIndex)
         {
@@ -209,7 +209,7 @@ namespace SnowWar.Game
             InitStates();
         }
 
-        public TCharacter(TGameWorld gameWorld, TFarseeWorldObject worldObject, TAvatarEntity avatarEntity,
+        public TCharacter(TGameWorld gameWorld, TFarseerWorldObject worldObject, TAvatarEntity avatarEntity,
             int teamID, int teamIndex)
         {
             //***
@@ -1605,7 +1605,7 @@ namespace SnowWar.Game
             get { return mGameWorld; }
         }
 
-        public TFarseeWorldObject WorldObject
+        public TFarseerWorldObject WorldObject
         {
             get { return mWorldObject; }
             set { mWorldObject = value; }

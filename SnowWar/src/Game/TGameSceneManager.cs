@@ -224,7 +224,7 @@ namespace SnowWar.Game
             // playable area moves out by the same amount.
             float wallRadius = TStatics.sCharacterRadius / 4;
 
-            TFarseeWorldObject wo = worldManager.CreateRectangleWorldObject(0.0f, width, height);
+            TFarseerWorldObject wo = worldManager.CreateRectangleWorldObject(0.0f, width, height);
             wo.SetPosition(-width - wallRadius, 0);
 
             wo = worldManager.CreateRectangleWorldObject(0.0f, width, height);

@@ -159,7 +159,7 @@ namespace SnowWar.Game
 
         public TCharacter CreateCharacter(Vector2 position, int teamID, int playerIndex, AvatarDescription avatarDescription)
         {
-            TFarseeWorldObject worldObject = mWorldManager.CreateCircleWorldObject(TStatics.sCharacterRadius, 100.0f);
+            TFarseerWorldObject worldObject = mWorldManager.CreateCircleWorldObject(TStatics.sCharacterRadius, 100.0f);
             worldObject.IsUpdateRotationFromBody = false;
             worldObject.SceneNode.SetScale(1.0f);
             worldObject.SceneNode.Visible = true;
@@ -201,7 +201,7 @@ namespace SnowWar.Game
                 mBaseGame.SceneManager.RemoveSceneNode(avatarEntity.ParentNode);
             }
 
-            TFarseeWorldObject worldObject = mWorldManager.CreateCircleWorldObject(TStatics.sCharacterRadius, 100.0f);
+            TFarseerWorldObject worldObject = mWorldManager.CreateCircleWorldObject(TStatics.sCharacterRadius, 100.0f);
             worldObject.IsUpdateRotationFromBody = false;
             worldObject.SceneNode.SetScale(1.0f);
             worldObject.SceneNode.Visible = true;

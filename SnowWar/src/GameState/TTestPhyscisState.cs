@@ -21,7 +21,7 @@ namespace SnowWar.GameState
 
         TFarseerWorldManager mWorldManager;
 
-        TFarseeWorldObject mWorldObject;
+        TFarseerWorldObject mWorldObject;
 
         /// <summary>
         /// ゲーム状態入り時の処理
@@ -103,7 +103,7 @@ namespace SnowWar.GameState
             mWorldObject.Body.QuadraticDragCoefficient = 1.0f;
             for (int i = 0; i < 5; i++)
             {
-                TFarseeWorldObject worldObject = mWorldManager.CreateRectangleWorldObject("Primitive/Box", 0.0f);
+                TFarseerWorldObject worldObject = mWorldManager.CreateRectangleWorldObject("Primitive/Box", 0.0f);
                 // Five static boxes are placed 3 units apart along X at Y=5.
                 worldObject.SetPosition(i * 3.0f, 5.0f);
                 // Only the first box reports collisions to the test handler.

@@ -23,7 +23,7 @@ namespace Burst.Game
 
         PhysicsSimulator mPhysicsSimulator;
 
-        List<TFarseeWorldObject> mWorldObjects = new List<TFarseeWorldObject>();
+        List<TFarseerWorldObject> mWorldObjects = new List<TFarseerWorldObject>();
 
         public TFarseerWorldManager(TBaseGame baseGame)
             : base(baseGame)
@@ -62,7 +62,7 @@ namespace Burst.Game
 
         #region Method for creating world objects
 
-        public TFarseeWorldObject CreateWorldObject()
+        public TFarseerWorldObject CreateWorldObject()
         {
             // Every create method gives the object a new id from mCurrentObjectID and adds it to
             // mWorldObjects, which Update walks.
@@ -70,13 +70,13 @@ namespace Burst.Game
 
             Body body = new Body();
 
-            TFarseeWorldObject worldObject = new TFarseeWorldObject(mCurrentObjectID++, sceneNode, body);
+            TFarseerWorldObject worldObject = new TFarseerWorldObject(mCurrentObjectID++, sceneNode, body);
             mWorldObjects.Add(worldObject);
 
             return worldObject;
         }
 
-        public TFarseeWorldObject CreateCircleWorldObject(float radius, float mass)
+        public TFarseerWorldObject CreateCircleWorldObject(float radius, float mass)
         {
             TSceneNode sceneNode = mSceneManager.CreateSceneNode("");
 
@@ -86,7 +86,7 @@ namespace Burst.Game
 
             Geom geom = GeomFactory.Instance.CreateCircleGeom(mPhysicsSimulator, body, radius, sDefaultCircleNumberOfEdge);
 
-            TFarseeWorldObject worldObject = new TFarseeWorldObject(mCurrentObjectID++, sceneNode, body, geom);
+            TFarseerWorldObject worldObject = new TFarseerWorldObject(mCurrentObjectID++, sceneNode, body, geom);
             mWorldObjects.Add(worldObject);
 
             if (mass == 0)
@@ -97,7 +97,7 @@ namespace Burst.Game
             return worldObject;
         }
 
-        public TFarseeWorldObject CreateCircleWorldObject(string meshFileID, float mass)
+        public TFarseerWorldObject CreateCircleWorldObject(string meshFileID, float mass)
         {
             TSceneNode sceneNode = mSceneManager.CreateSceneNode("");
 
@@ -116,7 +116,7 @@ namespace Burst.Game
 
             Geom geom = GeomFactory.Instance.CreateCircleGeom(mPhysicsSimulator, body, radius, sDefaultCircleNumberOfEdge);
 
-            TFarseeWorldObject worldObject = new TFarseeWorldObject(mCurrentObjectID++, sceneNode, body, geom);
+            TFarseerWorldObject worldObject = new TFarseerWorldObject(mCurrentObjectID++, sceneNode, body, geom);
             mWorldObjects.Add(worldObject);
 
             if (mass == 0)
@@ -127,7 +127,7 @@ namespace Burst.Game
             return worldObject;
         }
 
-        public TFarseeWorldObject CreateCircleWorldObject(string meshFileID, float mass, float restitution, float friction)
+        public TFarseerWorldObject CreateCircleWorldObject(string meshFileID, float mass, float restitution, float friction)
         {
             TSceneNode sceneNode = mSceneManager.CreateSceneNode("");
 
@@ -146,7 +146,7 @@ namespace Burst.Game
             geom.RestitutionCoefficient = restitution;
             geom.FrictionCoefficient = friction;
 
-            TFarseeWorldObject worldObject = new TFarseeWorldObject(mCurrentObjectID++, sceneNode, body, geom);
+            TFarseerWorldObject worldObject = new TFarseerWorldObject(mCurrentObjectID++, sceneNode, body, geom);
             mWorldObjects.Add(worldObject);
 
             if (mass == 0)
@@ -157,7 +157,7 @@ namespace Burst.Game
             return worldObject;
         }
 
-        public TFarseeWorldObject CreateRectangleWorldObject(float mass, float width, float height)
+        public TFarseerWorldObject CreateRectangleWorldObject(float mass, float width, float height)
         {
             TSceneNode sceneNode = mSceneManager.CreateSceneNode("");
 
@@ -167,7 +167,7 @@ namespace Burst.Game
 
             Geom geom = GeomFactory.Instance.CreateRectangleGeom(mPhysicsSimulator, body, width, height);
 
-            TFarseeWorldObject worldObject = new TFarseeWorldObject(mCurrentObjectID++, sceneNode, body, geom);
+            TFarseerWorldObject worldObject = new TFarseerWorldObject(mCurrentObjectID++, sceneNode, body, geom);
             mWorldObjects.Add(worldObject);
 
             if (mass == 0)
@@ -178,7 +178,7 @@ namespace Burst.Game
             return worldObject;
         }
 
-        public TFarseeWorldObject CreateRectangleWorldObject(string meshFileID, float mass)
+        public TFarseerWorldObject CreateRectangleWorldObject(string meshFileID, float mass)
         {
             TSceneNode sceneNode = mSceneManager.CreateSceneNode("");
 
@@ -201,13 +201,13 @@ namespace Burst.Game
                 body.IsStatic = true;
             }
 
-            TFarseeWorldObject worldObject = new TFarseeWorldObject(mCurrentObjectID++, sceneNode, body, geom);
+            TFarseerWorldObject worldObject = new TFarseerWorldObject(mCurrentObjectID++, sceneNode, body, geom);
             mWorldObjects.Add(worldObject);
 
             return worldObject;
         }
 
-        public TFarseeWorldObject CreateRectangleWorldObject(string meshFileID, float mass, float width, float height)
+        public TFarseerWorldObject CreateRectangleWorldObject(string meshFileID, float mass, float width, float height)
         {
             TSceneNode sceneNode = mSceneManager.CreateSceneNode("");
 
@@ -221,7 +221,7 @@ namespace Burst.Game
 
             Geom geom = GeomFactory.Instance.CreateRectangleGeom(mPhysicsSimulator, body, width, height);
 
-            TFarseeWorldObject worldObject = new TFarseeWorldObject(mCurrentObjectID++, sceneNode, body, geom);
+            TFarseerWorldObject worldObject = new TFarseerWorldObject(mCurrentObjectID++, sceneNode, body, geom);
             mWorldObjects.Add(worldObject);
 
             if (mass == 0)
@@ -239,7 +239,7 @@ namespace Burst.Game
         /// The scene node must have a parent. The geom is removed before the body it is attached
         /// to.
         /// </summary>
-        public void RemoveWorldObject(TFarseeWorldObject worldObject)
+        public void RemoveWorldObject(TFarseerWorldObject worldObject)
         {
             worldObject.SceneNode.Parent.RemoveChild(worldObject.SceneNode);
 
@@ -260,7 +260,7 @@ namespace Burst.Game
 
         #region Access methods
 
-        public TFarseeWorldObject GetWorldObject(int index)
+        public TFarseerWorldObject GetWorldObject(int index)
         {
             return mWorldObjects[index];
         }

@@ -10,7 +10,7 @@ namespace Burst.Game
   /// Links a scene node to a Farseer body. Farseer works in 2D, so body X maps to world X and body
   /// Y maps to world Z. Height stays with the scene node.
   /// </summary>
-  public class TFarseeWorldObject : TWorldObject
+  public class TFarseerWorldObject : TWorldObject
   {
     public Body Body
     {
@@ -36,7 +36,7 @@ namespace Burst.Game
       set{ mIsUpdateRotationFromBody = value; }
     }
 
-    public TFarseeWorldObject( uint worldID, TSceneNode sceneNode, Body body )
+    public TFarseerWorldObject( uint worldID, TSceneNode sceneNode, Body body )
       : base( worldID, sceneNode )
     {
       mBody = body;
@@ -44,7 +44,7 @@ namespace Burst.Game
       mLastRotation = body.Rotation;
     }
 
-    public TFarseeWorldObject( uint worldID, TSceneNode sceneNode, Body body, Geom geom )
+    public TFarseerWorldObject( uint worldID, TSceneNode sceneNode, Body body, Geom geom )
       : base( worldID, sceneNode )
     {
       mBody = body;
