@@ -127,10 +127,10 @@ namespace SnowWar.Game
         /// The messenger's additive pass needs its own Begin/End with additive blending, separate
         /// from the normal interface pass.
         /// </summary>
-        public void DrawAddictiveInterface(SpriteBatch sb)
+        public void DrawAdditiveInterface(SpriteBatch sb)
         {
             sb.Begin(SpriteSortMode.Deferred, BlendState.Additive);
-            mMessenger.DrawAddictive();
+            mMessenger.DrawAdditive();
             sb.End();
         }
         #endregion

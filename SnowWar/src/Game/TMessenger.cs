@@ -45,7 +45,7 @@ namespace SnowWar.Game
             public float Alpha;
             public float TargetAlpha;
             /// <summary>
-            /// Picks which pass draws the message: Draw takes the false ones, DrawAddictive the
+            /// Picks which pass draws the message: Draw takes the false ones, DrawAdditive the
             /// true ones.
             /// </summary>
             public bool IsAdditive;
@@ -222,7 +222,7 @@ namespace SnowWar.Game
         }
 
         //------------------------------------------------------------------
-        public void DrawAddictive()
+        public void DrawAdditive()
         {
             for (int i = 0; i < mMessages.Count; i++)
             {

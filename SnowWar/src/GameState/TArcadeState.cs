@@ -240,7 +240,7 @@ namespace SnowWar.GameState
                 TGUIHelper.DrawButtonInstruction(spriteBatch, mSkin, mFont, ref pos, TRects.TButtonRectType.A, "Next");
             }
             spriteBatch.End();
-            mGameWorld.DrawAddictiveInterface(spriteBatch);
+            mGameWorld.DrawAdditiveInterface(spriteBatch);
 
             if (IsGamePaused)
             {

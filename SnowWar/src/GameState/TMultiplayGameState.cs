@@ -162,7 +162,7 @@ namespace SnowWar.GameState
 
             spriteBatch.End();
             // Called after End, outside the batch opened above.
-            mGameWorld.DrawAddictiveInterface(spriteBatch);
+            mGameWorld.DrawAdditiveInterface(spriteBatch);
 
             // Draws the pause menu over the game interface.
             if (IsGamePaused == true)

@@ -217,7 +217,7 @@ namespace SnowWar.GameState
 
             sb.End();
 
-			mGameWorld.DrawAddictiveInterface(sb);
+			mGameWorld.DrawAdditiveInterface(sb);
 
 			// Gui
 			if (IsGamePaused)

@@ -193,7 +193,7 @@ namespace SnowWar.GameState
             sb.End();
 
             // This is drawn after sb.End(), outside the main batch.
-            mGameWorld.DrawAddictiveInterface(sb);
+            mGameWorld.DrawAdditiveInterface(sb);
 
             if (IsGamePaused == true)
             {
