@@ -340,7 +340,7 @@ namespace SnowWar.Tests
                 TCharacter lHostCharacter = mFixture.Invoke(game => lWorld.GetCharacterByGamerID(lNetwork.Session.LocalGamers[0].Id));
                 TCharacter lRemote = mFixture.Invoke(game => lWorld.GetCharacterByGamerID(lGuestGamer.Id));
                 Assert.Equal(new[] { 0, 1 }, new[] { lHostCharacter.TeamID, lRemote.TeamID });
-                Assert.True(lRemote.IsNetworkContolled);
+                Assert.True(lRemote.IsNetworkControlled);
                 Vector3 lTarget = mFixture.Invoke(game => lRemote.WorldObject.SceneNode.Position) + new Vector3(1.0f, 0.0f, 0.0f);
                 mFixture.Invoke(game => lGuestHandler.BroadcastMovement(lTarget, new Vector2(1.0f, 0.0f), 0.0f, 100, 2));
                 Assert.True(mFixture.WaitUntil(game => Math.Abs(lRemote.WorldObject.SceneNode.Position.X - lTarget.X) < 0.2f, 300));

@@ -1845,7 +1845,7 @@ namespace SnowWar.Game
             get { return mRightSnowBall; }
         }
 
-        public bool IsNetworkContolled
+        public bool IsNetworkControlled
         {
             get { return mIsNetworkControlled; }
             set { mIsNetworkControlled = value; }

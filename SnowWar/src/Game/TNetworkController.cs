@@ -30,7 +30,7 @@ namespace SnowWar.Game
             this.mGamer = gamer;
             // Marks the character as network-driven and starts at its current node position, so it
             // does not move before the first update arrives.
-            this.mCharacter.IsNetworkContolled = true;
+            this.mCharacter.IsNetworkControlled = true;
             this.mNextPosition = this.mCharacter.WorldObject.SceneNode.Position;
         }
         public void Update(float dt)
