@@ -582,7 +582,7 @@ namespace SnowWar.Game
                 {
                     if (!mIsNetworkControlled)
                     {
-                        mGameWorld.NetworkGameMessageHandler.BoardCommonAction((int)TCharacterState.Idle);
+                        mGameWorld.NetworkGameMessageHandler.BroadcastCommonAction((int)TCharacterState.Idle);
                     }
                 }
             }
@@ -683,7 +683,7 @@ namespace SnowWar.Game
                 {
                     if (!mIsNetworkControlled)
                     {
-                        mGameWorld.NetworkGameMessageHandler.BoardCommonAction((int)TCharacterState.MakeSnowBall);
+                        mGameWorld.NetworkGameMessageHandler.BroadcastCommonAction((int)TCharacterState.MakeSnowBall);
                     }
                 }
             }
@@ -773,7 +773,7 @@ namespace SnowWar.Game
                 {
                     if (!mIsNetworkControlled)
                     {
-                        mGameWorld.NetworkGameMessageHandler.BoardCommonAction((int)TCharacterState.ThrowPrepare);
+                        mGameWorld.NetworkGameMessageHandler.BroadcastCommonAction((int)TCharacterState.ThrowPrepare);
                     }
                 }
             }
@@ -835,7 +835,7 @@ namespace SnowWar.Game
                     {
                         if (!mIsNetworkControlled)
                         {
-                            mGameWorld.NetworkGameMessageHandler.BoardCommonAction((int)TCharacterState.Idle);
+                            mGameWorld.NetworkGameMessageHandler.BroadcastCommonAction((int)TCharacterState.Idle);
                         }
                     }
                 }
@@ -888,7 +888,7 @@ namespace SnowWar.Game
                 {
                     if (!mIsNetworkControlled)
                     {
-                        mGameWorld.NetworkGameMessageHandler.BoardCommonAction((int)TCharacterState.Throw);
+                        mGameWorld.NetworkGameMessageHandler.BroadcastCommonAction((int)TCharacterState.Throw);
                     }
                 }
             }

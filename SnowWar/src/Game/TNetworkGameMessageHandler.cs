@@ -221,7 +221,7 @@ namespace SnowWar.Game
             }
         }
 
-        public void BoardCommonAction(int stateIndex)
+        public void BroadcastCommonAction(int stateIndex)
         {
             LocalNetworkGamer localGamer = GetLocalGamer();
 
