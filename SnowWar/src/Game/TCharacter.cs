@@ -306,7 +306,7 @@ namespace SnowWar.Game
             ContentManager content = avatarEntity.ContentManager;
             StringBuilder sb = new StringBuilder();
             TAvatarAnimationController ac = avatarEntity.AnimationController;
-            for (int i = 0; i < 37; i++)
+            for (int i = 0; i < (int)TAnimationState.TypeCount; i++)
             {
                 THelper.ClearStringBuilder(sb);
                 sb.Append("Animation/");
