@@ -65,11 +65,11 @@ namespace SnowWar.GameState
 
             mRingEffector = new Game.TRingEffector(content.Load<Texture2D>("Texture/ring"));
 
-            TCamera camera1 = new TCamera();
-            baseGame.SetCamera(camera1);
-            camera1.Position = new Vector3(0, 1, -2.651f);
-            camera1.LookAt(new Vector3(0, 1, 0), Vector3.Up);
-            camera1.SetOrthoProjection(Game.TGUIHelper.sScreenWidth,
+            TCamera camera = new TCamera();
+            baseGame.SetCamera(camera);
+            camera.Position = new Vector3(0, 1, -2.651f);
+            camera.LookAt(new Vector3(0, 1, 0), Vector3.Up);
+            camera.SetOrthoProjection(Game.TGUIHelper.sScreenWidth,
                 Game.TGUIHelper.sScreenHeight, 0.1f, 100);
 
             UpdateTargetLeftTop();
