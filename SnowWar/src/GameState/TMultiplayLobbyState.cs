@@ -248,7 +248,7 @@ namespace SnowWar.GameState
             // Title
             TGUIHelper.DrawImageCentered(
                 sb, mTitleSkin, 72, 
-                ref TRects.sRect[49], Color.White);
+                ref TRects.sRect[(int)TRects.TRectType.Versus], Color.White);
 
             sb.End();
             DrawAvatars(dt);
@@ -434,7 +434,7 @@ namespace SnowWar.GameState
                 new Rectangle((int)pos.X, (int)(sTop + sHeight - gamerTagHeight), (int)(sWidth), gamerTagHeight);
 
             sb.Draw(mSkin, blackStrip,
-                TRects.sRect[7],
+                TRects.sRect[(int)TRects.TRectType.SemiWhite],
                 Color.Black);
 
 
@@ -490,7 +490,7 @@ namespace SnowWar.GameState
                 // index into sTeamColors and sTeamNames.
                 int iTeam = TStatics.sTeams[playerIndex];
 
-                sb.Draw(mSkin, rect, TRects.sRect[7], TStatics.sTeamColors[iTeam]);
+                sb.Draw(mSkin, rect, TRects.sRect[(int)TRects.TRectType.SemiWhite], TStatics.sTeamColors[iTeam]);
 
                 Vector2 position = new Vector2(
                     (pos.X + (sWidth / 2.0f)), 
@@ -562,7 +562,7 @@ namespace SnowWar.GameState
 
             sb.Draw(mSkin, 
                 new Rectangle(185, 500, 905, 115), 
-                TRects.sRect[7],
+                TRects.sRect[(int)TRects.TRectType.SemiWhite],
                 Color.Black);
 
             Vector2 leftTop = sMessageLeftTop;

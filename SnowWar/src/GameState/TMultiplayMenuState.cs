@@ -169,7 +169,7 @@ namespace SnowWar.GameState {
             TGUIHelper.DrawImageCentered(spriteBatch, mTitleSkin, 72, ref TRects.sRect[(int)TRects.TRectType.MultiplayTitle], Color.White);
             spriteBatch.End();
             spriteBatch.Begin();
-            spriteBatch.Draw(mSkin, new Vector2(128, 590), TRects.sRect[24], Color.White);
+            spriteBatch.Draw(mSkin, new Vector2(128, 590), TRects.sRect[(int)TRects.TRectType.Logo], Color.White);
             
             DrawRecord(spriteBatch);
             mSessionSelector.Draw(spriteBatch);

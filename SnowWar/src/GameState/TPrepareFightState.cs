@@ -159,7 +159,7 @@ namespace SnowWar.GameState
             Vector2 buttonPosition = new Vector2(800.0f, 600.0f);
             TGUIHelper.DrawButtonInstruction(spriteBatch, mSkin, mFont, ref buttonPosition, TRects.TButtonRectType.Start, "Skip");
 
-            spriteBatch.Draw(mSkin, new Vector2(128.0f, 590.0f), TRects.sRect[24], Color.White);
+            spriteBatch.Draw(mSkin, new Vector2(128.0f, 590.0f), TRects.sRect[(int)TRects.TRectType.Logo], Color.White);
 
             spriteBatch.End();
 

@@ -265,7 +265,7 @@ namespace SnowWar.GameState
             mMainLayout.AddButtonGroup(group);
             // The backdrop height scales with the item count, at 42 px per row plus 50. With 9
             // items that is 428 px.
-            group.AddBackgroundImage(new TBackgroundImage(TRects.sRect[6], new Rectangle(ButtonStartPoint.X - 20,
+            group.AddBackgroundImage(new TBackgroundImage(TRects.sRect[(int)TRects.TRectType.QuaterWhite], new Rectangle(ButtonStartPoint.X - 20,
                                                                                          ButtonStartPoint.Y - 59,
                                                                                          550,
                                                                                          sMenuNames.Length*42 + 50),

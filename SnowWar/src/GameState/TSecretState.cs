@@ -210,7 +210,7 @@ namespace SnowWar.GameState
             TGUIHelper.DrawButtonInstruction( spriteBatch, mSkin, mFont, ref buttonPosition, TRects.TButtonRectType.RT, "Shoot" );
 
             buttonPosition.X -= 50;
-            spriteBatch.Draw( mSkin, buttonPosition, TRects.sButtonRect[5], Color.White );
+            spriteBatch.Draw( mSkin, buttonPosition, TRects.sButtonRect[(int)TRects.TButtonRectType.RB], Color.White );
 
             // The Exit hint appears on the same condition that lets B leave the scene in
             // ProcessGamepadInput.
@@ -221,7 +221,7 @@ namespace SnowWar.GameState
             }
 
             Vector2 levelPos = new Vector2( 308, 600 );
-            spriteBatch.Draw( mSkin, levelPos, TRects.sRect[19], Color.White );
+            spriteBatch.Draw( mSkin, levelPos, TRects.sRect[(int)TRects.TRectType.Total], Color.White );
 
             Color beginColor = Color.SkyBlue;
             Color endColor = Color.Orange;
@@ -246,7 +246,7 @@ namespace SnowWar.GameState
 
             mRingEffector.Draw( spriteBatch );
 
-            spriteBatch.Draw( mSkin, new Vector2( 128, 590 ), TRects.sRect[24], Color.White );
+            spriteBatch.Draw( mSkin, new Vector2( 128, 590 ), TRects.sRect[(int)TRects.TRectType.Logo], Color.White );
 
             // Origin (16,16) centres a 32-pixel crosshair on the cursor, drawn at half size; it
             // switches texture when a bubble is under the cursor.

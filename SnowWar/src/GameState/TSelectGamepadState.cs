@@ -216,7 +216,7 @@ namespace SnowWar.GameState
 
             #region DrawTitle & Control Instruction
              
-            TGUIHelper.DrawImageCentered(lSpriteBatch, mTitleSkin, 72, ref  TRects.sRect[49], Color.White);
+            TGUIHelper.DrawImageCentered(lSpriteBatch, mTitleSkin, 72, ref  TRects.sRect[(int)TRects.TRectType.Versus], Color.White);
                      
             Vector2 lLeftTop = new Vector2(795, 330);
 
@@ -344,12 +344,12 @@ namespace SnowWar.GameState
             }
             else
             {            
-                 sb.Draw(lPlayerPic, lLeftTop, TRects.sRect[10], lColor);                
+                 sb.Draw(lPlayerPic, lLeftTop, TRects.sRect[(int)TRects.TRectType.QuestionMark], lColor);                
             }
 
             // Draw generic user pic rim.
 
-            sb.Draw(mInGameSkin, lLeftTop, TRects.sRect[32],  lColor);
+            sb.Draw(mInGameSkin, lLeftTop, TRects.sRect[(int)TRects.TRectType.GamerPictureOverlay],  lColor);
             
             // Draw player name.
 
@@ -431,7 +431,7 @@ namespace SnowWar.GameState
             lLeftTop.X -= 32;
             lLeftTop.Y -= 32;
 
-            sb.Draw(mSkin, lLeftTop, TRects.sRect[11], Color.White);
+            sb.Draw(mSkin, lLeftTop, TRects.sRect[(int)TRects.TRectType.BlackCircle], Color.White);
 
             if (mIsCounting)
             {
@@ -492,7 +492,7 @@ namespace SnowWar.GameState
                     color = new Color(color, lAlpha);
                 }
 
-                sb.Draw(mSkin, sRimPositions[corner], TRects.sRect[12],
+                sb.Draw(mSkin, sRimPositions[corner], TRects.sRect[(int)TRects.TRectType.WhiteRim],
                    color, sRotations[corner], sRimCenter, 1, SpriteEffects.None, 0);
             }
         }

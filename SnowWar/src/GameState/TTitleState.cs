@@ -735,7 +735,7 @@ ref origin, Color.White, fontSize, interval);
             this.DrawTitles(sb, dt);
 
             TGUIHelper.DrawTextCentered(sb, mFont, "Copyright 2009 Jalrevel Games", 580, 1.3f, 0.8f);
-            sb.Draw(mSkin, new Vector2(420, 580), TRects.sRect[25], Color.White);
+            sb.Draw(mSkin, new Vector2(420, 580), TRects.sRect[(int)TRects.TRectType.CopyRight], Color.White);
             sb.End();
             // The glow pass is drawn in its own additive batch, between the base logo and the
             // topping, so it brightens only the logo underneath.
@@ -763,7 +763,7 @@ ref origin, Color.White, fontSize, interval);
 
                 Color color = new Color(Color.White, Math.Abs((float)Math.Sin(mTrialModeTimer * 2)));
                 Vector2 leftTop = new Vector2(130, 180);
-                sb.Draw(mSkin, leftTop, TRects.sButtonRect[2], color);
+                sb.Draw(mSkin, leftTop, TRects.sButtonRect[(int)TRects.TButtonRectType.X], color);
                 leftTop.X += 45;
                 leftTop.Y += 20;
                 TGUIManager.DrawStringWithOutline(sb, mFont, "Purchase\n(Just 240 MS Points!)", ref leftTop, color, 1.0f, 0.5f);

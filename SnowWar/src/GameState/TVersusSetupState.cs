@@ -211,7 +211,7 @@ namespace SnowWar.GameState
             // Everything up to the title goes in the first sprite batch, so the avatars are drawn
             // over the frames and the snow over the avatars.
             Game.TGUIHelper.DrawImageCentered(spriteBatch, mTitleSkin, 72,
-                ref Game.TRects.sRect[49],
+                ref Game.TRects.sRect[(int)Game.TRects.TRectType.Versus],
                 Color.White);
 
             spriteBatch.End();
@@ -324,7 +324,7 @@ namespace SnowWar.GameState
             // A dark bar fills the bottom 40 pixels of the column behind the name.
             Rectangle nameBound = new Rectangle((int)position.X, (int)sTop + sHeight - nameSpace,
                 (int)sWidth, nameSpace);
-            spriteBatch.Draw(mSkin, nameBound, Game.TRects.sRect[7], Color.Black);
+            spriteBatch.Draw(mSkin, nameBound, Game.TRects.sRect[(int)Game.TRects.TRectType.SemiWhite], Color.Black);
 
             Vector2 nameBasePosition = position;
             string name = "---";
@@ -380,7 +380,7 @@ namespace SnowWar.GameState
                 // sTeams holds 0 or 1 (ToggleTeam only flips between those), which picks the team
                 // colour and name.
                 int teamIndex = Game.TStatics.sTeams[playerIndex];
-                spriteBatch.Draw(mSkin, teamRect, Game.TRects.sRect[7],
+                spriteBatch.Draw(mSkin, teamRect, Game.TRects.sRect[(int)Game.TRects.TRectType.SemiWhite],
                     Game.TStatics.sTeamColors[teamIndex]);
 
                 Vector2 teamTitlebasePosition = new Vector2(position.X + sWidth / 2, teamRect.Y + 8);
