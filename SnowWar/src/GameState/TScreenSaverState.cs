@@ -330,16 +330,16 @@ namespace SnowWar.GameState
                 return;
             }
 
-            int MusicPlaybackType = (int)TSaveData.OptionData.MusicPlaybackType;
-            MusicPlaybackType++;
+            int playbackType = (int)TSaveData.OptionData.MusicPlaybackType;
+            playbackType++;
 
             // This cycles through InOrder, Random and Repeat and depends on Repeat being the last
             // enum value.
-            if (MusicPlaybackType > (int)TMusicPlaybackType.Repeat)
+            if (playbackType > (int)TMusicPlaybackType.Repeat)
             {
-                MusicPlaybackType = (int)TMusicPlaybackType.InOrder;
+                playbackType = (int)TMusicPlaybackType.InOrder;
             }
-            TSaveData.OptionData.MusicPlaybackType = (TMusicPlaybackType)MusicPlaybackType;
+            TSaveData.OptionData.MusicPlaybackType = (TMusicPlaybackType)playbackType;
             MediaPlayer.IsRepeating = TSaveData.OptionData.MusicPlaybackType == TMusicPlaybackType.Repeat;
         }
 
@@ -363,17 +363,17 @@ namespace SnowWar.GameState
             }
 
             // time bound
-            int SnowType = (int)TSaveData.OptionData.SnowType;
-            SnowType++;
+            int snowIndex = (int)TSaveData.OptionData.SnowType;
+            snowIndex++;
 
-            // This wraps after the last snow type. SnowType has to stay within TStatics.sSnowNames
+            // This wraps after the last snow type. snowIndex has to stay within TStatics.sSnowNames
             // for DrawSnowType.
-            if (SnowType > TSaveData.OptionData.MaxSnowIndex)
+            if (snowIndex > TSaveData.OptionData.MaxSnowIndex)
             {
-                SnowType = 0;
+                snowIndex = 0;
             }
 
-            TSnowEffectorType snowType = (TSnowEffectorType)SnowType;
+            TSnowEffectorType snowType = (TSnowEffectorType)snowIndex;
             mGameWorld.SnowEffector.SetSnowType(snowType);
 
             TSaveData.OptionData.SnowType = snowType;
@@ -397,16 +397,16 @@ namespace SnowWar.GameState
                 return;
             }
 
-            int SnowDensity = (int)TSaveData.OptionData.SnowDensity;
-            SnowDensity++;
+            int density = (int)TSaveData.OptionData.SnowDensity;
+            density++;
 
             // time bound
-            if (SnowDensity > (int)TValueType.High)
+            if (density > (int)TValueType.High)
             {
-                SnowDensity = (int)TValueType.Low;
+                density = (int)TValueType.Low;
             }
 
-            TValueType valueType = (TValueType)SnowDensity;
+            TValueType valueType = (TValueType)density;
             SetSnowDensity(valueType);
 
             TSaveData.OptionData.SnowDensity = valueType;
@@ -423,15 +423,15 @@ namespace SnowWar.GameState
         /// </summary>
         private void OnCameraTypePressed(TButton button, PlayerIndex playIndex)
         {
-            int CameraHeight = (int)TSaveData.OptionData.CameraHeight;
-            CameraHeight++;
+            int height = (int)TSaveData.OptionData.CameraHeight;
+            height++;
 
-            if (CameraHeight > (int)TValueType.High)
+            if (height > (int)TValueType.High)
             {
-                CameraHeight = (int)TValueType.Low;
+                height = (int)TValueType.Low;
             }
 
-            TValueType valueType = (TValueType)CameraHeight;
+            TValueType valueType = (TValueType)height;
             SetCameraHeight(valueType);
 
             TSaveData.OptionData.CameraHeight = valueType;
@@ -625,15 +625,15 @@ namespace SnowWar.GameState
                 }
                 else
                 {
-                    int MusicIndex = TStatics.sMusicIndex;
-                    MusicIndex++;
+                    int musicIndex = TStatics.sMusicIndex;
+                    musicIndex++;
 
-                    if (MusicIndex > TSaveData.OptionData.MaxMusicIndex)
+                    if (musicIndex > TSaveData.OptionData.MaxMusicIndex)
                     {
-                        MusicIndex = 0;
+                        musicIndex = 0;
                     }
 
-                    TStatics.PlayMusic(MusicIndex, BaseGame);
+                    TStatics.PlayMusic(musicIndex, BaseGame);
                 }
             }
         }
@@ -678,41 +678,41 @@ namespace SnowWar.GameState
 
             // Music index
             float scale = 0.7f;
-            string STR = "Music:  ";
+            string label = "Music:  ";
             Vector2 pos = new Vector2(330, mButtonGroup.GetButton(0).Top - 35);
-            TGUIManager.DrawStringWithOutline(sb, mFont, STR, ref pos, Color.LightGray,
+            TGUIManager.DrawStringWithOutline(sb, mFont, label, ref pos, Color.LightGray,
                                               1.0f, scale);
             // The label is drawn at scale 0.7, so its measured width is scaled the same way to
             // place the track name just after it.
-            pos.X += mFont.MeasureString(STR).X*scale;
+            pos.X += mFont.MeasureString(label).X*scale;
             pos.Y -= 5;
-            StringBuilder STRB = new StringBuilder();
+            StringBuilder builder = new StringBuilder();
             // The index is shown counting from 1; sMusicIndex has to be a valid index into
             // sMusicNames.
-            STRB.Append(TStatics.sMusicIndex + 1);
-            STRB.Append(". ");
-            STRB.Append(TStatics.sMusicNames[TStatics.sMusicIndex]);
-            TGUIManager.DrawStringWithOutline(sb, mFont, STRB.ToString(), ref pos, Color.Orange,
+            builder.Append(TStatics.sMusicIndex + 1);
+            builder.Append(". ");
+            builder.Append(TStatics.sMusicNames[TStatics.sMusicIndex]);
+            TGUIManager.DrawStringWithOutline(sb, mFont, builder.ToString(), ref pos, Color.Orange,
                                               1.0f, 0.85f);
 
             // Music time
             pos.X = 780;
-            THelper.ClearStringBuilder(STRB);
+            THelper.ClearStringBuilder(builder);
             TimeSpan playPosition = MediaPlayer.PlayPosition;
             // This pads to mm:ss. Minutes only covers the part below one hour, so tracks longer
             // than an hour show their minutes past the hour.
             if (playPosition.Minutes < 10)
             {
-                STRB.Append("0");
+                builder.Append("0");
             }
-            STRB.Append(playPosition.Minutes);
-            STRB.Append(":");
+            builder.Append(playPosition.Minutes);
+            builder.Append(":");
             if (playPosition.Seconds < 10)
             {
-                STRB.Append("0");
+                builder.Append("0");
             }
-            STRB.Append(playPosition.Seconds);
-            TGUIManager.DrawStringWithOutline(sb, mFont, STRB.ToString(), ref pos, Color.LightGray,
+            builder.Append(playPosition.Seconds);
+            TGUIManager.DrawStringWithOutline(sb, mFont, builder.ToString(), ref pos, Color.LightGray,
                                               1.0f, 0.85f);
         }
 
@@ -728,19 +728,19 @@ namespace SnowWar.GameState
         private void DrawMusicVolume(SpriteBatch sb, int left, int top)
         {
             Vector2 pos = new Vector2(left, top);
-            StringBuilder STRB = new StringBuilder();
+            StringBuilder builder = new StringBuilder();
             if (mIsEditing)
             {
-                STRB.Append("<< ");
+                builder.Append("<< ");
             }
             // The 0..1 volume is shown as a whole percent; for example, 0.456 is shown as 45%.
-            STRB.Append((int)(TSaveData.OptionData.MusicVolume*100));
-            STRB.Append("%");
+            builder.Append((int)(TSaveData.OptionData.MusicVolume*100));
+            builder.Append("%");
             if (mIsEditing)
             {
-                STRB.Append(" >>");
+                builder.Append(" >>");
             }
-            TGUIHelper.DrawTextCentered(sb, mFont, STRB.ToString(), pos, ref sValueColor,
+            TGUIHelper.DrawTextCentered(sb, mFont, builder.ToString(), pos, ref sValueColor,
                             sOutline, sScale);
         }
 
