@@ -53,6 +53,8 @@ namespace Burst.Game
 
         private Song mCurrentSong;
 
+        private bool mIsMusicRepeating = true;
+
         #endregion
 
         #region Constructors
@@ -78,8 +80,6 @@ namespace Burst.Game
         {
             mInputManager = new TInputManager(this);
             mStorageDeviceManager = new TStorageDeviceManager();
-            // Tracks repeat unless a state turns it off (the screensaver plays a list).
-            MediaPlayer.IsRepeating = true;
 
             base.Initialize();
         }
@@ -107,6 +107,13 @@ namespace Burst.Game
             }
 
             mGameStateManager.Update(dt);
+
+            // A finished track is played again here, on the game's thread, and not by the media
+            // player's own repeat, so that turning music off is never undone by a replay.
+            if (mIsMusicEnabled && mIsMusicRepeating && mCurrentSong != null && MediaPlayer.State == MediaState.Stopped)
+            {
+                MediaPlayer.Play(mCurrentSong);
+            }
 
             TGameState lState = mGameStateManager.ActiveGameState;
             if (lState != null && lState.NeedUpdateWorld())
@@ -291,7 +298,7 @@ namespace Burst.Game
         }
 
         /// <summary>
-        /// Turning music off stops the track; turning it on leaves the restart to the caller.
+        /// Turning music off stops the track; turning it on lets the current track play again.
         /// </summary>
         public bool IsMusicEnabled
         {
@@ -309,6 +316,15 @@ namespace Burst.Game
         public float MusicVolume
         {
             get { return mMusicVolume; }
+        }
+
+        /// <summary>
+        /// Whether a finished track plays again; a state that plays a list of its own turns it off.
+        /// </summary>
+        public bool IsMusicRepeating
+        {
+            get { return mIsMusicRepeating; }
+            set { mIsMusicRepeating = value; }
         }
 
         #endregion

@@ -105,10 +105,10 @@ namespace SnowWar.GameState
                                           null
                                       };
 
-            // Repeating is turned off, except in Repeat playback, so a finished track leaves the
-            // player in the Stopped state, which UpdateMusic watches for to start the next track.
-            // OnExit turns repeating back on for the other states.
-            MediaPlayer.IsRepeating = TSaveData.OptionData.MusicPlaybackType == TMusicPlaybackType.Repeat;
+            // Repeating is turned off so a finished track leaves the player in the Stopped state,
+            // which UpdateMusic watches for to start the next track, or the same one in Repeat
+            // playback. OnExit turns repeating back on for the other states.
+            BaseGame.IsMusicRepeating = false;
             BaseGame.IsMusicEnabled = TSaveData.OptionData.IsMusicEnabled;
             BaseGame.SetMusicVolume(TSaveData.OptionData.MusicVolume);
             mGameWorld.SnowEffector.SetSnowType(TSaveData.OptionData.SnowType);
@@ -122,7 +122,7 @@ namespace SnowWar.GameState
         {
             base.OnExit();
 
-            MediaPlayer.IsRepeating = true;
+            BaseGame.IsMusicRepeating = true;
         }
 
         public override void Update(float dt)
@@ -340,7 +340,6 @@ namespace SnowWar.GameState
                 playbackType = (int)TMusicPlaybackType.InOrder;
             }
             TSaveData.OptionData.MusicPlaybackType = (TMusicPlaybackType)playbackType;
-            MediaPlayer.IsRepeating = TSaveData.OptionData.MusicPlaybackType == TMusicPlaybackType.Repeat;
         }
 
         private void OnNextMusicPressed(TButton button, PlayerIndex playIndex)
@@ -575,7 +574,16 @@ namespace SnowWar.GameState
 
                 if (MediaPlayer.State == MediaState.Stopped)
                 {
-                    ToNextMusic();
+                    // Repeat plays the finished track again here, not through the 0.5 second gate
+                    // of ToNextMusic, so Next Music is never held back by a replay.
+                    if (TSaveData.OptionData.MusicPlaybackType == TMusicPlaybackType.Repeat)
+                    {
+                        TStatics.PlayMusic(TStatics.sMusicIndex, BaseGame);
+                    }
+                    else
+                    {
+                        ToNextMusic();
+                    }
                 }
             }
         }
@@ -617,8 +625,8 @@ namespace SnowWar.GameState
             {
                 mMusicUpdateTimer = 0.0f;
 
-                // Repeat replays a finished track through MediaPlayer.IsRepeating, so only Next
-                // Music gets here with it, and it advances to the next index like InOrder does.
+                // UpdateMusic replays a finished track in Repeat playback, so only Next Music gets
+                // here with it, and it advances to the next index like InOrder does.
                 if (TSaveData.OptionData.MusicPlaybackType == TMusicPlaybackType.Random)
                 {
                     TStatics.PlayRandomMusic(BaseGame);
